@@ -714,7 +714,7 @@ public class Assets : MonoBehaviour
 	{
 	}
 	
-	public static void clearTemporaryCachedTextures(bool _force_garbage_collection)
+	public static void clearTemporaryCachedTextures(bool _force_garbage_collection = false)
 	{
 	}
 

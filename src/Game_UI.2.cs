@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DORLERIO;
 using DG.Tweening;
 
 public partial class Game_UI:GFXSprite
@@ -447,7 +446,7 @@ public partial class Game_UI:GFXSprite
 		if(chatter_text_container == null)
 			chatter_text_container = GFXSprite.GetGFXSprite("UI Chatter Container");
 		
-		GFXTextField chatter_text = Funcs.createQuickText(_text,0,0,board.cell_width*1.5f,board.cell_height*.35f*9,0,board.cell_width*.28f,Assets.REGULAR_FONT);
+		GFXTextField chatter_text = Funcs.createQuickText(_text,0,0,board.cell_width*1.5f,board.cell_height*.35f*9,0,board.cell_width*.28f,Assets.REGULAR_FONT,"left");
 		chatter_text_container.addChild(chatter_text,true);
 		float _widest_line = chatter_text.width;
 		if(chatter_text.preferredWidth < _widest_line)
@@ -561,6 +560,7 @@ public partial class Game_UI:GFXSprite
 	{
 		List<GFXObject> _copy = new List<GFXObject>(skipTargets);
 		skipTargets.Clear();
+		foreach(GFXObject _target in _copy) DOTween.Kill(_target, true);
 		
 		
 		

@@ -1,10 +1,150 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using DG.Tweening;
 
 
 public partial class Game_UI : GFXSprite
 {
+	public const int ENERGY_TEXT_COLOR = 0x222537;
+
+	public static bool doingLightTogether = false;
+	public static Game_UI.GameUICallback do_light_together_callback;
+	public static Game_UI.GameUICallback do_light_together_callback2;
+	public static Game_UI.GameUICallback dark_house_callback;
+	public static int timed_score = 0;
+
+	public Game game;
+	public Board board;
+
+	public GFXSprite layer_ui;
+	public GFXSprite layer_ui_effects;
+	public GFXSprite layer_ui_white;
+	public GFXSprite layer_ui_white_objects;
+	public GFXSprite transition_layer;
+	public GFXSprite boosts_layer;
+
+	public GenericAnimationSprite ui_energy_gfx;
+	public GFXTextField ui_energy_text;
+	public float ui_energy_gfx_ini_x;
+	public float ui_energy_gfx_ini_y;
+	public ProceduralAnimationFunction animated_energy_text;
+	public GenericAnimationSprite ui_score_gfx;
+	public GFXTextField ui_rescue_text;
+	public GFXSprite ui_lower_left_gfx;
+	public GFXSprite ui_year_gfx;
+	public GFXTextField ui_year_text;
+	public GenericAnimationSprite ui_book_gfx;
+	public GenericAnimationSprite ui_book_counter_gfx;
+	public GFXTextField ui_book_counter_text;
+	public GenericAnimationSprite ui_options_gfx;
+	public GenericAnimationSprite ui_options_button_arrow;
+	public GenericAnimationSprite ui_options_menu_arrow;
+	public GenericAnimationSprite ui_tip;
+	public ProceduralAnimationFunction ui_tip_move_func;
+	public GFXTextField ui_hints;
+	public DORLERIO_GameObject ui_hint_obj;
+	public int hint_timer;
+	public GFXSprite overlay_low_energy;
+	public SoundObject heartbeat_sound;
+	public bool hasFlashedEnergyArrow = false;
+	public bool playing_win_animation = false;
+
+	public GFXSprite help_box;
+
+	public GFXSprite boosts_text;
+	public GFXTextField boosts_text_tf;
+	public ProceduralAnimationBlink boosts_text_ani;
+	public GFXSprite boost_message_text;
+	public ProceduralAnimationFunction boost_message_func;
+	public float boosts_shrink_scale = 1f;
+
+	public GFXSprite trophy_info;
+	public DORLERIO_GameObject trophy_obj;
+	public SimpleMenu trophy_menu;
+	public bool trophy_is_waiting_for_skip = false;
+	public Game_UI.GameUICallback trophy_skip_animation_done;
+
+	public GFXSprite boost_info;
+	public DORLERIO_GameObject boost_obj;
+	public SimpleMenu boosts_menu;
+	public bool boost_is_waiting_for_skip = false;
+	public Game_UI.GameUICallback boost_skip_animation_done;
+
+	public GFXSprite white;
+	public List<DORLERIO_GameObject> white_objects = new List<DORLERIO_GameObject>();
+	public GFXSprite white_object_layer;
+	public GFXSprite white_object_layer_top;
+
+	public GFXSprite cut_scene_container;
+	public GFXSprite cut_scene_black_layer;
+	public GenericAnimationSprite cut_scene_back;
+	public Rect cut_scene_back_bounds;
+	public GFXTextField cut_scene_text_field;
+	public GFXSprite cut_scene_overlay;
+	public bool cut_scene_waiting_for_skip = false;
+	public Game_UI.GameUICallback cut_scene_skip_animation_done;
+	public GFXSprite call_to_action_arrow;
+	public Game_UI.NextTextCallback multilineNextText;
+
+	public bool _is_dialog = false;
+	public GFXSprite dialog;
+	public GFXSprite center;
+	public GFXSprite character_container;
+	public GenericAnimationSprite dialog_back;
+	public List<DialogOption> dialog_options;
+	public SimpleMenu dialog_menu;
+	public bool dialog_waiting_for_skip = false;
+	public Game_UI.GameUICallback dialog_skip_animation_done;
+
+	public GFXSprite inventory_sprite;
+	public GenericAnimationSprite inventory_sprite_background;
+	public Point inventory_on_screen_point;
+	public Point inventory_off_screen_point;
+	public DORLERIOResources inventory_resources;
+	public Dictionary<string, GFXSprite> resource_list = new Dictionary<string, GFXSprite>();
+	public bool showing_inventory = false;
+	public bool hideInventoryOnStep = false;
+	public GFXSprite float_sprite;
+	public int control = 0;
+
+	public GFXSprite chatter_text_container;
+	public bool showing_chatter = false;
+	public List<Chatter> queuedChatter = new List<Chatter>();
+
+	public List<GFXObject> skipTargets = new List<GFXObject>();
+
+	public bool hero_sad = false;
+	public DORLERIO_EventDispatcher _dialog_over_dispatcher;
+	public DORLERIO_EventDispatcher _cancel_effect_dispatcher;
+
+	public GFXSprite _dark_house_container;
+	public string _dark_house_text;
+	public bool dark_house_waiting_for_skip = false;
+	public TweenCallback dark_house_skip_animation_done;
+
+	public bool isLeaderboardScoring = false;
+	public GFXSprite _timed_scoring_container;
+	public bool _timed_scoring_waiting_for_skip = false;
+	public Game_UI.GameUICallback timed_scoring_done;
+
+	public Game_UI(Game _game, Board _board)
+	{
+		this.game = _game;
+		this.board = _board;
+		this._dialog_over_dispatcher = new DORLERIO_EventDispatcher();
+		this._cancel_effect_dispatcher = new DORLERIO_EventDispatcher();
+		this.layer_ui_white = GFXSprite.GetGFXSprite("Layer UI White");
+		base.addChild(this.layer_ui_white, true);
+		this.layer_ui_white_objects = GFXSprite.GetGFXSprite("Layer UI White Objects");
+		base.addChild(this.layer_ui_white_objects, true);
+		this.layer_ui_effects = GFXSprite.GetGFXSprite("Layer UI Effects");
+		base.addChild(this.layer_ui_effects, true);
+		this.transition_layer = GFXSprite.GetGFXSprite("Transition Layer");
+		this.boosts_layer = GFXSprite.GetGFXSprite("Boosts Layer");
+		this.game.game_controls.skip_handler = new Game_Controls.Handler(this.handleSkip);
+	}
+
 	public override void destroy()
 	{
 		this.hideBoostsText();
@@ -998,5 +1138,314 @@ public partial class Game_UI : GFXSprite
 			_gobject.board.setSpecialAnimations(_gobject);
 		}
 		this.white_objects.Add(_gobject);
+	}
+
+	public Tween skipTween(GFXObject _target, float _duration, Game_UI.getter _getter = null, Game_UI.setter _setter = null, float _end_value = 0f, bool _skippable = false)
+	{
+		Tween _tween;
+		if (_getter != null && _setter != null)
+		{
+			_tween = DOTween.To(() => _getter(), (float x) => _setter(x), _end_value, _duration);
+		}
+		else
+		{
+			_tween = DOTween.Sequence().SetDelay(_duration);
+		}
+		if (_target != null)
+		{
+			_tween.SetId(_target);
+			if (_skippable && !this.skipTargets.Contains(_target))
+			{
+				this.skipTargets.Add(_target);
+			}
+		}
+		return _tween;
+	}
+
+	public bool isDialog()
+	{
+		return this._is_dialog;
+	}
+
+	public void hideDialog(Game_UI.GameUICallback _animation_done = null)
+	{
+		if (this.multilineNextText != null && this.dialog != null && _animation_done != null && _animation_done == this.dialog_skip_animation_done)
+		{
+			this.dialog_waiting_for_skip = true;
+			this.multilineNextText();
+			if (this.multilineNextText == null && this.dialog_options != null && this.dialog_options.Count > 0)
+			{
+				this.dialog_waiting_for_skip = false;
+				this.showDialogChoice();
+			}
+			return;
+		}
+		this.multilineNextText = null;
+		this._is_dialog = false;
+		this.dialog_waiting_for_skip = false;
+		this.dialog_skip_animation_done = null;
+		this.dialog_options = null;
+		if (this.dialog_menu != null)
+		{
+			if (this.game.game_controls.getCurrentMenu() == this.dialog_menu)
+			{
+				this.game.game_controls.setCurrentMenu(null);
+			}
+			this.dialog_menu.destroy();
+			this.dialog_menu = null;
+		}
+		if (this.dialog != null)
+		{
+			Funcs.safeRemoveChild(this.layer_ui, this.dialog);
+			this.dialog = null;
+			this.center = null;
+			this.character_container = null;
+			this.dialog_back = null;
+		}
+		this.game.game_controls.resetKeyboardBuffer(false);
+		this.showLowerLeftHud();
+		if (_animation_done != null)
+		{
+			_animation_done();
+		}
+	}
+
+	public bool isBoostInfo()
+	{
+		return this.boost_info != null && this.boost_info.visible;
+	}
+
+	public void showHelpBox(string _text, float _x, float _y, List<DialogOption> _options, int _offset_y = DORLERIO_GameObject.LAUNCHED_TO_NEXT_ROOM, string _name = null, Game_UI.GameUICallback _on_escape = null, bool _no_exit = false, string _align = "center", int _non_buttons = 0)
+	{
+		this.hideHelpBox(null, true);
+		if (_options == null)
+		{
+			_options = new List<DialogOption>();
+		}
+		float _width = 400f * Main.getScaleX();
+		float _margin = 20f * Main.getScaleX();
+		float _text_width = _width - _margin * 2f;
+		float _height = _margin;
+		this.help_box = GFXSprite.GetGFXSprite("UI Help Box");
+		this.layer_ui.addChild(this.help_box, true);
+		if (!string.IsNullOrEmpty(_name))
+		{
+			GFXTextField _title = Funcs.createQuickText(_name, _margin / 100f, -_height / 100f, _text_width, 40f * Main.getScaleY(), 2703682u, 22f * Main.getScaleX(), Assets.REGULAR_BOLD_FONT, _align);
+			this.help_box.addChild(_title, true);
+			_height += _title.textHeight + 10f * Main.getScaleY();
+		}
+		if (!string.IsNullOrEmpty(_text))
+		{
+			GFXTextField _tf = Funcs.createQuickText(_text.Replace("\\n", "\n"), _margin / 100f, -_height / 100f, _text_width, 200f * Main.getScaleY(), 2703682u, 18f * Main.getScaleX(), Assets.REGULAR_FONT, _align);
+			this.help_box.addChild(_tf, true);
+			_height += _tf.textHeight + 10f * Main.getScaleY();
+		}
+		GFXSprite _options_layer = GFXSprite.GetGFXSprite("UI Help Box Options");
+		this.help_box.addChild(_options_layer, true);
+		SimpleMenu _menu = null;
+		SimpleMenu.EscapeFunction _escape = delegate
+		{
+			if (_no_exit && _menu.numOptions() > 0)
+			{
+				return;
+			}
+			if (_on_escape != null)
+			{
+				_on_escape();
+			}
+			else
+			{
+				this.hideHelpBox(null, true);
+			}
+		};
+		_menu = new SimpleMenu(_options_layer, null, _escape);
+		bool _has_default = false;
+		for (int i = 0; i < _options.Count; i++)
+		{
+			DialogOption _option = _options[i];
+			bool _non_button = _option.func == null || i >= _options.Count - _non_buttons;
+			DORLERIO_MenuOption.MenuTriggered _func = null;
+			if (!_non_button)
+			{
+				_func = delegate
+				{
+					if (_option.close_before)
+					{
+						this.hideHelpBox(null, true);
+					}
+					_option.func();
+				};
+			}
+			uint _selected = (_option.color_selected != 0) ? _option.color_selected : 16777215u;
+			uint _unselected = (_option.color_unselected != 0) ? _option.color_unselected : 2703682u;
+			string _font = string.IsNullOrEmpty(_option.font) ? Assets.REGULAR_FONT : _option.font;
+			DORLERIO_MenuOption _menu_option = _menu.addOption(_option.text, _margin / 100f, -_height / 100f, _func, _font, (int)(20f * Main.getScaleX()), (int)_text_width, "center", _selected, _unselected, null, _non_button);
+			if (!_non_button && !_has_default)
+			{
+				_menu_option.select_this = true;
+				_has_default = true;
+			}
+			_height += 45f * Main.getScaleY();
+		}
+		_height += _margin;
+		this.help_box.addChildAt(Funcs.nineGridSprite(_width, _height, "speechbox_tile"), 0, true);
+		float _box_x = (Main.getScreenWidth() - _width) / 2f / 100f;
+		float _box_y = -(Main.getScreenHeight() - _height) / 2f / 100f;
+		if (_offset_y != DORLERIO_GameObject.LAUNCHED_TO_NEXT_ROOM)
+		{
+			Vector3 _p = this.layer_ui.transform.InverseTransformPoint(new Vector3(_x, _y, 0f));
+			_box_x = Mathf.Max(0f, Mathf.Min(_p.x - _width / 2f / 100f, (Main.getScreenWidth() - _width) / 100f));
+			_box_y = Mathf.Min(0f, Mathf.Max(_p.y + (_offset_y + _height) / 100f, -(Main.getScreenHeight() - _height) / 100f));
+		}
+		this.help_box.x = _box_x;
+		this.help_box.y = _box_y;
+		if (_options.Count == 0)
+		{
+			Game_Controls.hint_box_wait = Time.realtimeSinceStartup + 0.5f;
+		}
+		this.game.game_controls.setCurrentMenu(_menu);
+		this.game.game_controls.resetKeyboardBuffer(false);
+	}
+
+	public void hideHelpBox(CallbacksList.CallbackDelegate _after = null, bool _instant = false)
+	{
+		if (this.help_box != null)
+		{
+			this.game.game_controls.setCurrentMenu(null);
+			this.game.game_controls.resetKeyboardBuffer(false);
+			Funcs.safeRemoveChild(this.layer_ui, this.help_box);
+			this.help_box = null;
+		}
+		if (_after != null)
+		{
+			_after();
+		}
+	}
+
+	public void showBookOfSecrets()
+	{
+		if (this.ui_book_gfx == null || !Main.book_of_secrets_discovered || Main.book_of_secrets.isOpen())
+		{
+			return;
+		}
+		if (this.game.game_controls.getCurrentMenu() != null)
+		{
+			return;
+		}
+		Main.book_of_secrets.enterBook(this.layer_ui, this.game, 0);
+	}
+
+	public void initLowerLeftGfx()
+	{
+		this.ui_lower_left_gfx = GFXSprite.GetGFXSprite("UI Lower Left HUD");
+		this.layer_ui.addChild(this.ui_lower_left_gfx, true);
+		this.ui_lower_left_gfx.x = this.board.cell_width / 6.0f / 100.0f;
+		this.ui_lower_left_gfx.y = -(Camera.main.orthographicSize * 2) + this.board.cell_height / 100.0f;
+
+		this.ui_year_gfx = GFXSprite.GetGFXSprite("UI Year");
+		this.ui_lower_left_gfx.addChild(this.ui_year_gfx, true);
+		this.updateYearText();
+
+		this.ui_book_gfx = Assets.getGenericSprite("ui_hud_book");
+		this.ui_book_gfx.name = "Book of Secrets Button";
+		this.ui_book_gfx.x = 80f * Main.getScaleX() / 100f;
+		this.ui_lower_left_gfx.addChild(this.ui_book_gfx, true);
+		this.ui_book_gfx.addClickEvent(new ClickEvent(this.showBookOfSecrets));
+
+		this.ui_book_counter_gfx = Assets.getGenericGfx("ui_book_counter");
+		this.ui_book_counter_gfx.x = 40f * Main.getScaleX() / 100f;
+		this.ui_book_counter_gfx.y = 40f * Main.getScaleY() / 100f;
+		this.ui_book_gfx.addChild(this.ui_book_counter_gfx, true);
+		this.ui_book_counter_text = Funcs.createQuickText("0", 0f, 0f, 40f * Main.getScaleX(), 30f * Main.getScaleY(), 16777215u, 16f * Main.getScaleX(), Assets.REGULAR_BOLD_FONT, "center");
+		this.ui_book_counter_gfx.addChild(this.ui_book_counter_text, true);
+		this.ui_book_counter_gfx.visible = false;
+
+		this.ui_options_gfx = Assets.getGenericSprite("ui_hud_options");
+		this.ui_options_gfx.name = "Options Button";
+		this.ui_options_gfx.x = 180f * Main.getScaleX() / 100f;
+		this.ui_lower_left_gfx.addChild(this.ui_options_gfx, true);
+		this.ui_options_gfx.addClickEvent(new ClickEvent(Main.main_instance.createOptionsMenu));
+
+		this.updateBookOfSecretsButton();
+	}
+
+	public void updateYearText()
+	{
+		if (this.ui_year_gfx == null)
+		{
+			return;
+		}
+		if (this.ui_year_text == null || this.ui_year_text.getFontName() != Assets.REGULAR_BOLD_FONT)
+		{
+			if (this.ui_year_text != null)
+			{
+				Funcs.safeRemoveChild(this.ui_year_gfx, this.ui_year_text);
+			}
+			this.ui_year_text = Funcs.createQuickText(string.Empty, 0f, 0f, 60f * Main.getScaleX(), 40f * Main.getScaleY(), (uint)ENERGY_TEXT_COLOR, 22f * Main.getScaleX(), Assets.REGULAR_BOLD_FONT, "center");
+			this.ui_year_text.name = "Year Text";
+			this.ui_year_gfx.addChild(this.ui_year_text, true);
+		}
+		this.ui_year_text.text = (Main.current_year + 1).ToString();
+	}
+
+	public void updateBookOfSecretsButton()
+	{
+		if (this.ui_book_gfx == null)
+		{
+			return;
+		}
+		if (this.ui_book_gfx.visible != Main.book_of_secrets_discovered)
+		{
+			this.ui_book_gfx.visible = Main.book_of_secrets_discovered;
+		}
+	}
+
+	public void showLowerLeftHud()
+	{
+		if (this.ui_lower_left_gfx != null)
+		{
+			this.ui_lower_left_gfx.visible = true;
+		}
+	}
+
+	public void hideLowerLeftHud()
+	{
+		if (this.ui_lower_left_gfx != null)
+		{
+			this.ui_lower_left_gfx.visible = false;
+		}
+	}
+
+	public void showOptionsButtonArrow(int _x, int _y)
+	{
+		if (this.ui_options_gfx == null)
+		{
+			return;
+		}
+		this.hideOptionsButtonArrow();
+		this.ui_options_button_arrow = Assets.getGenericGfx("ui_arrow_up");
+		this.ui_lower_left_gfx.addChild(this.ui_options_button_arrow, true);
+		this.ui_options_button_arrow.x = this.ui_options_gfx.x + _x;
+		this.ui_options_button_arrow.y = this.ui_options_gfx.y + 100f * Main.getScaleY() / 100f + _y;
+		this.ui_options_button_arrow.scaleY = -1;
+		this.ui_options_button_arrow.playAnimation("idle1");
+	}
+
+	public void hideOptionsButtonArrow()
+	{
+		if (this.ui_options_button_arrow != null)
+		{
+			Funcs.safeRemoveChild(this.ui_lower_left_gfx, this.ui_options_button_arrow);
+			this.ui_options_button_arrow = null;
+		}
+	}
+
+	public void hideOptionsMenuArrow()
+	{
+		if (this.ui_options_menu_arrow != null)
+		{
+			Funcs.safeRemoveChild(this.layer_ui, this.ui_options_menu_arrow);
+			this.ui_options_menu_arrow = null;
+		}
 	}
 }

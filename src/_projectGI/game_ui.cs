@@ -5,7 +5,7 @@ using DG.Tweening;
 
 public partial class Game_UI : GFXSprite
 {
-    public void doLightTogether(DORLERIO_GameObject _gobject_lt, GameUICallback _animation_done)
+    public void doLightTogether(DORLERIO_GameObject _gobject_lt, GameUICallback _animation_done = null)
     {
         doingLightTogether = true;
         this.cancelStatusEffects();
@@ -136,7 +136,7 @@ public partial class Game_UI : GFXSprite
                         _s.OnComplete(() =>
                         {
                             _hero.requestAnimation("kiss", 1);
-                            _kiss_npc.requestAnimation("kiss", 1, delegate
+                            _kiss_npc.requestAnimation("kiss", 1, 0, 0, delegate
                             {
                                 _hero.requestAnimation("kiss_idle", 0);
                                 _kiss_npc.requestAnimation("kiss_idle", 0);

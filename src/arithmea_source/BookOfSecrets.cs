@@ -612,8 +612,8 @@ public class BookOfSecrets {
         }
         List<Assets.FormulaList> fl_available_recipes = Assets.getPossibleCraftingFormulas(_object_type);
         int number_of_discovered_formulas = 0;
-        foreach (Assets.FormulaList recipe in fl_available_recipes) {
-            if (recipes.Contains(recipe.formula_object["name"].str)) {
+        foreach (Assets.FormulaList available_recipe in fl_available_recipes) {
+            if (recipes.Contains(available_recipe.formula_object["name"].str)) {
                 number_of_discovered_formulas += 1;
             }
         }

@@ -650,7 +650,7 @@ public class Hero : DORLERIO_GameObject
         if (_the_obj == null)
         {
             Sounds.play("Equip_Boost");
-            Main.boosts.useBoost(_bump_obj.type);
+            Main.boosts.useBoost(_bump_obj.type, 0, 0, false);
         }
         else if (_bump_obj != null)
         {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
-using U.UI;
-
 public class Scribing {
 
   private Phantasm phantasm;

@@ -70,7 +70,7 @@ public partial class Game_UI : GFXSprite {
 		}
 
 		var dl = Main.getCoords("trophy_description");
-		var _text_y = dl.y;
+		float _text_y = dl.y;
 		if (Assets.objectTextDescription(_trophy_name) != string.Empty) {
 			GFXTextField _description = Funcs.createQuickText(Assets.objectTextDescription(_trophy_name), dl.x/100, -_text_y/100, dl.width, dl.height, 0x6F4927, 15 * Main.getScaleX(), Assets.REGULAR_FONT, "left");
 			_back.addChild(_description);
@@ -198,7 +198,7 @@ public partial class Game_UI : GFXSprite {
         }
 	}
 
-	public void showBoostInfo(DORLERIO_GameObject _gobj, DORLERIO_GameObject _table_obj, bool _npc_variant = false, GameUICallback _animation_done = null, bool _hide_caption = false) {
+	public void showBoostInfo(DORLERIO_GameObject _gobj, DORLERIO_GameObject _table_obj = null, bool _npc_variant = false, GameUICallback _animation_done = null, bool _hide_caption = false) {
 
 		Assets.cacheDisposableTextures(true);
         
@@ -258,7 +258,7 @@ public partial class Game_UI : GFXSprite {
 		_back.addChild(_title);
 
 		var dl = Main.getCoords("trophy_description");
-		var _text_y = dl.y;
+		float _text_y = dl.y;
 		
 		var allboosts = Assets.getConfig("object_types");
 		if (!allboosts.HasField(_boost_name)) {

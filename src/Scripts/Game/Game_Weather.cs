@@ -305,7 +305,7 @@ public class Game_Weather : GFXSprite
 		}
 	}
 
-	public void updateWind (bool _just_entered_room)
+	public void updateWind (bool _just_entered_room = false)
 	{
 		this.updateAmbientSounds ();
 

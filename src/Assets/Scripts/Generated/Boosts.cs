@@ -550,7 +550,7 @@ public class Boosts
             // Randomly put some existing boosts back in the boost room
             int safety_limiter = 500;
             int house_boosts_to_keep = Funcs.JSONToInt(Assets.getConfig("num_boosts_in_use_to_keep_when_resurrecting_from_shrine"));
-            if (Assets.GetDifficulty() == Assets.DIFFICULTY_ENUM.EASY)
+            if (Assets.GetDifficulty() == Assets.Difficulty.EASY)
                 house_boosts_to_keep = 100;
 
             house_boosts_to_keep = Mathf.Min(house_boosts_to_keep, this.boosts_in_use.Count);
@@ -619,7 +619,7 @@ public class Boosts
             else if (_keep_house_data == true)
             {   
                 percentage_to_keep = Assets.getConfig("percentage_of_house_boosts_to_keep_when_resurrecting").f;
-                if (Assets.GetDifficulty() == Assets.DIFFICULTY_ENUM.EASY)
+                if (Assets.GetDifficulty() == Assets.Difficulty.EASY)
                     percentage_to_keep = 100;
 
             }

@@ -725,7 +725,7 @@ public class Game : GFXSprite
         dispose();
     }
 
-    public void hurtAnimation(string _animation, float _alpha = 1)
+    public void hurtAnimation(string _animation = "harm", float _alpha = 1)
     {
         if (Main.no_hurt_animations)
         {
@@ -2028,7 +2028,7 @@ public class Game : GFXSprite
         return objects_rescued + _offset >= (world.objects_to_rescue / 2f);
     }
 
-    public void playVideoOrBackToTown(bool _fade_to_black)
+    public void playVideoOrBackToTown(bool _fade_to_black = false)
     {
         Main.current_year += 1;
         Main.current_difficulty = Main.current_year;

@@ -9,7 +9,7 @@ public struct DialogOption
 	public readonly string font;
 	public readonly bool close_before;
 
-	public DialogOption(string _text, Game_UI.GameUICallback _func, int _unselected = 0, int _selected = 0, string _font = "", bool _close_before = false)
+	public DialogOption(string _text, Game_UI.GameUICallback _func = null, int _unselected = 0, int _selected = 0, string _font = "", bool _close_before = false)
 	{
 		text = _text;
 		func = _func;

@@ -8,7 +8,7 @@ public class ProceduralAnimationMove : ProceduralAnimation
 {
 	public delegate float InterpolateDelegate(float _x, float _y, float _z);
 
-	public ProceduralAnimationMove(PA_Group _group, GFXSprite _spr, float _dest_x, float _dest_y, float _speed, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done, InterpolateDelegate _interpolation_funcion = null)
+	public ProceduralAnimationMove(PA_Group _group, GFXSprite _spr, float _dest_x, float _dest_y, float _speed, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done = null, InterpolateDelegate _interpolation_funcion = null)
 	{
 		init (_group, _spr, null, _animation_done);
 		
@@ -102,7 +102,7 @@ public class ProceduralAnimationScale : ProceduralAnimation
 	public delegate void AnimationDoneDelegate();
 	public delegate float InterpolateionDelegate(float _x, float _y, float _z);
 	
-	public ProceduralAnimationScale(PA_Group _group, GFXSprite _spr, float _dest_scale_x, float _dest_scale_y, int _steps, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done, InterpolateionDelegate _interpolation_funcion = null)
+	public ProceduralAnimationScale(PA_Group _group, GFXSprite _spr, float _dest_scale_x, float _dest_scale_y, int _steps, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done = null, InterpolateionDelegate _interpolation_funcion = null)
 	{
 		float _ori_scale_x = _spr.scaleX;
 		float _ori_scale_y = _spr.scaleY;

@@ -64,7 +64,7 @@ public class Phantasm : MonoBehaviour
 
 	public void track(string name, JSONObject _params = null)
     {
-    	assert(string.IsNullOrEmpty(name), new string[] {"Empty name", name});
+    	assert(!string.IsNullOrEmpty(name), new string[] {"Empty name", name});
     	log(new string[] {"track", name});
     	if (_params == null)
     	{
@@ -214,7 +214,7 @@ public class Phantasm : MonoBehaviour
     	{
     		return;
     	}
-    	if (truth)
+    	if (!truth)
     	{
 			throw new ArgumentException(string.Join(" ", msgs));
 		}

@@ -4,7 +4,7 @@ public class ProceduralAnimationAlpha : ProceduralAnimation
 {
     public delegate float InterpolateDelegate(float _x, float _y, float _z);
 
-    public ProceduralAnimationAlpha(PA_Group _group, GFXSprite _spr, float _dest_alpha, int _steps, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done, InterpolateDelegate _interpolation_funcion = null)
+    public ProceduralAnimationAlpha(PA_Group _group, GFXSprite _spr, float _dest_alpha, int _steps, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done = null, InterpolateDelegate _interpolation_funcion = null)
     {
         float _ori_alpha = _spr.alpha;
         float _pos = 0.0f;

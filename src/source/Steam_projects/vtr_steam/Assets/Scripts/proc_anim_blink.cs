@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class ProceduralAnimationBlink : ProceduralAnimation
 {
-    public ProceduralAnimationBlink(PA_Group _group, GFXSprite _spr, int _num_blinks, int _frames_per_blink, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done)
+    public ProceduralAnimationBlink(PA_Group _group, GFXSprite _spr, int _num_blinks, int _frames_per_blink, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done = null)
     {
         int _current_frame = 0;
 

@@ -4,7 +4,7 @@ public class ProceduralAnimationJumpInPlace : ProceduralAnimation
 {
 	public delegate void proceduralAnimationDone();
 
-    public ProceduralAnimationJumpInPlace(PA_Group _group, GFXSprite _spr, float _steps, int _num_jumps, float _jump_height, float _final_y, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done)
+    public ProceduralAnimationJumpInPlace(PA_Group _group, GFXSprite _spr, float _steps, int _num_jumps, float _jump_height, float _final_y, ProceduralAnimationFunction.proceduralAnimationDoneDelegate _animation_done = null)
     {
     	ProceduralAnimationFunction.proceduralAnimationDelegate _func = null;
     	

@@ -1,0 +1,8 @@
+public enum ControlAction
+{
+	up,
+	down,
+	left,
+	right,
+	interact
+}

@@ -1,0 +1,41 @@
+// Stand-in for the Unity engine: Input and KeyCode. A key typed as a command is down for the one frame it is pressed in.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+
+	public sealed class Input {
+		internal static readonly HashSet<KeyCode> keys_down = new HashSet<KeyCode>();
+
+		public static bool GetKeyDown(KeyCode _key) {
+			return keys_down.Contains(_key);
+		}
+	}
+
+	public enum KeyCode {
+		None = 0,
+		Backspace = 8,
+		Tab = 9,
+		Return = 13,
+		Escape = 27,
+		Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127,
+		KeypadEnter = 271,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+		Home = 278,
+		End = 279,
+		PageUp = 280,
+		PageDown = 281,
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+		RightAlt = 307,
+		LeftAlt = 308
+	}
+}
