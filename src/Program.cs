@@ -7,7 +7,7 @@ public static class Program {
 	public static void Main(string[] _args) {
 		createScene();
 		using (TextReader _commands = _args.Length > 0 ? new StreamReader(_args[0]) : System.Console.In) {
-			Player.run(_commands);
+			FrameLoop.run(_commands);
 		}
 	}
 

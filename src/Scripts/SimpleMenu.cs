@@ -310,7 +310,7 @@ public class SimpleMenu
 		}
 	}
 
-	public bool processSpecialKeys(Rewired.Player _pushed_key)
+	public bool processSpecialKeys(Player _pushed_key)
 	{
 		return false;
 	}

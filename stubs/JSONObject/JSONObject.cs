@@ -66,6 +66,8 @@ public class JSONObject
 	public JSONObject(string _json, int _maxDepth = -2, bool _storeExcessLevels = false, bool _strict = false)
 	{
 		if (string.IsNullOrWhiteSpace(_json)) return;
+		string _word = _json.Trim().ToLowerInvariant();
+		if (_word == "true" || _word == "false" || _word == "null") _json = _word;
 		try
 		{
 			JsonDocumentOptions options = new JsonDocumentOptions { AllowTrailingCommas = !_strict, CommentHandling = _strict ? JsonCommentHandling.Disallow : JsonCommentHandling.Skip, MaxDepth = 512 };

@@ -46,7 +46,7 @@ namespace UnityEngine {
 		internal bool started;
 
 		public Coroutine StartCoroutine(IEnumerator _routine) {
-			return Player.startCoroutine(this, _routine);
+			return FrameLoop.startCoroutine(this, _routine);
 		}
 
 		public Coroutine StartCoroutine(string _method_name) {
@@ -57,7 +57,7 @@ namespace UnityEngine {
 					try {
 						_routine = (IEnumerator)_m.Invoke(this, BindingFlags.DoNotWrapExceptions, null, null, null);
 					} catch (Exception _e) {
-						Player.logException(_e);
+						FrameLoop.logException(_e);
 						return null;
 					}
 					return StartCoroutine(_routine);

@@ -19,7 +19,7 @@ namespace UnityEngine {
 			_transform = new Transform();
 			_transform.go = this;
 			components.Add(_transform);
-			Player.roots.Add(_transform);
+			FrameLoop.roots.Add(_transform);
 		}
 
 		public Transform transform {
@@ -47,7 +47,7 @@ namespace UnityEngine {
 			}
 			activeSelf = _value;
 			if (_value) {
-				Player.wake(this);
+				FrameLoop.wake(this);
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace UnityEngine {
 			Component _c = (Component)Activator.CreateInstance(_type, true);
 			_c.go = this;
 			components.Add(_c);
-			Player.added(_c);
+			FrameLoop.added(_c);
 			return _c;
 		}
 
@@ -107,7 +107,7 @@ namespace UnityEngine {
 		}
 
 		public static GameObject Find(string _name) {
-			foreach (GameObject _go in Player.activeObjects()) {
+			foreach (GameObject _go in FrameLoop.activeObjects()) {
 				if (_go.name == _name) {
 					return _go;
 				}

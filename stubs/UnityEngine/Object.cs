@@ -62,19 +62,19 @@ namespace UnityEngine {
 		}
 
 		public static void Destroy(Object _obj) {
-			Player.destroyLater(_obj);
+			FrameLoop.destroyLater(_obj);
 		}
 
 		public static void DestroyImmediate(Object _obj, bool _allow_destroying_assets = false) {
-			Player.destroyNow(_obj);
+			FrameLoop.destroyNow(_obj);
 		}
 
 		public static T Instantiate<T>(T _original) where T : Object {
-			return (T)Player.instantiate(_original);
+			return (T)FrameLoop.instantiate(_original);
 		}
 
 		public static T Instantiate<T>(T _original, Vector3 _position, Quaternion _rotation) where T : Object {
-			T _copy = (T)Player.instantiate(_original);
+			T _copy = (T)FrameLoop.instantiate(_original);
 			Transform _t = _copy is GameObject ? (_copy as GameObject).transform : _copy is Component ? (_copy as Component).transform : null;
 			if (_t != null) {
 				_t.position = _position;
@@ -84,7 +84,7 @@ namespace UnityEngine {
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object {
-			return Player.findAll<T>();
+			return FrameLoop.findAll<T>();
 		}
 	}
 }

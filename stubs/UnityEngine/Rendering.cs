@@ -8,7 +8,7 @@ namespace UnityEngine {
 
 		public static Camera main {
 			get {
-				foreach (Camera _c in Player.cameras) {
+				foreach (Camera _c in FrameLoop.cameras) {
 					if (alive(_c) && _c.enabled && _c.go.activeInHierarchy) {
 						return _c;
 					}

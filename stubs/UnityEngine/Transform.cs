@@ -69,11 +69,11 @@ namespace UnityEngine {
 				_local_scale = parentT == null ? _world_scale : Vector3.div(_world_scale, parentT.lossyScale);
 				position = _world_position;
 			}
-			Player.wake(go);
+			FrameLoop.wake(go);
 		}
 
 		internal List<Transform> siblings() {
-			return parentT == null ? Player.roots : parentT.children;
+			return parentT == null ? FrameLoop.roots : parentT.children;
 		}
 
 		public int childCount {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Player, the frame loop that runs the scene as Unity's player does (Awake, Start, Update, coroutines, OnMouseDown, OnGUI, Destroy at the end of the frame, OnApplicationFocus/Pause/Quit) on the typed commands; it draws nothing.
+// Stand-in for the Unity engine: FrameLoop, the frame loop that runs the scene as Unity's player does (Awake, Start, Update, coroutines, OnMouseDown, OnGUI, Destroy at the end of the frame, OnApplicationFocus/Pause/Quit) on the typed commands; it draws nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Text;
 
 namespace UnityEngine {
 
-	public static class Player {
+	public static class FrameLoop {
 		internal static readonly List<Transform> roots = new List<Transform>();
 		internal static readonly List<Camera> cameras = new List<Camera>();
 		private static readonly List<MonoBehaviour> pending_start = new List<MonoBehaviour>();
@@ -354,7 +354,7 @@ namespace UnityEngine {
 			if (_e.StackTrace != null) {
 				string[] _lines = _e.StackTrace.Split('\n');
 				for (int _i = 0; _i < _lines.Length && _i < 6; _i++) {
-					if (_lines[_i].Contains("System.Reflection.") || _lines[_i].Contains("InvokeStub_") || _lines[_i].Contains("UnityEngine.Player.")) {
+					if (_lines[_i].Contains("System.Reflection.") || _lines[_i].Contains("InvokeStub_") || _lines[_i].Contains("UnityEngine.FrameLoop.")) {
 						break;
 					}
 					_out.Append('\n').Append(_lines[_i].TrimEnd());
@@ -615,7 +615,8 @@ namespace UnityEngine {
 					_shown.Append(" \"").Append(((UI.Text)_c).text.Replace("\r", "").Replace("\n", "\\n")).Append('"');
 				} else if (_c is SpriteRenderer && visible((SpriteRenderer)_c)) {
 					string _sprite = ((SpriteRenderer)_c).sprite.name;
-					_shown.Append(" [").Append(string.IsNullOrEmpty(_sprite) ? "sprite" : _sprite).Append(']');
+					Vector3 _p = _t.position;
+					_shown.Append(" [").Append(string.IsNullOrEmpty(_sprite) ? "sprite" : _sprite).Append("] at ").Append(_p.x.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(',').Append(_p.y.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
 				}
 			}
 			for (int _i = 0; _i < _t.children.Count; _i++) {
