@@ -62,6 +62,22 @@ public class GFXTextField : GFXSprite
 		}
 	}
 
+	public new float width
+	{
+		get { return field_width; }
+		set
+		{
+			field_width = (int)value;
+			measure();
+		}
+	}
+
+	public new float height
+	{
+		get { return field_height; }
+		set { field_height = (int)value; }
+	}
+
 	public float textWidth
 	{
 		get { return measured_width; }

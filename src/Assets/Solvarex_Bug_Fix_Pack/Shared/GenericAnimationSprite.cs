@@ -54,6 +54,8 @@ public class GenericAnimationSprite : GFXSprite
 	public void setAnimationData(GenericAnimationData _data)
 	{
 		data = _data;
+		foreach (string _placeholder in data.parts.Keys)
+			getHolder(_placeholder);
 		if (data.first_frame > 0)
 			showFrame(data.first_frame - 1, null);
 		else
