@@ -24,19 +24,4 @@ public static class SwipeController
 		buttons.RemoveAll(delegate(TouchButton _b) { return !_b.renderer || _b.renderer == _renderer; });
 		buttons.Add(new TouchButton(_renderer, _action, _option));
 	}
-
-	public static string touch(SpriteRenderer _renderer)
-	{
-		string action = null;
-		foreach (TouchButton b in buttons)
-		{
-			bool touched = b.renderer == _renderer;
-			b.option.select_this = touched;
-			if (touched)
-			{
-				action = b.action;
-			}
-		}
-		return action;
-	}
 }
