@@ -1700,7 +1700,8 @@ public class Main : MonoBehaviour {
 					options.Add(new DialogOption(Assets.objectTextBoostTitle(_boost_type),
 					                             delegate{
 						closeOptionsMenu();
-						game.the_ui.showBoostInfo(new DORLERIO_GameObject(_saved_boost_type));
+						DORLERIO_GameObject _info_obj=new DORLERIO_GameObject(_saved_boost_type);
+						game.the_ui.showBoostInfo(_info_obj,null,true,delegate{_info_obj.destroy();},true);
 					}));
 				}
 		}else{

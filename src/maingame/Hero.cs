@@ -2692,7 +2692,7 @@ public class Hero : DORLERIO_GameObject
                         return;
                     }
                     
-                    JSONObject new_state = new JSONObject();
+                    JSONObject new_state = new JSONObject(2);
                     new_state.i = 2;
                     _obj.setDetail("tutorial_1_state", new_state);
                     _obj.game.the_ui.hideWhite();

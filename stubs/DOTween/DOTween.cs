@@ -272,7 +272,16 @@ namespace DG.Tweening
 			{
 				if (t.dead || t.sequenced) continue;
 				t.elapsed += _dt;
-				t.render(t.elapsed);
+				try
+				{
+					t.render(t.elapsed);
+				}
+				catch (Exception _e)
+				{
+					// safe mode: a tween whose target is gone is killed
+					t.killed = true;
+					Debug.LogWarning("DOTween safe mode: tween killed (" + _e.GetType().Name + ")");
+				}
 			}
 			active.RemoveAll(t => t.dead || t.sequenced);
 		}

@@ -205,7 +205,7 @@ public class JSONObject
 
 	public void AddField(string _name, JSONObject _obj)
 	{
-		if (_obj == null) _obj = new JSONObject();
+		if (_obj == null) return;
 		if (type != Type.OBJECT)
 		{
 			if (keys == null) keys = new List<string>();
@@ -233,7 +233,12 @@ public class JSONObject
 	{
 		if (HasField(_name))
 		{
-			list[keys.IndexOf(_name)] = _obj ?? new JSONObject();
+			if (_obj == null)
+			{
+				RemoveField(_name);
+				return;
+			}
+			list[keys.IndexOf(_name)] = _obj;
 			return;
 		}
 		AddField(_name, _obj);

@@ -630,27 +630,29 @@ namespace UnityEngine {
 		}
 
 		private static void click(string _text) {
-			List<UI.Text> _exact = new List<UI.Text>();
-			List<UI.Text> _containing = new List<UI.Text>();
-			List<UI.Text> _loose = new List<UI.Text>();
-			foreach (GameObject _go in activeObjects()) {
-				foreach (Component _c in _go.components) {
-					UI.Text _t = _c as UI.Text;
-					if (_t == null || !visible(_t)) {
-						continue;
-					}
-					if (_t.text.Trim() == _text) {
-						_exact.Add(_t);
-					} else if (_t.text.Contains(_text, StringComparison.Ordinal)) {
-						_containing.Add(_t);
-					} else if (_t.text.Contains(_text, StringComparison.OrdinalIgnoreCase)) {
-						_loose.Add(_t);
+			List<GameObject> _exact = new List<GameObject>();
+			List<GameObject> _containing = new List<GameObject>();
+			List<GameObject> _loose = new List<GameObject>();
+			for (int _pass = 0; _pass < 2 && _exact.Count + _containing.Count + _loose.Count == 0; _pass++) {
+				foreach (GameObject _go in activeObjects()) {
+					foreach (Component _c in _go.components) {
+						string _shown = shownBy(_c, _pass == 1);
+						if (_shown == null) {
+							continue;
+						}
+						if (_shown.Trim() == _text) {
+							_exact.Add(_go);
+						} else if (_shown.Contains(_text, StringComparison.Ordinal)) {
+							_containing.Add(_go);
+						} else if (_shown.Contains(_text, StringComparison.OrdinalIgnoreCase)) {
+							_loose.Add(_go);
+						}
 					}
 				}
 			}
-			foreach (List<UI.Text> _list in new List<UI.Text>[] { _exact, _containing, _loose }) {
-				foreach (UI.Text _t in _list) {
-					GameObject _handler = handlerOf(_t.go);
+			foreach (List<GameObject> _list in new List<GameObject>[] { _exact, _containing, _loose }) {
+				foreach (GameObject _go in _list) {
+					GameObject _handler = handlerOf(_go);
 					if (_handler != null) {
 						frame(delegate {
 							if (!Object.alive(_handler)) {
@@ -673,6 +675,14 @@ namespace UnityEngine {
 				Console.WriteLine("click: nothing handles " + _text);
 			}
 			frame(null);
+		}
+
+		// what a component shows: a text first; a sprite's name when no text matches (picture buttons)
+		private static string shownBy(Component _c, bool _sprites) {
+			if (!_sprites) {
+				return _c is UI.Text && visible((UI.Text)_c) ? ((UI.Text)_c).text : null;
+			}
+			return _c is SpriteRenderer && visible((SpriteRenderer)_c) ? ((SpriteRenderer)_c).sprite.name : null;
 		}
 
 		private static GameObject handlerOf(GameObject _go) {

@@ -52,7 +52,7 @@ public partial class Game_UI : GFXSprite
 				key = "old_object_enter_room_hint_singular";
 			}
 
-			string text = Assets.translate(key, new List<string> { name, case_.getDetail("age").str });
+			string text = Assets.translate(key, new List<string> { name, case_.getDetail("age").i.ToString() });
 
 			game.the_ui.hint(text, game.hero, Funcs.JSONToInt(Assets.getConfig("room_hint_open_seconds")));
 		}
@@ -115,12 +115,14 @@ public partial class Game_UI : GFXSprite
 
 	public void hideNewsletterDialog()
 	{
-
+		hideHelpBox(null, true);
 	}
 
 	public void showNewsletterDialog()
 	{
-
+		List<DialogOption> _options = new List<DialogOption>();
+		_options.Add(new DialogOption(Assets.translate("newsletter_close"), delegate { hideNewsletterDialog(); }));
+		showHelpBox(Assets.translate("newsletter_text"), -1, -1, _options, DORLERIO_GameObject.LAUNCHED_TO_NEXT_ROOM, null, delegate { hideNewsletterDialog(); });
 	}
 
 	public override void dispose ()

@@ -46,9 +46,10 @@ public class GenericAnimationSprite : GFXSprite
 
 	public GenericAnimationSprite(string _name) : base(_name)
 	{
-		frame_object = new GameObject("frame");
-		frame_object.transform.SetParent(obj.transform, false);
-		frame_renderer = frame_object.AddComponent<SpriteRenderer>();
+		GFXSprite frame_sprite = new GFXSprite("frame");
+		addChild(frame_sprite, false);
+		frame_object = frame_sprite.gameObject;
+		frame_renderer = frame_sprite.GetRenderer();
 	}
 
 	public void setAnimationData(GenericAnimationData _data)

@@ -2,12 +2,14 @@ using System.Collections.Generic;
 
 public class AmbientObjects
 {
+	private Game game;
 	private Board board;
 	private List<GenericAnimationSprite> objects = new List<GenericAnimationSprite>();
 	private float wind_speed_x = 0f;
 
 	public AmbientObjects(Game _game, Board _board)
 	{
+		game = _game;
 		board = _board;
 	}
 
@@ -15,6 +17,24 @@ public class AmbientObjects
 	{
 		removeAllObjects();
 		wind_speed_x = 0f;
+		if (!ModulesConfig.getState(ModulesConfig.AMBIENT_CREATURES) || game.the_weather == null || game.the_weather.current_weather != "peaceful")
+		{
+			return;
+		}
+		int num = 3;
+		if (Main.boosts != null)
+		{
+			num = num * (100 + Main.boosts.getBoostsProperties("more_butterflies_percentage") - Main.boosts.getBoostsProperties("less_butterflies_percentage")) / 100;
+		}
+		for (int i = 0; i < num; i++)
+		{
+			GenericAnimationSprite creature = Assets.getGenericGfx("butterfly");
+			Tile tile = board.getTileAt(Funcs.randomNumber(3, board.board_width - 4), Funcs.randomNumber(3, board.board_height - 4));
+			creature.x = tile.getPosX();
+			creature.y = tile.getPosY();
+			board.addChild(creature, true);
+			objects.Add(creature);
+		}
 	}
 
 	public void wind(float _speed_x)

@@ -2912,6 +2912,22 @@ public class Game : GFXSprite
 
     public void recordPersistingObjects()
     {
+        tickAgesInCurrentRoom();
+        Main.persist_next_year.Clear();
+        foreach (DORLERIO_GameObject _obj in board.objects_list)
+        {
+            if (_obj.tile != null && _obj.the_parent == null && !hero.hasItem(_obj) && _obj.getDetail("persists") != null && _obj.getDetail("persists").b)
+            {
+                JSONObject _entry = new JSONObject(JSONObject.Type.OBJECT);
+                _entry.AddField("type", _obj.type);
+                _entry.AddField("room_x", Convert.ToInt32(room_x));
+                _entry.AddField("room_y", Convert.ToInt32(room_y));
+                _entry.AddField("cell_x", _obj.tile.cell_x);
+                _entry.AddField("cell_y", _obj.tile.cell_y);
+                _entry.AddField("data", _obj.generateSaveData());
+                Main.persist_next_year.Add(_entry);
+            }
+        }
     }
 
     public void tickAgesInCurrentRoom()
@@ -2921,7 +2937,7 @@ public class Game : GFXSprite
             for (int _j = 0; _j < board.board_height; _j++)
             {
                 DORLERIO_GameObject _current_object = board.getObjectAt(_i, _j);
-                JSONObject _new_age = new JSONObject();
+                JSONObject _new_age = new JSONObject(1);
                 _new_age.i = 1;
                 if (_current_object != null && _current_object.getDetail("persists") != null && _current_object.getDetail("persists").b)
                 {

@@ -251,6 +251,12 @@ public class World : GFXSprite
 				JSONObject def = roomDef(x, y, custom_at, home_def);
 				bool designed = def != null;
 				buildRoom(board, def, x, y, doors.ContainsKey(key) ? doors[key] : new List<JSONObject>());
+				foreach (JSONObject persisted in Main.persist_next_year)
+				{
+					if (Funcs.JSONToInt(persisted["room_x"]) != x || Funcs.JSONToInt(persisted["room_y"]) != y || board.getObjectAt(Funcs.JSONToInt(persisted["cell_x"]), Funcs.JSONToInt(persisted["cell_y"])) != null) continue;
+					DORLERIO_GameObject kept = board.createObjectAt(Funcs.JSONToInt(persisted["cell_x"]), Funcs.JSONToInt(persisted["cell_y"]), persisted["type"].str);
+					if (kept != null) kept.getLoadData(copy(persisted["data"]));
+				}
 
 				Dictionary<string, int> key_needs = new Dictionary<string, int>();
 				if (doors.ContainsKey(key))
@@ -935,6 +941,13 @@ public class World : GFXSprite
 					created.setDetail(detail, copy(obj["details"][detail]));
 				}
 			}
+		}
+		if (_def["graves"] == null) return;
+		for (int career = Mathf.Max(0, Main.current_full_career - _def["graves"].Count); career < Main.current_full_career; career++)
+		{
+			JSONObject cell = _def["graves"][career % _def["graves"].Count];
+			Grave.current_full_career = career;
+			_board.createObjectAt(Funcs.JSONToInt(cell[0]), Funcs.JSONToInt(cell[1]), "grave");
 		}
 	}
 

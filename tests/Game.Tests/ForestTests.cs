@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// A forest year, reached as a new user does: tutorial skipped, the town's petitioner_1, the mayor's teleport lesson.
+// Objects are placed at random, so each test first looks at the room, then walks there in a second run of the same start.
+public class ForestTests {
+
+	static readonly Dictionary<string, (int, int)> DIRS = new Dictionary<string, (int, int)> { { "RightArrow", (1, 0) }, { "LeftArrow", (-1, 0) }, { "DownArrow", (0, 1) }, { "UpArrow", (0, -1) } };
+
+	static readonly string[] TO_FOREST = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 10", "click Skip tutorial / Back to town", "wait 120" })
+		.Concat(keys("U2 R18 w30 R7 U2 w30 R1 w30")).Concat(new[] { "click Yes", "wait 300", "S", "wait 30", "O", "wait 30", "click Teleport to the mayor", "wait 150", "S", "wait 60" }).ToArray();
+
+	// "U2 R3 w30 S" -> key presses with the frames a step takes
+	static string[] keys(string _moves) {
+		List<string> _out = new List<string>();
+		foreach (string _m in _moves.Split(' ')) {
+			if (_m[0] == 'w') { _out.Add("wait " + _m.Substring(1)); continue; }
+			if (_m == "S") { _out.AddRange(new[] { "Space", "wait 30" }); continue; }
+			string _key = DIRS.Keys.First(k => k[0] == _m[0]);
+			for (int i = 0; i < int.Parse(_m.Substring(1)); i++) _out.AddRange(new[] { _key, "wait 10" });
+		}
+		return _out.ToArray();
+	}
+
+	// the cheat menu's "Add object": the type is clicked on whichever page shows it
+	static string[] addObject(string _type) {
+		return new[] { "C", "wait 10", "click Add object to current board >>", "wait 10" }.Concat(Enumerable.Repeat(new[] { "click " + _type, "wait 10", "click NEXT PAGE ->", "wait 10" }, 8).SelectMany(x => x)).Concat(new[] { "wait 20" }).ToArray();
+	}
+
+	static string play(params string[][] _parts) {
+		return new GameRun().run(TO_FOREST.Concat(_parts.SelectMany(x => x)).Concat(new[] { "screen", "quit" }).ToArray());
+	}
+
+	static string lastScreen(string _out) {
+		return _out.Substring(_out.LastIndexOf("screen:"));
+	}
+
+	// the board's objects on a screen: name, cell, animation label
+	static List<(string name, (int x, int y) cell, string label)> objects(string _screen) {
+		string _board = _screen.Split("\n    board\n").Last().Split(new[] { "\n    ghost_child", "\n    the_ui" }, StringSplitOptions.None)[0];
+		return Regex.Matches(_board, @"frame \[(\w+)(?::(\w+))?\] at ([-\d.]+),([-\d.]+)").Cast<Match>()
+			.Where(m => !Regex.IsMatch(m.Groups[1].Value, "_shadow$|flame|hair|butterfly|kid_alert|^doorway"))
+			.Select(m => (m.Groups[1].Value, ((int)Math.Round((num(m.Groups[3].Value) - 0.98) / 1.35), (int)Math.Round(1 - num(m.Groups[4].Value) / 1.35)), m.Groups[2].Value)).ToList();
+	}
+
+	static float num(string _s) {
+		return float.Parse(_s, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	static (int x, int y) at(string _screen, string _name) {
+		return objects(_screen).First(o => o.name == _name).cell;
+	}
+
+	// the door cells: the floor reaching the room's border
+	static List<(int, int)> doors(string _screen) {
+		string _floor = _screen.Split("\n    board\n")[0];
+		return Regex.Matches(_floor, @"frame \[forest_floor\S*\] at ([-\d.]+),([-\d.]+)").Cast<Match>()
+			.Select(m => ((int)Math.Round((num(m.Groups[1].Value) - 0.3) / 1.35), (int)Math.Round(2 - num(m.Groups[2].Value) / 1.35)))
+			.Where(c => c.Item1 == 2 || c.Item1 == 11 || c.Item2 == 2 || c.Item2 == 9).ToList();
+	}
+
+	// the keys of a shortest walk to a cell meeting _goal; a carried object at _carried (from the hero) must fit too
+	static string[] walk(string _screen, Func<(int x, int y), bool> _goal, (int x, int y) _carried = default, (int x, int y)? _from = null) {
+		var _objs = objects(_screen);
+		(int x, int y) _hero = _from ?? _objs.First(o => o.name == "hero").cell;
+		var _doors = doors(_screen);
+		var _taken = _objs.Where(o => o.name != "hero" && o.cell != (_hero.x + _carried.x, _hero.y + _carried.y)).Select(o => o.cell).ToHashSet();
+		Func<(int x, int y), bool> _free = c => (c.x >= 3 && c.x <= 10 && c.y >= 3 && c.y <= 8 || _doors.Contains(c)) && !_taken.Contains(c);
+		var _prev = new Dictionary<(int, int), (int x, int y, string key)> { { _hero, (0, 0, null) } };
+		var _queue = new Queue<(int x, int y)>(new[] { _hero });
+		while (_queue.Count > 0) {
+			var _c = _queue.Dequeue();
+			if (_goal(_c)) {
+				List<string> _keys = new List<string>();
+				for (var _p = _c; _prev[_p].key != null; _p = (_prev[_p].x, _prev[_p].y)) _keys.InsertRange(0, new[] { _prev[_p].key, "wait 10" });
+				return _keys.ToArray();
+			}
+			foreach (var _d in DIRS) {
+				var _n = (_c.x + _d.Value.Item1, _c.y + _d.Value.Item2);
+				if (!_prev.ContainsKey(_n) && _free(_n) && _free((_n.Item1 + _carried.x, _n.Item2 + _carried.y))) {
+					_prev[_n] = (_c.x, _c.y, _d.Key);
+					_queue.Enqueue(_n);
+				}
+			}
+		}
+		throw new Exception("no way on\n" + _screen);
+	}
+
+	// next to _cell, with the cell across free too (for a step back) and nothing else around to grab
+	static Func<(int x, int y), bool> besides(string _screen, (int x, int y) _cell) {
+		var _taken = objects(_screen).Where(o => o.name != "hero").Select(o => o.cell).ToHashSet();
+		return c => Math.Abs(c.x - _cell.x) + Math.Abs(c.y - _cell.y) == 1 && !_taken.Contains((2 * c.x - _cell.x, 2 * c.y - _cell.y))
+			&& 2 * c.x - _cell.x >= 3 && 2 * c.x - _cell.x <= 10 && 2 * c.y - _cell.y >= 3 && 2 * c.y - _cell.y <= 8
+			&& DIRS.Values.All(d => (c.x + d.Item1, c.y + d.Item2) == _cell || !_taken.Contains((c.x + d.Item1, c.y + d.Item2)));
+	}
+
+	static string key((int x, int y) _d) {
+		return DIRS.First(d => d.Value == _d).Key;
+	}
+
+	static string[] texts(string _screen) {
+		return Regex.Matches(_screen, "Text \"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	// a grabbed object, next to the hero in the start room: the screen, the keys that reach it and where it is from the hero
+	static (string screen, string[] reach, (int x, int y) carried) nextTo(string _type) {
+		string _screen = lastScreen(play(addObject(_type)));
+		var _cell = at(_screen, _type);
+		string[] _reach = walk(_screen, besides(_screen, _cell));
+		var _hero = at(lastScreen(play(addObject(_type), _reach)), "hero");
+		return (_screen, _reach, (_cell.x - _hero.x, _cell.y - _hero.y));
+	}
+
+	[Fact]
+	public void aBumpShowsTheHintAndAStepCarryingCostsEnergy() {
+		string _out = play(keys("R4 U1"), new[] { "UpArrow", "wait 3", "screen", "wait 30" });
+		Assert.Contains("[hero:bump]", _out.Split("screen:")[^2]);
+		Assert.Contains("Walk into them to talk.", texts(lastScreen(_out)));
+		Assert.Contains("100", texts(lastScreen(_out)));
+		var _log = nextTo("log");
+		string _after = lastScreen(play(addObject("log"), _log.reach, keys("S"), new[] { key((-_log.carried.x, -_log.carried.y)), "wait 20" }));
+		Assert.Contains("99", texts(_after));
+		Assert.DoesNotContain("Exception:", _out + _after);
+	}
+
+	[Fact]
+	public void aGrabbedObjectIsThrownAwayFromTheHeroAndADropAfterAStepIsRefused() {
+		var _log = nextTo("log");
+		string _back = key((-_log.carried.x, -_log.carried.y));
+		string _out = play(addObject("log"), _log.reach, keys("S"), new[] { "D", "wait 20", "screen" }, keys("S"), new[] { _back, "wait 20", "D", "wait 20", _back, "wait 20", "screen" }, keys("S w60"));
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		var _start = at(_screens[0], "hero");
+		Assert.Equal((_start.x + _log.carried.x, _start.y + _log.carried.y), at(_screens[0], "log"));
+		var _hero = at(_screens[1], "hero");
+		Assert.Equal((_hero.x + _log.carried.x, _hero.y + _log.carried.y), at(_screens[1], "log"));
+		var _landed = at(_screens[2], "log");
+		int _thrown = (_landed.x - _hero.x) * _log.carried.x + (_landed.y - _hero.y) * _log.carried.y;
+		Assert.True(_thrown > 1, "the log fell at " + _landed + ", the hero is at " + _hero);
+		Assert.Equal(0, (_landed.x - _hero.x) * _log.carried.y - (_landed.y - _hero.y) * _log.carried.x);
+		Assert.DoesNotContain("Exception:", _out);
+	}
+
+	const string BOOK_TEACHING = "This is the book of secrets. It keeps what you find.";
+
+	// from the start room through its nearest door into the next room (past the book's lesson if that room teaches it), and the way out
+	static (string[] keys, (int x, int y) way) intoNextRoom(params string[][] _before) {
+		string _left = lastScreen(play(_before));
+		var _doors = doors(_left);
+		string[] _toDoor = walk(_left, c => _doors.Contains(c));
+		var _door = at(lastScreen(play(_before.Append(_toDoor).ToArray())), "hero");
+		(int, int) _way = _door.x == 11 ? (1, 0) : _door.x == 2 ? (-1, 0) : _door.y == 9 ? (0, 1) : (0, -1);
+		string[] _keys = _before.SelectMany(x => x).Concat(_toDoor).Concat(new[] { key(_way), "wait 40" }).ToArray();
+		bool _teaching = texts(lastScreen(play(_keys))).Contains(BOOK_TEACHING);
+		return (_keys.Concat(_teaching ? new[] { "S", "wait 30", "B", "wait 30", "B", "wait 30" } : new string[0]).ToArray(), _way);
+	}
+
+	[Fact]
+	public void goingThroughADoorChangesTheRoomAndComingBackFindsItAsLeft() {
+		var _log = nextTo("log");
+		string[] _throw = addObject("log").Concat(_log.reach).Concat(keys("S S w60")).ToArray();
+		var _next = intoNextRoom(_throw);
+		string _out = play(_next.keys, new[] { "screen", key((-_next.way.x, -_next.way.y)), "wait 40" });
+		Assert.DoesNotContain(objects(_out.Split("screen:")[^2]), o => o.name == "mayor");
+		var _back = objects(lastScreen(_out)).Where(o => o.name != "hero").Select(o => (o.name, o.cell));
+		Assert.Equal(objects(lastScreen(play(_throw))).Where(o => o.name != "hero").Select(o => (o.name, o.cell)).OrderBy(o => o.name), _back.OrderBy(o => o.name));
+		Assert.DoesNotContain("Exception:", _out);
+	}
+
+	[Fact]
+	public void aKidCarriedIntoTheStartRoomAndThrownCountsAsRescued() {
+		var _next = intoNextRoom();
+		string _room = lastScreen(play(_next.keys, addObject("kid")));
+		var _kid = at(_room, "kid");
+		var _back = (x: -_next.way.x, y: -_next.way.y);
+		var _doors = doors(_room).Where(c => (_back.x != 0 && c.Item1 == (_back.x < 0 ? 2 : 11)) || (_back.y != 0 && c.Item2 == (_back.y < 0 ? 2 : 9))).ToList();
+		foreach (var _side in DIRS.Values) {
+			var _hero = (x: _kid.x - _side.Item1, y: _kid.y - _side.Item2);
+			if (!besides(_room, _kid)(_hero)) continue;
+			try {
+				string[] _reach = walk(_room, c => c == _hero);
+				string[] _home = walk(_room, c => _doors.Contains(c), _side, _hero);
+				string[] _carry = _next.keys.Concat(addObject("kid")).Concat(_reach).Concat(keys("S")).Concat(_home).Concat(new[] { key(_back), "wait 40" }).ToArray();
+				string _start = lastScreen(play(_carry));
+				var _taken = objects(_start).Select(o => o.cell).ToHashSet();
+				var _startDoors = doors(_start);
+				Func<(int x, int y), bool> _landsInside = c => {
+					var _l = (x: c.x + 2 * _side.Item1, y: c.y + 2 * _side.Item2);
+					while (_l.x is >= 3 and <= 10 && _l.y is >= 3 and <= 8 && !_taken.Contains(_l)) _l = (_l.x + _side.Item1, _l.y + _side.Item2);
+					return _l != (c.x + 2 * _side.Item1, c.y + 2 * _side.Item2) && !_startDoors.Contains(_l);
+				};
+				string[] _aim = walk(_start, _landsInside, _side);
+				string _out = play(_carry, _aim, new[] { "Space", "wait 60", "screen", "wait 30" });
+				Assert.Contains(texts(_out.Split("screen:")[^2]), t => t.StartsWith("1 / "));
+				Assert.DoesNotContain("Exception:", _out);
+				return;
+			} catch (Exception _e) when (_e.Message.StartsWith("no way")) {
+			}
+		}
+		Assert.Fail("no side of the kid leads home:\n" + _room);
+	}
+
+	[Fact]
+	public void walkingOverFoodChangesEnergyAndOverAResourceFillsTheInventory() {
+		foreach (string _type in new[] { "apple", "coin" }) {
+			var _food = nextTo(_type);
+			string _out = play(addObject(_type), _food.reach, new[] { key(_food.carried), "wait 90" });
+			Assert.DoesNotContain(objects(lastScreen(_out)), o => o.name == _type);
+			Assert.Contains(_type == "apple" ? "105" : "x1", texts(lastScreen(_out)));
+		}
+	}
+
+	[Fact]
+	public void allKidsHomeStartsTheVictorySceneAndSpaceSkipsIt() {
+		string _out = play(new[] { "C", "wait 10", "click Save 10 kids", "wait 120", "screen", "Space", "wait 120" });
+		Assert.Contains("All the children are home!", texts(_out.Split("screen:")[^2]));
+		Assert.DoesNotContain("All the children are home!", texts(lastScreen(_out)));
+		Assert.DoesNotContain("Exception:", _out);
+	}
+
+	[Fact]
+	public void energyAtZeroBringsTheDeathSceneAndSkipGoesOn() {
+		var _fire = nextTo("fire");
+		string _steps = string.Concat(Enumerable.Repeat(key((-_fire.carried.x, -_fire.carried.y))[0] + "1 " + key(_fire.carried)[0] + "1 ", 20)).Trim();
+		string _out = play(addObject("fire"), _fire.reach, keys("S " + _steps + " w300"), new[] { "screen", "S", "wait 300" });
+		string _death = _out.Split("screen:")[^2];
+		Assert.Contains("Carried a fire.", texts(_death));
+		Assert.Contains(texts(_death), t => t.StartsWith("Children rescued: 0 / 1"));
+		Assert.DoesNotContain(objects(_death), o => o.name == "hero");
+		Assert.Contains("Career reset to zero", _out);
+		Assert.DoesNotContain("Exception:", _out);
+	}
+}

@@ -1,0 +1,91 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class MenuTests {
+
+	static readonly string[] TO_TOWN = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 5", "click Skip tutorial / Back to town", "wait 150" }).ToArray();
+
+	static readonly string[] TO_YEAR_3 = TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 3", "wait 200",
+		"Space", "wait 60", "Space", "wait 60", "Space", "wait 60", "Space", "wait 60" }).ToArray();
+
+	static string[] steps(string _key, int _n, int _wait = 15) {
+		return Enumerable.Repeat(new[] { _key, "wait " + _wait }, _n).SelectMany(_s => _s).ToArray();
+	}
+
+	[Fact]
+	public void aRunSavesOnRoomChangeQuitsWithEscapeAndTheNextRunContinues() {
+		GameRun _game = new GameRun();
+		string _out = _game.run(TO_TOWN.Concat(new[] { "C", "wait 5", "click get 50 resources of each", "wait 5", "click Close", "wait 5" })
+			.Concat(steps("UpArrow", 2)).Concat(steps("RightArrow", 8)).Concat(new[] { "wait 60", "screen", "Escape", "wait 5", "screen", "click Yes", "wait 5", "screen" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Equal(2, _screens.Length);
+		Assert.Contains("[bandstand]", _screens[0]);
+		Assert.Contains("\"Exit the game?\"", _screens[1]);
+		string _next = _game.run("wait 120", "screen", "quit");
+		Assert.DoesNotContain("Movie:", _next);
+		Assert.Contains("[bandstand]", _next);
+		Assert.Equal(StartTests.heroAt(_screens[0]), StartTests.heroAt(_next));
+		Assert.Contains("\"x50\"", _next);
+	}
+
+	[Fact]
+	public void timedModeScoresPerSecondLeftAndPerKidThenReturnsToTownAndItsYear() {
+		string _out = new GameRun().run(TO_TOWN.Concat(steps("RightArrow", 5)).Concat(new[] { "UpArrow", "wait 30", "click Yes", "wait 150", "screen", "S", "wait 10",
+			"C", "wait 5", "click Save 10 kids", "wait 5", "click Force level done", "wait 5", "click Close", "wait 10", "RightArrow", "wait 200",
+			"Space", "wait 100", "Space", "wait 100", "Space", "wait 100", "screen", "S", "wait 100", "screen", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"0 / 7\"", _screens[0]);
+		Match _left = Regex.Match(_screens[1], "\"(\\d):(\\d\\d)\"");
+		Assert.True(_left.Success, _screens[1]);
+		int _seconds = int.Parse(_left.Groups[1].Value) * 60 + int.Parse(_left.Groups[2].Value);
+		Assert.Contains("\"10/7\"", _screens[1]);
+		Assert.Contains("\"" + (10 * _seconds + 100 * 10) + "\"", _screens[1]);
+		Assert.Contains("[petitioner_1", _screens[2]);
+		Assert.Matches("Year Text\\s+Text \"1\"", _screens[2]);
+	}
+
+	[Fact]
+	public void theBookListsAnObjectFoundByBumpingAndShowsItsInfo() {
+		string _out = new GameRun().run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(steps("S", 6, 30))
+			.Concat(new[] { "C", "wait 5", "click Add ingredients for a recipe", "wait 5", "click Close", "wait 10" }).Concat(steps("UpArrow", 2))
+			.Concat(new[] { "wait 25", "B", "wait 30", "screen", "click rock", "wait 30", "screen", "Escape", "wait 20", "screen", "Escape", "wait 20", "screen", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"Book of secrets\"", _screens[0]);
+		Assert.Contains("\"2/31\"", _screens[0]);
+		Assert.Contains("\"rock\"", _screens[0]);
+		Assert.Contains("\"flame\"", _screens[0]);
+		Assert.Contains("[ui_book_sticker_new]", _screens[0]);
+		Assert.Contains("\"Back\"", _screens[1]);
+		Assert.Contains("\"2/31\"", _screens[2]);
+		Assert.DoesNotContain("Book of secrets", _screens[3]);
+	}
+
+	[Fact]
+	public void theYear3PromptOpensTheStoreOnFunAndTheMailOtherwise() {
+		string _out = new GameRun().run(TO_YEAR_3.Concat(new[] { "screen", "click Yes", "wait 20", "screen", "click Yes", "wait 20", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"Are you having fun?\"", _screens[0]);
+		Assert.Contains("\"Will you rate the game?\"", _screens[1]);
+		Assert.Contains("OpenURL: market://details?id=com.veldenia.roadnottaken/", _out);
+		_out = new GameRun().run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "screen", "click Yes", "wait 20", "quit" }).ToArray());
+		Assert.Contains("\"Will you send us a note?\"", _out);
+		Assert.Contains("OpenURL: mailto:support@mail.example?", _out);
+	}
+
+	[Fact]
+	public void theOptionsMenuSwitchesLanguageAndSavesSoundOff() {
+		GameRun _game = new GameRun();
+		string _out = _game.run(TO_TOWN.Concat(new[] { "O", "wait 10", "screen", "click Sound off", "wait 10", "O", "wait 10", "click Language", "wait 10",
+			"click Français", "wait 30", "O", "wait 10", "screen", "click Succès", "wait 10", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"Close\"", _screens[0]);
+		Assert.Contains("\"Version ANDROID", _screens[0]);
+		Assert.Contains("\"Fermer\"", _screens[1]);
+		Assert.Contains("\"Son activé\"", _screens[1]);
+		Assert.Contains("Cannot show achievements: the games service is not signed in", _out);
+		string _prefs = System.IO.File.ReadAllText(System.IO.Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"));
+		Assert.Contains("\\\"sounds_off\\\":true", _prefs);
+		Assert.Contains("\\\"language\\\":\\\"fr\\\"", _prefs);
+	}
+}
