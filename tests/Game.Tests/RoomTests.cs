@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -6,6 +8,9 @@ using Xunit;
 public class RoomTests {
 
 	static readonly string[] LOAD_DOCTOR_HUT = { "C", "wait 5", "click Load custom room >>", "wait 5", "click doctor_hut", "wait 100" };
+	static readonly string[] LOAD_FOREST_HOME = LOAD_DOCTOR_HUT.Select(_c => _c.Replace("doctor_hut", "forest_home")).ToArray();
+	// the cheat menu's "Add object", clicking the web on whichever page shows it
+	static readonly string[] ADD_WEB = new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }.Concat(Enumerable.Repeat(new[] { "click web", "wait 10", "click NEXT PAGE ->", "wait 5" }, 8).SelectMany(_c => _c)).ToArray();
 
 	static string[] addObject(string _type, int _page) {
 		return new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }
@@ -33,15 +38,59 @@ public class RoomTests {
 			.Concat(Enumerable.Repeat(new[] { "LeftArrow", "wait 12", "UpArrow", "wait 40", "screen" }, 8).SelectMany(_c => _c)).ToArray();
 	}
 
+	static string section(string _screen, string _name) {
+		int _at = _screen.IndexOf("\n    " + _name + "\n");
+		return _at < 0 ? "" : Regex.Split(_screen.Substring(_at + _name.Length + 6), "\n    (?=\\S)")[0];
+	}
+
+	static string counters(string _screen) {
+		return string.Join(",", Regex.Matches(section(_screen, "layer_adjancencies"), "Text \"(\\d+)\"").Select(_m => _m.Groups[1].Value));
+	}
+
+	// the board's objects by cell (as ForestTests reads them)
+	static List<(string name, (int x, int y) cell)> objects(string _screen) {
+		return Regex.Matches(section(_screen, "board"), @"frame \[(\w+)(?::\w+)?\] at ([-\d.]+),([-\d.]+)").Where(_m => !Regex.IsMatch(_m.Groups[1].Value, "_shadow|flame|hair|kid_alert|^doorway"))
+			.Select(_m => (_m.Groups[1].Value, ((int)Math.Round((num(_m.Groups[2].Value) - 0.98) / 1.35), (int)Math.Round(1 - num(_m.Groups[3].Value) / 1.35)))).ToList();
+	}
+
+	static float num(string _s) {
+		return float.Parse(_s, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	// the order in which a patch grows from its youngest cell
+	static readonly (int x, int y)[] SIDES = { (-1, 0), (1, 0), (0, -1), (0, 1) };
+
 	[Fact]
 	public void groupsAreCountedPatchesTurnShyAndGrowAndKeyDoorsWait() {
-		string[] _s = screens(new GameRun(), walkIntoTheRoomAbove());
-		string _counters = _s[6].Substring(_s[6].IndexOf("layer_adjancencies"));
-		Assert.Contains("[counter]", _counters);
-		Assert.Contains("Text \"2\"", _counters);
-		Assert.Contains("[web_shy:", _s[6]);
-		Assert.Contains("[door_left_2:close]", _s[6]);
-		Assert.Contains("Text \"3\"", _s[7].Substring(_s[7].IndexOf("layer_adjancencies")));
+		string _above = screens(new GameRun(), walkIntoTheRoomAbove()).First(_x => !_x.Contains("[doctor:"));
+		Assert.Matches(@"\[door_\w+:close\]", section(_above, "board"));
+		Assert.Contains("Door Keys Layer", _above);
+		// a web added (at random) in the mayor's clearing while the hero steps to and fro: each try waits a little longer first, until one
+		// web has room to grow 3 cells touching nothing (counted, growing) and one touches the room's edge or an object (shy, not counted)
+		bool _counted = false, _shy = false;
+		for (int _w = 1; !(_counted && _shy); _w += 6) {
+			Assert.True(_w < 300, "no web landed apart or touching");
+			string[] _s = screens(new GameRun(), LOAD_FOREST_HOME, new[] { "wait " + _w }, ADD_WEB, new[] { "screen" }, Enumerable.Repeat(new[] { "RightArrow", "wait 20", "screen", "LeftArrow", "wait 20", "screen" }, 4).SelectMany(_c => _c).ToArray());
+			var _look = objects(_s[0]);
+			var _hero = _look.First(_o => _o.name == "hero").cell;
+			var _web = _look.First(_o => _o.name == "web").cell;
+			var _steps = new[] { _hero, (_hero.x + 1, _hero.y) };
+			var _things = _look.Where(_o => _o.name != "web" && _o.name != "hero").Select(_o => _o.cell).ToHashSet();
+			Func<(int x, int y), bool> _free = _c => _c.x >= 3 && _c.x <= 10 && _c.y >= 3 && _c.y <= 8 && !_things.Contains(_c);
+			var _patch = new List<(int x, int y)> { _web };
+			for (int _i = 0; _i < 2; _i++) _patch.AddRange(SIDES.Select(_d => (_patch.Last().x + _d.x, _patch.Last().y + _d.y)).Where(_c => _free(_c) && !_steps.Contains(_c) && !_patch.Contains(_c)).Take(1));
+			Func<int, bool, bool> _touching = (_n, _hero_too) => _patch.Take(_n).Any(_p => SIDES.Select(_d => (_p.x + _d.x, _p.y + _d.y))
+				.Any(_c => !_patch.Take(_n).Contains(_c) && (!_free(_c) || _hero_too && _steps.Contains(_c))));
+			if (!_counted && _patch.Count == 3 && !_touching(3, true)) {
+				Assert.Equal(new[] { "", "2", "3" }, _s.Select(counters).Distinct());
+				Assert.DoesNotContain(_s, _x => _x.Contains("[web_shy:"));
+				_counted = true;
+			} else if (!_shy && !_steps.Contains(_web) && _touching(1, false)) {
+				Assert.All(_s.Skip(1), _x => Assert.Contains("[web_shy:", _x));
+				Assert.All(_s, _x => Assert.Empty(counters(_x)));
+				_shy = true;
+			}
+		}
 	}
 
 	[Fact]
@@ -56,11 +105,14 @@ public class RoomTests {
 
 	[Fact]
 	public void theGhostChildAppearsOnceAndItIsSaved() {
+		string[] _walk = walkIntoTheRoomAbove();
+		int _in = Array.FindIndex(screens(new GameRun(), _walk), _x => !_x.Contains("[doctor:"));
 		GameRun _game = new GameRun();
-		string[] _s = screens(_game, walkIntoTheRoomAbove());
-		Assert.DoesNotContain("[ghostchild:", _s[3]);
-		Assert.Contains("[ghostchild:", _s[4]);
-		Assert.Contains("Hello?", _s[5]);
+		string[] _s = screens(_game, _walk.Take(36 + 5 * (_in + 1)).ToArray(), new[] { "wait 60", "screen", "wait 300", "screen" });
+		Assert.DoesNotContain(_s.Take(_in), _x => _x.Contains("[ghostchild:"));
+		Assert.Contains("[ghostchild:", _s[_in]);
+		Assert.Contains("Hello?", _s[_in + 1]);
+		Assert.DoesNotContain("[ghostchild:", _s[_in + 2]);
 		Assert.Contains("initial", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")));
 	}
 

@@ -410,7 +410,7 @@ public class Rescue : Behavior {
                 game.waiting_important_animation -= 1;
 
                 _gobject.board.removeObject( _gobject);
-                _gobject.game.updateAdjancencies();
+                game.updateAdjancencies();
             });
         }
 

@@ -53,7 +53,7 @@ public class Teleport : Behavior
 							{
 								Main.game.board.removeObject(_gobject);
 							}
-							_gobject.game.updateAdjancencies(false);
+							Main.game.updateAdjancencies(false);
 						}
 					}, null, null);
 					if (dest_obj.game.hero == dest_obj)
@@ -70,9 +70,9 @@ public class Teleport : Behavior
 					else
 					{
 						var result = dest_obj.game.world.getRandomBoard(20, dest_obj.type, dest_obj.game.room_x, dest_obj.game.room_y, 0, 1000000, true);
-						dest_obj.moveToBoard(result[0], result[1], null);
-						dest_obj.game.updateAdjancencies(false);
 						DORLERIO_GameObject.teleportAnimation(dest_obj, null, false);
+						dest_obj.moveToBoard(result[0], result[1], null);
+						Main.game.updateAdjancencies(false);
 					}
 				}
 			}
