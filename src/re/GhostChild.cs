@@ -717,7 +717,7 @@ public class GhostChild : GFXSprite
 		if (_dest_obj == null)
 			return;
 		
-		if (Funcs.randomNumber(1, (float)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
+		if (Funcs.randomNumber(1, (int)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
 			return;
 		
 		string _name = "doll";
@@ -813,7 +813,7 @@ public class GhostChild : GFXSprite
 		if (_dest_obj == null)
 			return;
 		
-		if (Funcs.randomNumber(1, (float)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
+		if (Funcs.randomNumber(1, (int)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
 			return;
 		
 		string _name = "shoe";
@@ -909,7 +909,7 @@ public class GhostChild : GFXSprite
 		if (_dest_obj == null)
 			return;
 		
-		if (Funcs.randomNumber(1, (float)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
+		if (Funcs.randomNumber(1, (int)Assets.getConfig("ghost_child_given_drop_1_in").i) != 1)
 			return;
 		
 		string _name = "backpack";
@@ -998,7 +998,7 @@ public class GhostChild : GFXSprite
 	public void glitch()
 	{
 		
-		if (Funcs.randomNumber(1, (float)Assets.getConfig("ghost_child_glitch_1_in").i) != 1)
+		if (Funcs.randomNumber(1, (int)Assets.getConfig("ghost_child_glitch_1_in").i) != 1)
 			return;
 
 		string _name = "glitch";
@@ -1126,7 +1126,7 @@ public class GhostChild : GFXSprite
 	public void watching()
 	{
 		
-		if (Funcs.randomNumber(1, (float)Assets.getConfig("ghost_child_watching_1_in").f) != 1)
+		if (Funcs.randomNumber(1, (int)Assets.getConfig("ghost_child_watching_1_in").f) != 1)
 			return;
 
 		string _name = "watching";

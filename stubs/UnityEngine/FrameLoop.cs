@@ -652,7 +652,7 @@ namespace UnityEngine {
 			}
 			foreach (List<GameObject> _list in new List<GameObject>[] { _exact, _containing, _loose }) {
 				foreach (GameObject _go in _list) {
-					GameObject _handler = handlerOf(_go);
+					GameObject _handler = handlerOf(_go) ?? handlerUnder(_go);
 					if (_handler != null) {
 						frame(delegate {
 							if (!Object.alive(_handler)) {
@@ -694,6 +694,27 @@ namespace UnityEngine {
 				}
 			}
 			return null;
+		}
+
+		// a picture without a handler of its own: the click lands on the handled sprite under its centre (as Unity's mouse ray)
+		private static GameObject handlerUnder(GameObject _go) {
+			SpriteRenderer _picture = _go.GetComponent<SpriteRenderer>();
+			if (_picture == null) {
+				return null;
+			}
+			Vector3 _at = _picture.bounds.center;
+			GameObject _found = null;
+			foreach (GameObject _other in activeObjects()) {
+				SpriteRenderer _r = _other.GetComponent<SpriteRenderer>();
+				if (_other == _go || _r == null || !visible(_r) || handlerOf(_other) == null) {
+					continue;
+				}
+				Bounds _b = _r.bounds;
+				if (_at.x >= _b.min.x && _at.x <= _b.max.x && _at.y >= _b.min.y && _at.y <= _b.max.y) {
+					_found = handlerOf(_other);
+				}
+			}
+			return _found;
 		}
 	}
 }

@@ -84,12 +84,12 @@ public class BehaviourTests {
 				var _grab = (x: _what.x - _d.x, y: _what.y - _d.y);
 				if (!free(_grab) && _grab != hero) continue;
 				if (DIRS.Any(_o => (_grab.x + _o.x, _grab.y + _o.y) != _what && taken.Contains((_grab.x + _o.x, _grab.y + _o.y)))) continue;
+				var _reach = walk(hero, _grab);
 				for (int _m = _min; _m <= 6; _m++) {
 					var _launch = (x: _target.x - _d.x * (_m + 1), y: _target.y - _d.y * (_m + 1));
 					var _from = (x: _launch.x - _d.x, y: _launch.y - _d.y);
 					taken.Remove(_what);
-					bool _line = Enumerable.Range(0, _m + 1).All(_i => free((_launch.x + _d.x * _i, _launch.y + _d.y * _i)));
-					var _reach = free(_from) || _from == hero ? walk(hero, _grab) : null;
+					bool _line = Enumerable.Range(0, _m + 1).All(_i => free((_launch.x + _d.x * _i, _launch.y + _d.y * _i)) || (_launch.x + _d.x * _i, _launch.y + _d.y * _i) == hero) && (free(_from) || _from == hero);
 					taken.Add(_what);
 					if (!_line || _reach == null) continue;
 					taken.Remove(_what);
@@ -172,17 +172,41 @@ public class BehaviourTests {
 	}
 
 	[Fact]
+	public void aGrabShowsTheDropHintAThrownKidCheersAndABumpedParentTalks() {
+		string[] _kid_and_parent = new[] { ("kid", 3), ("parent", 4) }.SelectMany(_t => new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }
+			.Concat(Enumerable.Repeat(new[] { "click NEXT PAGE ->", "wait 5" }, _t.Item2 - 1).SelectMany(_c => _c)).Concat(new[] { "click " + _t.Item1, "wait 20" })).ToArray();
+		var _run = twice(new[] { _kid_and_parent, addObjects("apple").Concat(_kid_and_parent).ToArray(), addObjects("ram").Concat(_kid_and_parent).ToArray() }, _b => {
+			if (!_b.ContainsKey("kid") || !_b.ContainsKey("parent")) return null;
+			var _plan = new Plan(_b);
+			var _keys = _plan.throwAt(_b["kid"][0], _b["medicine"][0], 2);
+			if (_keys == null) return null;
+			var _parent = _b["parent"][0];
+			var _next = DIRS.Select(_d => (d: _d, keys: _plan.walk(_plan.hero, (_parent.x - _d.x, _parent.y - _d.y)))).FirstOrDefault(_w => _w.keys != null && _plan.free((_parent.x - _w.d.x, _parent.y - _w.d.y)));
+			if (_next.keys == null) return null;
+			_keys.Insert(_keys.IndexOf("Space") + 1, "wait 70");
+			return _keys.Concat(new[] { "wait 90" }).Concat(_next.keys).Concat(new[] { key(_next.d) });
+		});
+		int _hint = Array.FindIndex(_run.screens, _x => _x.Contains("Press D to drop"));
+		int _cheer = Array.FindIndex(_run.screens, _x => _x.Contains("Wheee!"));
+		Assert.True(_hint > 0 && _cheer > _hint, _hint + " " + _cheer);
+		Assert.Contains(_run.screens.Skip(_cheer + 1), _x => _x.Contains("Have you seen my child?"));
+	}
+
+	[Fact]
 	public void creaturesAndSeedsActEachTurn() {
 		// Stalker: the wolf closes in on the hero and keeps one cell away; MutateAfter and MutateIf (HeroEnergy<95): both seeds become trees on the 6th turn
-		var _run = twice(new[] { addObjects("wolf", "stone_seed", "stone_seed_hungry") }, _b => {
-			var _plan = new Plan(_b);
-			var _wolf = _b["wolf"][0];
-			var _near = Enumerable.Range(4, 8).SelectMany(_x => Enumerable.Range(2, 6).Select(_y => (x: _x, y: _y))).Where(_c => _plan.free(_c) && dist(_c, _wolf) == 3)
-				.Select(_c => (c: _c, keys: _plan.walk(_plan.hero, _c))).Where(_w => _w.keys != null).OrderBy(_w => _w.keys.Count).First();
-			_plan.hero = _near.c;
-			return _near.keys.Concat(_plan.pace(10 - _near.keys.Count));
-		});
-		var _boards = _run.screens.Select(board).ToList();
+		// the wolf moves too: each of the 10 steps goes to the free cell nearest to it on the board the steps before left
+		string[] _setup = TO_DOCTOR_HUT.Concat(addObjects("wolf", "stone_seed", "stone_seed_hungry")).Append("screen").ToArray();
+		var _keys = new List<string>();
+		string[] _screens;
+		while (true) {
+			_screens = screens(new GameRun().run(_setup.Concat(play(_keys)).Concat(new[] { "wait 60", "screen", "quit" }).ToArray()));
+			if (_keys.Count == 10) break;
+			var _plan = new Plan(board(_screens.Last()));
+			var _wolf = board(_screens.Last())["wolf"][0];
+			_keys.Add(key(DIRS.Where(_d => _plan.free((_plan.hero.x + _d.x, _plan.hero.y + _d.y))).OrderBy(_d => dist((_plan.hero.x + _d.x, _plan.hero.y + _d.y), _wolf)).First()));
+		}
+		var _boards = _screens.Select(board).ToList();
 		var _dists = _boards.Where(_s => _s.ContainsKey("wolf")).Select(_s => dist(_s["wolf"][0], _s["hero"][0])).ToList();
 		Assert.Contains(1, _dists);
 		Assert.True(_dists.Skip(_dists.IndexOf(1)).All(_d => _d >= 1 && _d <= 2), string.Join(",", _dists));

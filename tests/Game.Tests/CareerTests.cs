@@ -196,4 +196,37 @@ public class CareerTests {
 		Assert.DoesNotContain("[apple:", board(_s[1]));
 		Assert.Contains("[big_food:idle1]", board(_s[1]));
 	}
+
+	[Fact]
+	public void aCoinLandingNextToTwoApplesMakesAPieEntersTheBookAndTeleportsToAnotherRoom() {
+		string[] _setup = cat(StartTests.BOOT_TO_TUTORIAL, SKIP_TUTORIAL, cheat("Load custom room >>", "honey_trainer"), new[] { "wait 190" }, S6,
+			new[] { "wait 30", "B", "wait 60", "click Back", "wait 60", "click Close", "wait 60" }, cheat("Add object to current board >>", "NEXT PAGE ->", "coin"), new[] { "wait 20" });
+		var _objects = objects(screens(new GameRun(), _setup, new[] { "screen" })[0]);
+		var _hero = _objects.First(_o => _o.type == "hero");
+		var _coin = _objects.First(_o => _o.type == "coin");
+		var _apples = _objects.Where(_o => _o.type == "apple").ToList();
+		string[] _keys = null;
+		foreach (var _step in STEPS) {
+			(int x, int y) _grab_at = (_coin.x - _step.dx, _coin.y - _step.dy);
+			if (_apples.Any(_a => System.Math.Abs(_a.x - _grab_at.x) + System.Math.Abs(_a.y - _grab_at.y) == 1)) continue;
+			try {
+				string[] _to = walk(_objects, (_hero.x, _hero.y), (0, 0), _c => _c == _grab_at);
+				string[] _carry = walk(_objects.Where(_o => _o != _coin).ToList(), _grab_at, (_step.dx, _step.dy), _c => _apples.Any(_a => _a.x == _c.x + 2 * _step.dx && _a.y == _c.y + 2 * _step.dy), (_coin.x, _coin.y));
+				_keys = cat(_to, new[] { "Space", "wait 15" }, _carry);
+				break;
+			} catch (System.Exception) {}
+		}
+		GameRun _game = new GameRun();
+		string[] _s = screens(_game, _setup, _keys, new[] { "Space", "wait 90", "screen" });
+		Assert.DoesNotContain("[apple:", board(_s[0]));
+		Assert.DoesNotContain("[coin:", board(_s[0]));
+		Assert.Contains("[big_food:idle1]", board(_s[0]));
+		JsonElement _save = save(_game);
+		Assert.Contains("big_food2", _save.GetProperty("book_of_secrets").GetProperty("recipes").EnumerateArray().Select(_r => _r.GetString()));
+		JsonElement _game_state = _save.GetProperty("game");
+		string _here = _game_state.GetProperty("room_x").GetInt32() + "_" + _game_state.GetProperty("room_y").GetInt32();
+		var _coin_rooms = _game_state.GetProperty("world").GetProperty("rooms").EnumerateObject().Where(_r => _r.Value.GetProperty("objects").EnumerateArray().Any(_o => _o.GetProperty("type").GetString() == "coin")).Select(_r => _r.Name).ToList();
+		Assert.Single(_coin_rooms);
+		Assert.NotEqual(_here, _coin_rooms[0]);
+	}
 }

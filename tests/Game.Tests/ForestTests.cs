@@ -202,6 +202,48 @@ public class ForestTests {
 		Assert.Fail("no side of the kid leads home:\n" + _room);
 	}
 
+	// where an object thrown from _from in direction _d lands: before the first taken cell or the room's edge (null when it flies out)
+	static (int x, int y)? landing(string _screen, (int x, int y) _from, (int x, int y) _d) {
+		var _taken = objects(_screen).Where(o => o.name != "hero").Select(o => o.cell).ToHashSet();
+		var _l = _from;
+		while (true) {
+			var _n = (x: _l.x + _d.x, y: _l.y + _d.y);
+			if (doors(_screen).Contains(_n)) return null;
+			if (_n.x < 3 || _n.x > 10 || _n.y < 3 || _n.y > 8 || _taken.Contains(_n)) return _l;
+			_l = _n;
+		}
+	}
+
+	// a kid added in the next room, grabbed from one side, carried to where _aim holds and thrown
+	static string throwKidInNextRoom(Func<string, (int x, int y), (int x, int y), bool> _aim) {
+		var _next = intoNextRoom();
+		string[] _setup = _next.keys.Concat(addObject("kid")).ToArray();
+		string _room = lastScreen(play(_setup));
+		var _kid = at(_room, "kid");
+		foreach (var _d in DIRS.Values) {
+			var _side = (x: _d.Item1, y: _d.Item2);
+			var _hero = (x: _kid.x - _side.x, y: _kid.y - _side.y);
+			try {
+				string[] _reach = walk(_room, c => c == _hero);
+				string[] _carry = walk(_room, c => _aim(_room, (c.x + _side.x, c.y + _side.y), _side), _side, _hero);
+				return play(_setup, _reach, keys("S"), _carry, new[] { "Space", "wait 90" });
+			} catch (Exception _e) when (_e.Message.StartsWith("no way")) {
+			}
+		}
+		throw new Exception("no throw found:\n" + _room);
+	}
+
+	[Fact]
+	public void aKidThrownHomeFromTheNextRoomOrLandingNextToAParentCountsAsRescued() {
+		var _next = intoNextRoom();
+		var _back = (x: -_next.way.x, y: -_next.way.y);
+		string _home = throwKidInNextRoom((s, k, d) => d == _back && landing(s, k, d) == null);
+		Assert.Contains(texts(lastScreen(_home)), t => t.StartsWith("1 / "));
+		string _parent = throwKidInNextRoom((s, k, d) => landing(s, k, d) is (int x, int y) l && objects(s).Any(o => o.name == "parent" && Math.Abs(o.cell.x - l.x) + Math.Abs(o.cell.y - l.y) == 1));
+		Assert.Contains(texts(lastScreen(_parent)), t => t.StartsWith("1 / "));
+		Assert.DoesNotContain("Exception:", _home + _parent);
+	}
+
 	[Fact]
 	public void walkingOverFoodChangesEnergyAndOverAResourceFillsTheInventory() {
 		foreach (string _type in new[] { "apple", "coin" }) {
@@ -231,5 +273,64 @@ public class ForestTests {
 		Assert.DoesNotContain(objects(_death), o => o.name == "hero");
 		Assert.Contains("Career reset to zero", _out);
 		Assert.DoesNotContain("Exception:", _out);
+	}
+
+	// the saved world's rooms holding objects of _type: room key -> count
+	static Dictionary<string, int> savedRooms(GameRun _game, string _type) {
+		var _prefs = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"))).RootElement;
+		var _rooms = System.Text.Json.JsonDocument.Parse(_prefs.GetProperty("save").GetString()).RootElement.GetProperty("game").GetProperty("world").GetProperty("rooms");
+		return _rooms.EnumerateObject().Select(r => (r.Name, r.Value.GetProperty("objects").EnumerateArray().Count(o => o.GetProperty("type").GetString() == _type))).Where(r => r.Item2 > 0).ToDictionary(r => r.Name, r => r.Item2);
+	}
+
+	[Fact]
+	public void walkingOverASpiritSendsItToAnotherRoom() {
+		GameRun _before = new GameRun();
+		string _room = lastScreen(_before.run(TO_FOREST.Concat(addObject("spirit")).Concat(new[] { "screen", "quit" }).ToArray()));
+		var _spirit = at(_room, "spirit");
+		string[] _reach = walk(_room, c => Math.Abs(c.x - _spirit.x) + Math.Abs(c.y - _spirit.y) == 1);
+		var _end = _reach.Where(k => DIRS.ContainsKey(k)).Aggregate(at(_room, "hero"), (c, k) => (c.x + DIRS[k].Item1, c.y + DIRS[k].Item2));
+		GameRun _after = new GameRun();
+		string _out = _after.run(TO_FOREST.Concat(addObject("spirit")).Concat(_reach).Concat(new[] { key((_spirit.x - _end.x, _spirit.y - _end.y)), "wait 60", "screen", "quit" }).ToArray());
+		Assert.DoesNotContain(objects(lastScreen(_out)), o => o.name == "spirit");
+		Assert.Equal(1, savedRooms(_before, "spirit")["0_0"]);
+		Assert.DoesNotContain("0_0", savedRooms(_after, "spirit").Keys);
+		Assert.Equal(savedRooms(_before, "spirit").Values.Sum(), savedRooms(_after, "spirit").Values.Sum());
+		Assert.DoesNotContain("Exception:", _out);
+	}
+
+	// the cheat menu's custom room of the doctor, away from the start room
+	static readonly string[] DOCTOR_HUT = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 5", "click Skip tutorial / Back to town", "wait 120",
+		"C", "wait 5", "click Load custom room >>", "wait 5", "click doctor_hut", "wait 300" }).ToArray();
+
+	[Fact]
+	public void aNeedyKidBesideTheHeroWhenHeLeavesFollowsHimIntoTheNextRoom() {
+		string[] _setup = DOCTOR_HUT.Concat(addObject("needy_kid")).ToArray();
+		string _room = lastScreen(new GameRun().run(_setup.Concat(new[] { "screen", "quit" }).ToArray()));
+		var _kid = at(_room, "needy_kid");
+		var _taken = objects(_room).Where(o => o.name != "needy_kid").Select(o => o.cell).ToHashSet();
+		foreach (var _door in doors(_room)) {
+			(int x, int y) _way = _door.Item1 == 11 ? (1, 0) : _door.Item1 == 2 ? (-1, 0) : _door.Item2 == 9 ? (0, 1) : (0, -1);
+			var _beside = (x: _door.Item1 - _way.x, y: _door.Item2 - _way.y);
+			foreach (var _d in DIRS.Values) {
+				// the kid, carried on the _d side, is thrown against a wall or an object and stays beside the door
+				var _stop = (_beside.x + _d.Item1, _beside.y + _d.Item2);
+				bool _blocked = _taken.Contains(_stop) || !doors(_room).Contains(_stop) && (_stop.Item1 < 3 || _stop.Item1 > 10 || _stop.Item2 < 3 || _stop.Item2 > 8);
+				var _grab = (x: _kid.x - _d.Item1, y: _kid.y - _d.Item2);
+				if (!_blocked || _taken.Contains(_beside) || !besides(_room, _kid)(_grab)) continue;
+				try {
+					string[] _put = _setup.Concat(walk(_room, c => c == _grab)).Concat(keys("S"))
+						.Concat(walk(_room, c => c == (_beside.x - _d.Item1, _beside.y - _d.Item2), _d, _grab)).Concat(keys("S w30")).ToArray();
+					string _left = lastScreen(new GameRun().run(_put.Concat(new[] { "screen", "quit" }).ToArray()));
+					string _out = new GameRun().run(_put.Concat(walk(_left, c => c == _door)).Concat(new[] { key(_way), "wait 60", "screen", "quit" }).ToArray());
+					var _hero = at(lastScreen(_out), "hero");
+					Assert.Equal(_beside, at(_left, "needy_kid"));
+					Assert.Equal((_hero.x - _way.x, _hero.y - _way.y), at(lastScreen(_out), "needy_kid"));
+					Assert.DoesNotContain("Exception:", _out);
+					return;
+				} catch (Exception _e) when (_e.Message.StartsWith("no way")) {
+				}
+			}
+		}
+		Assert.Fail("no door to leave by with the kid beside:\n" + _room);
 	}
 }

@@ -92,4 +92,24 @@ public class HouseTests {
 		Assert.Contains("\"banned_objects\":[\"goat\"]", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")).Replace("\\\"", "\"").Replace(" ", ""));
 		Assert.DoesNotContain("Exception:", _out);
 	}
+
+	[Fact]
+	public void aBannedTypeIsLeftOutOfTheNextForestYear() {
+		GameRun _game = new GameRun();
+		string _out = _game.run(TO_HOUSE_DOOR.Concat(ENTER).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 120" })
+			.Concat(jumpToYear(5)).Concat(keys("RightArrow", 2)).Concat(keys("UpArrow", 2)).Concat(ENTER)
+			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 40" })
+			.Concat(keys("RightArrow", 1)).Concat(keys("UpArrow", 1)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" })
+			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40" })
+			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
+			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
+			.Concat(keys("RightArrow", 3)).Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 300", "S", "wait 60", "quit" }).ToArray());
+		System.Text.Json.JsonElement _save = System.Text.Json.JsonDocument.Parse(System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"))).RootElement.GetProperty("save").GetString()).RootElement;
+		Assert.Equal("goat", _save.GetProperty("trophies").GetProperty("banned_objects")[0].GetString());
+		Assert.Equal("normal", _save.GetProperty("game").GetProperty("game_mode").GetString());
+		string _rooms = _save.GetProperty("game").GetProperty("world").GetProperty("rooms").GetRawText().Replace(" ", "");
+		Assert.Contains("\"type\":\"parent\"", _rooms);
+		Assert.DoesNotContain("\"type\":\"goat\"", _rooms);
+		Assert.DoesNotContain("Exception:", _out);
+	}
 }

@@ -33,7 +33,7 @@ public class MenuTests {
 	public void timedModeScoresPerSecondLeftAndPerKidThenReturnsToTownAndItsYear() {
 		string _out = new GameRun().run(TO_TOWN.Concat(steps("RightArrow", 5)).Concat(new[] { "UpArrow", "wait 30", "click Yes", "wait 150", "screen", "S", "wait 10",
 			"C", "wait 5", "click Save 10 kids", "wait 5", "click Force level done", "wait 5", "click Close", "wait 10", "RightArrow", "wait 200",
-			"Space", "wait 100", "Space", "wait 100", "Space", "wait 100", "screen", "S", "wait 100", "screen", "quit" }).ToArray());
+			"Space", "wait 100", "Space", "wait 100", "Space", "wait 100", "screen", "S", "wait 100", "screen", "S", "wait 100", "screen", "quit" }).ToArray());
 		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
 		Assert.Contains("\"0 / 7\"", _screens[0]);
 		Match _left = Regex.Match(_screens[1], "\"(\\d):(\\d\\d)\"");
@@ -41,8 +41,9 @@ public class MenuTests {
 		int _seconds = int.Parse(_left.Groups[1].Value) * 60 + int.Parse(_left.Groups[2].Value);
 		Assert.Contains("\"10/7\"", _screens[1]);
 		Assert.Contains("\"" + (10 * _seconds + 100 * 10) + "\"", _screens[1]);
-		Assert.Contains("[petitioner_1", _screens[2]);
-		Assert.Matches("Year Text\\s+Text \"1\"", _screens[2]);
+		Assert.Contains("\"New record!\"", _screens[2]);
+		Assert.Contains("[petitioner_1", _screens[3]);
+		Assert.Matches("Year Text\\s+Text \"1\"", _screens[3]);
 	}
 
 	[Fact]
@@ -52,13 +53,47 @@ public class MenuTests {
 			.Concat(new[] { "wait 25", "B", "wait 30", "screen", "click rock", "wait 30", "screen", "Escape", "wait 20", "screen", "Escape", "wait 20", "screen", "quit" }).ToArray());
 		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
 		Assert.Contains("\"Book of secrets\"", _screens[0]);
-		Assert.Contains("\"2/31\"", _screens[0]);
+		Assert.Contains("\"2/32\"", _screens[0]);
 		Assert.Contains("\"rock\"", _screens[0]);
 		Assert.Contains("\"flame\"", _screens[0]);
 		Assert.Contains("[ui_book_sticker_new]", _screens[0]);
 		Assert.Contains("\"Back\"", _screens[1]);
-		Assert.Contains("\"2/31\"", _screens[2]);
+		Assert.Contains("\"2/32\"", _screens[2]);
 		Assert.DoesNotContain("Book of secrets", _screens[3]);
+	}
+
+	[Fact]
+	public void theBookPagesBySevenWithItsButtonsAndComesBackInTheNextRun() {
+		GameRun _game = new GameRun();
+		string _out = _game.run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(steps("S", 6, 30))
+			.Concat(new[] { "C", "wait 5", "click Fill book of secrets", "wait 5", "click Close", "wait 10", "B", "wait 30", "screen", "click ui_book_button_next", "wait 30", "screen",
+				"click ui_book_button_next", "wait 30", "click ui_book_button_back", "wait 30", "screen", "B", "wait 30" })
+			.Concat(steps("UpArrow", 1)).Concat(steps("LeftArrow", 3)).Concat(new[] { "wait 60", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"1/4\"", _screens[0]);
+		Assert.Contains("\"lost child\"", _screens[0]);
+		Assert.Contains("[ui_book_button_back_gray]", _screens[0]);
+		Assert.Contains("\"2/4\"", _screens[1]);
+		Assert.Contains("\"ram\"", _screens[1]);
+		Assert.DoesNotContain("\"lost child\"", _screens[1]);
+		Assert.Contains("\"2/4\"", _screens[2]);
+		string _next = _game.run("wait 120", "B", "wait 30", "screen", "quit");
+		Assert.Contains("\"32/32\"", _next);
+		Assert.Contains("\"lost child\"", _next);
+	}
+
+	[Fact]
+	public void aRecordAtYear5ShowsItsNoticeAndTheYearStillEndsWithTheServiceSignedOut() {
+		string _out = new GameRun().run(TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 5", "wait 100", "Space", "wait 30" }).Concat(steps("S", 6, 40))
+			.Concat(new[] { "O", "wait 10", "click Leaderboards", "wait 10" }).Concat(steps("RightArrow", 5)).Concat(steps("UpArrow", 4)).Concat(steps("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 200" })
+			.Concat(steps("S", 6)).Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(steps("S", 6))
+			.Concat(new[] { "C", "wait 10", "click Save 10 kids", "wait 10", "click Close", "wait 200", "Space", "wait 120" }).Concat(steps("LeftArrow", 6))
+			.Concat(new[] { "UpArrow", "wait 30", "screen" }).Concat(steps("S", 4, 60)).Concat(new[] { "screen", "quit" }).ToArray());
+		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("\"New record!\"", _screens[0]);
+		Assert.Contains("Another year has passed.", _screens[1]);
+		Assert.Contains("Cannot show leaderboards: the games service is not signed in", _out);
+		Assert.DoesNotContain("Exception:", _out);
 	}
 
 	[Fact]

@@ -18,6 +18,10 @@ public class RoomTests {
 			.Concat(new[] { "click " + _type, "wait 10" }).ToArray();
 	}
 
+	static string[] addAnywhere(string _type) {
+		return ADD_WEB.Select(_c => _c.Replace("click web", "click " + _type)).ToArray();
+	}
+
 	static string[] keys(string _key, int _times, int _wait = 12) {
 		return Enumerable.Repeat(new[] { _key, "wait " + _wait }, _times).SelectMany(_c => _c).ToArray();
 	}
@@ -59,6 +63,7 @@ public class RoomTests {
 
 	// the order in which a patch grows from its youngest cell
 	static readonly (int x, int y)[] SIDES = { (-1, 0), (1, 0), (0, -1), (0, 1) };
+	static readonly string[] ARROWS = { "LeftArrow", "RightArrow", "UpArrow", "DownArrow" };
 
 	[Fact]
 	public void groupsAreCountedPatchesTurnShyAndGrowAndKeyDoorsWait() {
@@ -95,8 +100,13 @@ public class RoomTests {
 
 	[Fact]
 	public void aWeatherImproverMakesStepsCheaperAndPeacefulWeatherBringsButterflies() {
-		string[] _s = screens(new GameRun(), keys("RightArrow", 2), new[] { "screen" }, addObject("fire", 2),
-			new[] { "RightArrow", "wait 12", "LeftArrow", "wait 12", "RightArrow", "wait 12", "screen" }, addObject("fire", 2), new[] { "LeftArrow", "wait 22", "screen" });
+		// the steps go along three free cells in a line from where the hero starts
+		var _look = objects(screens(new GameRun(), new[] { "screen" })[0]);
+		var _hero = _look.First(_o => _o.name == "hero").cell;
+		int _d = Enumerable.Range(0, 4).First(_i => Enumerable.Range(1, 3).Select(_n => (_hero.x + SIDES[_i].x * _n, _hero.y + SIDES[_i].y * _n))
+			.All(_c => _c.Item1 >= 3 && _c.Item1 <= 10 && _c.Item2 >= 3 && _c.Item2 <= 8 && !_look.Any(_o => _o.cell == _c)));
+		string[] _s = screens(new GameRun(), keys(ARROWS[_d], 2), new[] { "screen" }, addObject("fire", 2),
+			new[] { ARROWS[_d], "wait 12", ARROWS[_d ^ 1], "wait 12", ARROWS[_d], "wait 12", "screen" }, addObject("fire", 2), new[] { ARROWS[_d ^ 1], "wait 22", "screen" });
 		Assert.Equal(98, energy(_s[0]));
 		Assert.Equal(97, energy(_s[1]));
 		Assert.DoesNotContain("[butterfly:", _s[1]);
@@ -114,6 +124,38 @@ public class RoomTests {
 		Assert.Contains("Hello?", _s[_in + 1]);
 		Assert.DoesNotContain("[ghostchild:", _s[_in + 2]);
 		Assert.Contains("initial", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")));
+	}
+
+	[Fact]
+	public void theGhostChildDropsTheDollItFindsInTheRoom() {
+		string[] _walk = walkIntoTheRoomAbove();
+		int _in = Array.FindIndex(screens(new GameRun(), _walk), _x => !_x.Contains("[doctor:"));
+		GameRun _game = new GameRun();
+		string[] _s = screens(_game, _walk.Take(36 + 5 * (_in + 1)).ToArray(), new[] { "wait 300" }, addAnywhere("doll"),
+			Enumerable.Repeat(new[] { "DownArrow", "wait 60", "UpArrow" }.Concat(Enumerable.Repeat(new[] { "wait 40", "screen" }, 6).SelectMany(_c => _c)), 40).SelectMany(_c => _c).ToArray());
+		int _walking = Array.FindIndex(_s, _x => _x.Contains("[ghostchild:doll_walk]"));
+		Assert.True(_walking > _in, "the ghost child never came for the doll");
+		Assert.Contains(_s.Skip(_walking), _x => _x.Contains("[ghostchild:doll_drop_idle]"));
+		Assert.Matches("ghost_child_was_shown[^}]*doll", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")));
+	}
+
+	[Fact]
+	public void aTreeInTheMayorsClearingLivesOnIntoTheNextYearAndShowsItsAge() {
+		string[] _skip = { "C", "wait 10", "click Skip tutorial / Back to town", "wait 150" };
+		string[] _s6 = keys("S", 6, 15);
+		string[] _year_1 = keys("UpArrow", 2, 10).Concat(keys("RightArrow", 18, 10)).Concat(new[] { "wait 60" }).Concat(keys("RightArrow", 7, 10)).Concat(keys("UpArrow", 2, 10))
+			.Concat(new[] { "wait 20", "RightArrow", "wait 30", "click Yes", "wait 400" }).Concat(_s6).Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(_s6).ToArray();
+		string[] _year_ends = new[] { "UpArrow", "wait 30", "click Yes", "wait 60" }.Concat(_s6).Concat(new[] { "wait 300", "Space", "wait 120" }).Concat(keys("S", 8, 30)).Concat(new[] { "wait 100" }).ToArray();
+		string[] _year_2 = keys("DownArrow", 2, 10).Concat(keys("RightArrow", 3, 10)).Concat(keys("UpArrow", 4, 10)).Concat(new[] { "RightArrow", "wait 30", "click Yes", "wait 60", "screen" }).ToArray();
+		GameRun _game = new GameRun();
+		string _out = _game.run(StartTests.BOOT_TO_TUTORIAL.Concat(_skip).Concat(_year_1).Concat(addAnywhere("tree_2")).Concat(new[] { "screen" }).Concat(_year_ends).Concat(_year_2).Concat(new[] { "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", _out);
+		string[] _s = _out.Split("screen:").Skip(1).ToArray();
+		Assert.Contains("[mayor:", _s[0]);
+		Assert.Contains("[tree_2]", _s[0]);
+		Assert.Contains("[mayor:", _s[1]);
+		Assert.Contains("[tree_2]", _s[1]);
+		Assert.Contains("This tree is 1 year old.", _s[1]);
 	}
 
 	[Fact]

@@ -68,6 +68,24 @@ public class GenericAnimationSprite : GFXSprite
 		return frame_renderer;
 	}
 
+	public override bool visible
+	{
+		set
+		{
+			base.visible = value;
+			if (value && frame_renderer != null)
+			{
+				Color c = frame_renderer.color;
+				c.a = alpha;
+				frame_renderer.color = c;
+			}
+		}
+		get
+		{
+			return base.visible;
+		}
+	}
+
 	private int totalFrames()
 	{
 		return data == null ? 1 : data.total_frames;
