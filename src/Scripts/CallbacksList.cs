@@ -24,7 +24,7 @@ public class CallbacksList
 
 	public void add(GFXSprite _spr, CallbackDelegate _callback)
 	{
-		if (_callback == null)
+		if (_callback == null || entries.Exists(_e => _e.sprite == _spr && _e.callback == _callback))
 		{
 			return;
 		}

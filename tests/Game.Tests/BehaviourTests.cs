@@ -225,4 +225,44 @@ public class BehaviourTests {
 		int _poop = _g.FindIndex(_s => _s.ContainsKey("goat_poop"));
 		Assert.True(_eaten > 0 && _poop - _eaten >= 2, _eaten + " " + _poop);
 	}
+
+	[Fact]
+	public void seedsGrowWhenCorneredSurroundedOrAYearOld() {
+		// MutateIf Cornered / Surrounded: the seed thrown into a corner and a blocker thrown against it; the cornered seed grows on the next step, the surrounded one when the hero closes its last side
+		foreach (string _type in new[] { "stone_seed_cornered", "stone_seed_surrounded" }) {
+			int _walked = 0;
+			var _run = twice(new[] { addObjects(_type), addObjects("apple", _type) }, _b => {
+				foreach (var _c in new[] { (x: 11, y: 7), (x: 4, y: 7), (x: 11, y: 2), (x: 4, y: 2) }) {
+					foreach (var _w in DIRS.Select(_d => (x: _c.x + _d.x, y: _c.y + _d.y)).Where(_n => _n.x < 4 || _n.x > 11 || _n.y < 2 || _n.y > 7)) {
+						var _plan = new Plan(_b);
+						var _keys = _plan.throwAt(_b["stone_seed"][0], _w, 1);
+						var _block = _keys == null ? null : _plan.throwAt(_b["medicine"][0], _c, 1) ?? _plan.throwAt(_b["apple"][0], _c, 1);
+						var _open = DIRS.Select(_d => (x: _c.x + _d.x, y: _c.y + _d.y)).Where(_plan.free).ToList();
+						var _walk = _block == null || _open.Count != 1 ? null : _plan.walk(_plan.hero, _open[0]);
+						if (_walk == null) continue;
+						_walked = _walk.Count;
+						return _keys.Concat(_block).Concat(_walk);
+					}
+				}
+				return null;
+			});
+			var _boards = _run.screens.Select(board).ToList();
+			int _last_step = _boards.Count - 2;
+			Assert.Equal(_type == "stone_seed_cornered" ? _last_step - _walked + 1 : _last_step, _boards.FindIndex(_s => _s.ContainsKey("tree_2")));
+		}
+
+		// MutateIf Age>=: a seed left in the mayor's clearing turns a year old at the year's end and grows on the next year's second step there
+		Func<string, int, int, string[]> _press = (_key, _times, _wait) => Enumerable.Repeat(new[] { _key, "wait " + _wait }, _times).SelectMany(_c => _c).ToArray();
+		string[] _s6 = _press("S", 6, 15);
+		string[] _year_1 = new[] { "C", "wait 10", "click Skip tutorial / Back to town", "wait 150" }.Concat(_press("UpArrow", 2, 10)).Concat(_press("RightArrow", 18, 10)).Concat(new[] { "wait 60" })
+			.Concat(_press("RightArrow", 7, 10)).Concat(_press("UpArrow", 2, 10)).Concat(new[] { "wait 20", "RightArrow", "wait 30", "click Yes", "wait 400" }).Concat(_s6)
+			.Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(_s6).Concat(addObjects("stone_seed_old")).Append("screen").ToArray();
+		string[] _year_end = new[] { "UpArrow", "wait 30", "click Yes", "wait 60" }.Concat(_s6).Concat(new[] { "wait 300", "Space", "wait 120" }).Concat(_press("S", 8, 30)).Append("wait 100").ToArray();
+		string[] _year_2 = _press("DownArrow", 2, 10).Concat(_press("RightArrow", 3, 10)).Concat(_press("UpArrow", 4, 10)).Concat(new[] { "RightArrow", "wait 30", "click Yes", "wait 60", "screen" })
+			.Concat(play(new[] { "RightArrow", "LeftArrow" })).ToArray();
+		var _year = screens(new GameRun().run(StartTests.BOOT_TO_TUTORIAL.Concat(_year_1).Concat(_year_end).Concat(_year_2).Append("quit").ToArray())).Select(board).ToList();
+		Assert.Equal(_year[0]["stone_seed"], _year[1]["stone_seed"]);
+		Assert.False(_year[2].ContainsKey("tree_2"));
+		Assert.Equal(_year[0]["stone_seed"], _year[3]["tree_2"]);
+	}
 }
