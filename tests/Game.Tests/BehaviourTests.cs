@@ -1,25 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 // Objects brought into the doctor's hut with the cheat menu; a first run reads where they landed, a second (same start) plays the moves.
 public class BehaviourTests {
 
-	static readonly string[] TO_DOCTOR_HUT = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 5", "click Skip tutorial / Back to town", "wait 120",
-		"C", "wait 5", "click Load custom room >>", "wait 5", "click doctor_hut", "wait 300" }).ToArray();
-	static readonly (int x, int y)[] DIRS = { (1, 0), (-1, 0), (0, 1), (0, -1) };
+	static readonly (int x, int y)[] DIRS = ARROWS.Values.ToArray();
 
 	static string[] addObjects(params string[] _types) {
-		return _types.SelectMany(_t => new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }
-			.Concat(Enumerable.Repeat(new[] { "click " + _t, "wait 20", "click NEXT PAGE ->", "wait 5" }, 6).SelectMany(_c => _c))).ToArray();
-	}
-
-	static string key((int x, int y) _d) {
-		return _d.x > 0 ? "RightArrow" : _d.x < 0 ? "LeftArrow" : _d.y > 0 ? "DownArrow" : "UpArrow";
+		return _types.SelectMany(_t => cat(cheat(5, "Add object to current board >>"), onEveryPage(_t, 6, 20, 5))).ToArray();
 	}
 
 	// objects on the board by type, in cells
@@ -34,11 +27,6 @@ public class BehaviourTests {
 			_objects[_m.Groups[1].Value].Add(((int)Math.Round((_x + 1.05f) / 1.35f - 0.5f), (int)Math.Round(-_y / 1.35f)));
 		}
 		return _objects;
-	}
-
-	static string[] screens(string _out) {
-		Assert.DoesNotContain("Exception:", _out);
-		return _out.Split("screen:").Skip(1).ToArray();
 	}
 
 	static int dist((int x, int y) _a, (int x, int y) _b) {
@@ -60,22 +48,7 @@ public class BehaviourTests {
 
 		// keys that walk the hero to _goal (carrying something at _carry when given), or null
 		public List<string> walk((int x, int y) _start, (int x, int y) _goal, (int x, int y)? _carry = null) {
-			var _back = new Dictionary<(int x, int y), (int x, int y)> { [_start] = _start };
-			var _queue = new Queue<(int x, int y)>(new[] { _start });
-			while (_queue.Count > 0) {
-				var _c = _queue.Dequeue();
-				if (_c == _goal) {
-					var _keys = new List<string>();
-					for (var _p = _c; _p != _start; _p = _back[_p]) _keys.Insert(0, key((_p.x - _back[_p].x, _p.y - _back[_p].y)));
-					return _keys;
-				}
-				foreach (var _d in DIRS) {
-					var _n = (x: _c.x + _d.x, y: _c.y + _d.y);
-					bool _ok = (free(_n) || _n == hero) && (_carry == null || free((_n.x + _carry.Value.x, _n.y + _carry.Value.y)) || (_n.x + _carry.Value.x, _n.y + _carry.Value.y) == _c);
-					if (_ok && !_back.ContainsKey(_n)) { _back[_n] = _c; _queue.Enqueue(_n); }
-				}
-			}
-			return null;
+			return walkKeys(_start, _c => _c == _goal, (_c, _n) => (free(_n) || _n == hero) && (_carry == null || free((_n.x + _carry.Value.x, _n.y + _carry.Value.y)) || (_n.x + _carry.Value.x, _n.y + _carry.Value.y) == _c));
 		}
 
 		// keys that grab the object at _what and throw it so that it flies at least _min cells and lands against _target
@@ -108,7 +81,7 @@ public class BehaviourTests {
 		// keys that step back and forth between the hero's cell and a free neighbour
 		public List<string> pace(int _steps) {
 			var _d = DIRS.First(_o => free((hero.x + _o.x, hero.y + _o.y)));
-			return Enumerable.Range(0, _steps).Select(_i => key(_i % 2 == 0 ? _d : (-_d.x, -_d.y))).ToList();
+			return Enumerable.Range(0, _steps).Select(_i => arrow(_i % 2 == 0 ? _d : (-_d.x, -_d.y))).ToList();
 		}
 	}
 
@@ -122,7 +95,7 @@ public class BehaviourTests {
 		var _keys = _plan(_start);
 		if (_keys == null) return (null, string.Join(" ", _start.Select(_o => _o.Key + string.Join("", _o.Value))), null);
 		GameRun _game = new GameRun();
-		return (screens(_game.run(TO_DOCTOR_HUT.Concat(_setup).Concat(new[] { "screen" }).Concat(play(_keys)).Concat(new[] { "wait 60", "screen", "quit" }).ToArray())), _game.home, _first.home);
+		return (checkedScreens(_game.run(TO_DOCTOR_HUT.Concat(_setup).Concat(new[] { "screen" }).Concat(play(_keys)).Concat(new[] { "wait 60", "screen", "quit" }).ToArray())), _game.home, _first.home);
 	}
 
 	static (string[] screens, string home, string first_home) twice(string[][] _setups, Func<Dictionary<string, List<(int x, int y)>>, IEnumerable<string>> _plan) {
@@ -138,8 +111,7 @@ public class BehaviourTests {
 
 	// how many objects of _type the saved forest holds outside the hero's room
 	static int elsewhere(string _home, string _type) {
-		var _prefs = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(_home, ".roadnottaken", "playerprefs.json")));
-		var _game = System.Text.Json.JsonDocument.Parse(_prefs.RootElement.GetProperty("save").GetString()).RootElement.GetProperty("game");
+		var _game = save(_home).GetProperty("game");
 		string _here = _game.GetProperty("room_x").GetInt32() + "_" + _game.GetProperty("room_y").GetInt32();
 		return _game.GetProperty("world").GetProperty("rooms").EnumerateObject().Where(_r => _r.Name != _here)
 			.Sum(_r => _r.Value.GetProperty("objects").EnumerateArray().Count(_o => _o.GetProperty("type").GetString() == _type));
@@ -173,8 +145,7 @@ public class BehaviourTests {
 
 	[Fact]
 	public void aGrabShowsTheDropHintAThrownKidCheersAndABumpedParentTalks() {
-		string[] _kid_and_parent = new[] { ("kid", 3), ("parent", 4) }.SelectMany(_t => new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }
-			.Concat(Enumerable.Repeat(new[] { "click NEXT PAGE ->", "wait 5" }, _t.Item2 - 1).SelectMany(_c => _c)).Concat(new[] { "click " + _t.Item1, "wait 20" })).ToArray();
+		string[] _kid_and_parent = new[] { ("kid", 3), ("parent", 4) }.SelectMany(_t => cat(cheat(5, "Add object to current board >>"), repeat(_t.Item2 - 1, "click NEXT PAGE ->", "wait 5"), new[] { "click " + _t.Item1, "wait 20" })).ToArray();
 		var _run = twice(new[] { _kid_and_parent, addObjects("apple").Concat(_kid_and_parent).ToArray(), addObjects("ram").Concat(_kid_and_parent).ToArray() }, _b => {
 			if (!_b.ContainsKey("kid") || !_b.ContainsKey("parent")) return null;
 			var _plan = new Plan(_b);
@@ -184,7 +155,7 @@ public class BehaviourTests {
 			var _next = DIRS.Select(_d => (d: _d, keys: _plan.walk(_plan.hero, (_parent.x - _d.x, _parent.y - _d.y)))).FirstOrDefault(_w => _w.keys != null && _plan.free((_parent.x - _w.d.x, _parent.y - _w.d.y)));
 			if (_next.keys == null) return null;
 			_keys.Insert(_keys.IndexOf("Space") + 1, "wait 70");
-			return _keys.Concat(new[] { "wait 90" }).Concat(_next.keys).Concat(new[] { key(_next.d) });
+			return _keys.Concat(new[] { "wait 90" }).Concat(_next.keys).Concat(new[] { arrow(_next.d) });
 		});
 		int _hint = Array.FindIndex(_run.screens, _x => _x.Contains("Press D to drop"));
 		int _cheer = Array.FindIndex(_run.screens, _x => _x.Contains("Wheee!"));
@@ -200,11 +171,11 @@ public class BehaviourTests {
 		var _keys = new List<string>();
 		string[] _screens;
 		while (true) {
-			_screens = screens(new GameRun().run(_setup.Concat(play(_keys)).Concat(new[] { "wait 60", "screen", "quit" }).ToArray()));
+			_screens = checkedScreens(new GameRun().run(_setup.Concat(play(_keys)).Concat(new[] { "wait 60", "screen", "quit" }).ToArray()));
 			if (_keys.Count == 10) break;
 			var _plan = new Plan(board(_screens.Last()));
 			var _wolf = board(_screens.Last())["wolf"][0];
-			_keys.Add(key(DIRS.Where(_d => _plan.free((_plan.hero.x + _d.x, _plan.hero.y + _d.y))).OrderBy(_d => dist((_plan.hero.x + _d.x, _plan.hero.y + _d.y), _wolf)).First()));
+			_keys.Add(arrow(DIRS.Where(_d => _plan.free((_plan.hero.x + _d.x, _plan.hero.y + _d.y))).OrderBy(_d => dist((_plan.hero.x + _d.x, _plan.hero.y + _d.y), _wolf)).First()));
 		}
 		var _boards = _screens.Select(board).ToList();
 		var _dists = _boards.Where(_s => _s.ContainsKey("wolf")).Select(_s => dist(_s["wolf"][0], _s["hero"][0])).ToList();
@@ -252,15 +223,8 @@ public class BehaviourTests {
 		}
 
 		// MutateIf Age>=: a seed left in the mayor's clearing turns a year old at the year's end and grows on the next year's second step there
-		Func<string, int, int, string[]> _press = (_key, _times, _wait) => Enumerable.Repeat(new[] { _key, "wait " + _wait }, _times).SelectMany(_c => _c).ToArray();
-		string[] _s6 = _press("S", 6, 15);
-		string[] _year_1 = new[] { "C", "wait 10", "click Skip tutorial / Back to town", "wait 150" }.Concat(_press("UpArrow", 2, 10)).Concat(_press("RightArrow", 18, 10)).Concat(new[] { "wait 60" })
-			.Concat(_press("RightArrow", 7, 10)).Concat(_press("UpArrow", 2, 10)).Concat(new[] { "wait 20", "RightArrow", "wait 30", "click Yes", "wait 400" }).Concat(_s6)
-			.Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(_s6).Concat(addObjects("stone_seed_old")).Append("screen").ToArray();
-		string[] _year_end = new[] { "UpArrow", "wait 30", "click Yes", "wait 60" }.Concat(_s6).Concat(new[] { "wait 300", "Space", "wait 120" }).Concat(_press("S", 8, 30)).Append("wait 100").ToArray();
-		string[] _year_2 = _press("DownArrow", 2, 10).Concat(_press("RightArrow", 3, 10)).Concat(_press("UpArrow", 4, 10)).Concat(new[] { "RightArrow", "wait 30", "click Yes", "wait 60", "screen" })
-			.Concat(play(new[] { "RightArrow", "LeftArrow" })).ToArray();
-		var _year = screens(new GameRun().run(StartTests.BOOT_TO_TUTORIAL.Concat(_year_1).Concat(_year_end).Concat(_year_2).Append("quit").ToArray())).Select(board).ToList();
+		var _year = runScreens(new GameRun(), StartTests.BOOT_TO_TUTORIAL, skipTutorial(10, 150), TO_FIRST_YEAR, TELEPORT_LESSON, addObjects("stone_seed_old"), new[] { "screen" },
+			END_FIRST_YEAR, TO_SECOND_YEAR, new[] { "wait 60", "screen" }, play(new[] { "RightArrow", "LeftArrow" })).Select(board).ToList();
 		Assert.Equal(_year[0]["stone_seed"], _year[1]["stone_seed"]);
 		Assert.False(_year[2].ContainsKey("tree_2"));
 		Assert.Equal(_year[0]["stone_seed"], _year[3]["tree_2"]);

@@ -3,15 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 // A forest year, reached as a new user does: tutorial skipped, the town's petitioner_1, the mayor's teleport lesson.
 // Objects are placed at random, so each test first looks at the room, then walks there in a second run of the same start.
 public class ForestTests {
 
-	static readonly Dictionary<string, (int, int)> DIRS = new Dictionary<string, (int, int)> { { "RightArrow", (1, 0) }, { "LeftArrow", (-1, 0) }, { "DownArrow", (0, 1) }, { "UpArrow", (0, -1) } };
-
-	static readonly string[] TO_FOREST = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 10", "click Skip tutorial / Back to town", "wait 120" })
-		.Concat(keys("U2 R18 w30 R7 U2 w30 R1 w30")).Concat(new[] { "click Yes", "wait 300", "S", "wait 30", "O", "wait 30", "click Teleport to the mayor", "wait 150", "S", "wait 60" }).ToArray();
+	static readonly string[] TO_FOREST = TO_TOWN.Concat(keys("U2 R18 w30 R7 U2 w30 R1 w30")).Concat(new[] { "click Yes", "wait 300", "S", "wait 30", "O", "wait 30", "click Teleport to the mayor", "wait 150", "S", "wait 60" }).ToArray();
 
 	// "U2 R3 w30 S" -> key presses with the frames a step takes
 	static string[] keys(string _moves) {
@@ -19,35 +17,23 @@ public class ForestTests {
 		foreach (string _m in _moves.Split(' ')) {
 			if (_m[0] == 'w') { _out.Add("wait " + _m.Substring(1)); continue; }
 			if (_m == "S") { _out.AddRange(new[] { "Space", "wait 30" }); continue; }
-			string _key = DIRS.Keys.First(k => k[0] == _m[0]);
-			for (int i = 0; i < int.Parse(_m.Substring(1)); i++) _out.AddRange(new[] { _key, "wait 10" });
+			_out.AddRange(Commands.keys(ARROWS.Keys.First(k => k[0] == _m[0]), int.Parse(_m.Substring(1)), 10));
 		}
 		return _out.ToArray();
 	}
 
 	// the cheat menu's "Add object": the type is clicked on whichever page shows it
 	static string[] addObject(string _type) {
-		return new[] { "C", "wait 10", "click Add object to current board >>", "wait 10" }.Concat(Enumerable.Repeat(new[] { "click " + _type, "wait 10", "click NEXT PAGE ->", "wait 10" }, 8).SelectMany(x => x)).Concat(new[] { "wait 20" }).ToArray();
+		return cat(cheat(10, "Add object to current board >>"), onEveryPage(_type, 8, 10, 10), new[] { "wait 20" });
 	}
 
 	static string play(params string[][] _parts) {
 		return new GameRun().run(TO_FOREST.Concat(_parts.SelectMany(x => x)).Concat(new[] { "screen", "quit" }).ToArray());
 	}
 
-	static string lastScreen(string _out) {
-		return _out.Substring(_out.LastIndexOf("screen:"));
-	}
-
 	// the board's objects on a screen: name, cell, animation label
 	static List<(string name, (int x, int y) cell, string label)> objects(string _screen) {
-		string _board = _screen.Split("\n    board\n").Last().Split(new[] { "\n    ghost_child", "\n    the_ui" }, StringSplitOptions.None)[0];
-		return Regex.Matches(_board, @"frame \[(\w+)(?::(\w+))?\] at ([-\d.]+),([-\d.]+)").Cast<Match>()
-			.Where(m => !Regex.IsMatch(m.Groups[1].Value, "_shadow$|flame|hair|butterfly|kid_alert|^doorway"))
-			.Select(m => (m.Groups[1].Value, ((int)Math.Round((num(m.Groups[3].Value) - 0.98) / 1.35), (int)Math.Round(1 - num(m.Groups[4].Value) / 1.35)), m.Groups[2].Value)).ToList();
-	}
-
-	static float num(string _s) {
-		return float.Parse(_s, System.Globalization.CultureInfo.InvariantCulture);
+		return objectsIn(_screen.Split("\n    board\n").Last().Split(new[] { "\n    ghost_child", "\n    the_ui" }, StringSplitOptions.None)[0], "_shadow$|flame|hair|butterfly|kid_alert|^doorway");
 	}
 
 	static (int x, int y) at(string _screen, string _name) {
@@ -69,24 +55,8 @@ public class ForestTests {
 		var _doors = doors(_screen);
 		var _taken = _objs.Where(o => o.name != "hero" && o.cell != (_hero.x + _carried.x, _hero.y + _carried.y)).Select(o => o.cell).ToHashSet();
 		Func<(int x, int y), bool> _free = c => (c.x >= 3 && c.x <= 10 && c.y >= 3 && c.y <= 8 || _doors.Contains(c)) && !_taken.Contains(c);
-		var _prev = new Dictionary<(int, int), (int x, int y, string key)> { { _hero, (0, 0, null) } };
-		var _queue = new Queue<(int x, int y)>(new[] { _hero });
-		while (_queue.Count > 0) {
-			var _c = _queue.Dequeue();
-			if (_goal(_c)) {
-				List<string> _keys = new List<string>();
-				for (var _p = _c; _prev[_p].key != null; _p = (_prev[_p].x, _prev[_p].y)) _keys.InsertRange(0, new[] { _prev[_p].key, "wait 10" });
-				return _keys.ToArray();
-			}
-			foreach (var _d in DIRS) {
-				var _n = (_c.x + _d.Value.Item1, _c.y + _d.Value.Item2);
-				if (!_prev.ContainsKey(_n) && _free(_n) && _free((_n.Item1 + _carried.x, _n.Item2 + _carried.y))) {
-					_prev[_n] = (_c.x, _c.y, _d.Key);
-					_queue.Enqueue(_n);
-				}
-			}
-		}
-		throw new Exception("no way on\n" + _screen);
+		var _keys = walkKeys(_hero, _goal, (c, n) => _free(n) && _free((n.x + _carried.x, n.y + _carried.y)));
+		return paced(_keys ?? throw new Exception("no way on\n" + _screen), 10);
 	}
 
 	// next to _cell, with the cell across free too (for a step back) and nothing else around to grab
@@ -94,11 +64,7 @@ public class ForestTests {
 		var _taken = objects(_screen).Where(o => o.name != "hero").Select(o => o.cell).ToHashSet();
 		return c => Math.Abs(c.x - _cell.x) + Math.Abs(c.y - _cell.y) == 1 && !_taken.Contains((2 * c.x - _cell.x, 2 * c.y - _cell.y))
 			&& 2 * c.x - _cell.x >= 3 && 2 * c.x - _cell.x <= 10 && 2 * c.y - _cell.y >= 3 && 2 * c.y - _cell.y <= 8
-			&& DIRS.Values.All(d => (c.x + d.Item1, c.y + d.Item2) == _cell || !_taken.Contains((c.x + d.Item1, c.y + d.Item2)));
-	}
-
-	static string key((int x, int y) _d) {
-		return DIRS.First(d => d.Value == _d).Key;
+			&& ARROWS.Values.All(d => (c.x + d.Item1, c.y + d.Item2) == _cell || !_taken.Contains((c.x + d.Item1, c.y + d.Item2)));
 	}
 
 	static string[] texts(string _screen) {
@@ -121,7 +87,7 @@ public class ForestTests {
 		Assert.Contains("Walk into them to talk.", texts(lastScreen(_out)));
 		Assert.Contains("100", texts(lastScreen(_out)));
 		var _log = nextTo("log");
-		string _after = lastScreen(play(addObject("log"), _log.reach, keys("S"), new[] { key((-_log.carried.x, -_log.carried.y)), "wait 20" }));
+		string _after = lastScreen(play(addObject("log"), _log.reach, keys("S"), new[] { arrow((-_log.carried.x, -_log.carried.y)), "wait 20" }));
 		Assert.Contains("99", texts(_after));
 		Assert.DoesNotContain("Exception:", _out + _after);
 	}
@@ -129,7 +95,7 @@ public class ForestTests {
 	[Fact]
 	public void aGrabbedObjectIsThrownAwayFromTheHeroAndADropAfterAStepIsRefused() {
 		var _log = nextTo("log");
-		string _back = key((-_log.carried.x, -_log.carried.y));
+		string _back = arrow((-_log.carried.x, -_log.carried.y));
 		string _out = play(addObject("log"), _log.reach, keys("S"), new[] { "D", "wait 20", "screen" }, keys("S"), new[] { _back, "wait 20", "D", "wait 20", _back, "wait 20", "screen" }, keys("S w60"));
 		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
 		var _start = at(_screens[0], "hero");
@@ -152,7 +118,7 @@ public class ForestTests {
 		string[] _toDoor = walk(_left, c => _doors.Contains(c));
 		var _door = at(lastScreen(play(_before.Append(_toDoor).ToArray())), "hero");
 		(int, int) _way = _door.x == 11 ? (1, 0) : _door.x == 2 ? (-1, 0) : _door.y == 9 ? (0, 1) : (0, -1);
-		string[] _keys = _before.SelectMany(x => x).Concat(_toDoor).Concat(new[] { key(_way), "wait 40" }).ToArray();
+		string[] _keys = _before.SelectMany(x => x).Concat(_toDoor).Concat(new[] { arrow(_way), "wait 40" }).ToArray();
 		bool _teaching = texts(lastScreen(play(_keys))).Contains(BOOK_TEACHING);
 		return (_keys.Concat(_teaching ? new[] { "S", "wait 30", "B", "wait 30", "B", "wait 30" } : new string[0]).ToArray(), _way);
 	}
@@ -162,7 +128,7 @@ public class ForestTests {
 		var _log = nextTo("log");
 		string[] _throw = addObject("log").Concat(_log.reach).Concat(keys("S S w60")).ToArray();
 		var _next = intoNextRoom(_throw);
-		string _out = play(_next.keys, new[] { "screen", key((-_next.way.x, -_next.way.y)), "wait 40" });
+		string _out = play(_next.keys, new[] { "screen", arrow((-_next.way.x, -_next.way.y)), "wait 40" });
 		Assert.DoesNotContain(objects(_out.Split("screen:")[^2]), o => o.name == "mayor");
 		var _back = objects(lastScreen(_out)).Where(o => o.name != "hero").Select(o => (o.name, o.cell));
 		Assert.Equal(objects(lastScreen(play(_throw))).Where(o => o.name != "hero").Select(o => (o.name, o.cell)).OrderBy(o => o.name), _back.OrderBy(o => o.name));
@@ -176,13 +142,13 @@ public class ForestTests {
 		var _kid = at(_room, "kid");
 		var _back = (x: -_next.way.x, y: -_next.way.y);
 		var _doors = doors(_room).Where(c => (_back.x != 0 && c.Item1 == (_back.x < 0 ? 2 : 11)) || (_back.y != 0 && c.Item2 == (_back.y < 0 ? 2 : 9))).ToList();
-		foreach (var _side in DIRS.Values) {
+		foreach (var _side in ARROWS.Values) {
 			var _hero = (x: _kid.x - _side.Item1, y: _kid.y - _side.Item2);
 			if (!besides(_room, _kid)(_hero)) continue;
 			try {
 				string[] _reach = walk(_room, c => c == _hero);
 				string[] _home = walk(_room, c => _doors.Contains(c), _side, _hero);
-				string[] _carry = _next.keys.Concat(addObject("kid")).Concat(_reach).Concat(keys("S")).Concat(_home).Concat(new[] { key(_back), "wait 40" }).ToArray();
+				string[] _carry = _next.keys.Concat(addObject("kid")).Concat(_reach).Concat(keys("S")).Concat(_home).Concat(new[] { arrow(_back), "wait 40" }).ToArray();
 				string _start = lastScreen(play(_carry));
 				var _taken = objects(_start).Select(o => o.cell).ToHashSet();
 				var _startDoors = doors(_start);
@@ -220,7 +186,7 @@ public class ForestTests {
 		string[] _setup = _next.keys.Concat(addObject("kid")).ToArray();
 		string _room = lastScreen(play(_setup));
 		var _kid = at(_room, "kid");
-		foreach (var _d in DIRS.Values) {
+		foreach (var _d in ARROWS.Values) {
 			var _side = (x: _d.Item1, y: _d.Item2);
 			var _hero = (x: _kid.x - _side.x, y: _kid.y - _side.y);
 			try {
@@ -248,7 +214,7 @@ public class ForestTests {
 	public void walkingOverFoodChangesEnergyAndOverAResourceFillsTheInventory() {
 		foreach (string _type in new[] { "apple", "coin" }) {
 			var _food = nextTo(_type);
-			string _out = play(addObject(_type), _food.reach, new[] { key(_food.carried), "wait 90" });
+			string _out = play(addObject(_type), _food.reach, new[] { arrow(_food.carried), "wait 90" });
 			Assert.DoesNotContain(objects(lastScreen(_out)), o => o.name == _type);
 			Assert.Contains(_type == "apple" ? "105" : "x1", texts(lastScreen(_out)));
 		}
@@ -265,7 +231,7 @@ public class ForestTests {
 	[Fact]
 	public void energyAtZeroBringsTheDeathSceneAndSkipGoesOn() {
 		var _fire = nextTo("fire");
-		string _steps = string.Concat(Enumerable.Repeat(key((-_fire.carried.x, -_fire.carried.y))[0] + "1 " + key(_fire.carried)[0] + "1 ", 20)).Trim();
+		string _steps = string.Concat(Enumerable.Repeat(arrow((-_fire.carried.x, -_fire.carried.y))[0] + "1 " + arrow(_fire.carried)[0] + "1 ", 20)).Trim();
 		string _out = play(addObject("fire"), _fire.reach, keys("S " + _steps + " w300"), new[] { "screen", "S", "wait 300" });
 		string _death = _out.Split("screen:")[^2];
 		Assert.Contains("Carried a fire.", texts(_death));
@@ -277,8 +243,7 @@ public class ForestTests {
 
 	// the saved world's rooms holding objects of _type: room key -> count
 	static Dictionary<string, int> savedRooms(GameRun _game, string _type) {
-		var _prefs = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"))).RootElement;
-		var _rooms = System.Text.Json.JsonDocument.Parse(_prefs.GetProperty("save").GetString()).RootElement.GetProperty("game").GetProperty("world").GetProperty("rooms");
+		var _rooms = save(_game.home).GetProperty("game").GetProperty("world").GetProperty("rooms");
 		return _rooms.EnumerateObject().Select(r => (r.Name, r.Value.GetProperty("objects").EnumerateArray().Count(o => o.GetProperty("type").GetString() == _type))).Where(r => r.Item2 > 0).ToDictionary(r => r.Name, r => r.Item2);
 	}
 
@@ -288,9 +253,9 @@ public class ForestTests {
 		string _room = lastScreen(_before.run(TO_FOREST.Concat(addObject("spirit")).Concat(new[] { "screen", "quit" }).ToArray()));
 		var _spirit = at(_room, "spirit");
 		string[] _reach = walk(_room, c => Math.Abs(c.x - _spirit.x) + Math.Abs(c.y - _spirit.y) == 1);
-		var _end = _reach.Where(k => DIRS.ContainsKey(k)).Aggregate(at(_room, "hero"), (c, k) => (c.x + DIRS[k].Item1, c.y + DIRS[k].Item2));
+		var _end = _reach.Where(k => ARROWS.ContainsKey(k)).Aggregate(at(_room, "hero"), (c, k) => (c.x + ARROWS[k].Item1, c.y + ARROWS[k].Item2));
 		GameRun _after = new GameRun();
-		string _out = _after.run(TO_FOREST.Concat(addObject("spirit")).Concat(_reach).Concat(new[] { key((_spirit.x - _end.x, _spirit.y - _end.y)), "wait 60", "screen", "quit" }).ToArray());
+		string _out = _after.run(TO_FOREST.Concat(addObject("spirit")).Concat(_reach).Concat(new[] { arrow((_spirit.x - _end.x, _spirit.y - _end.y)), "wait 60", "screen", "quit" }).ToArray());
 		Assert.DoesNotContain(objects(lastScreen(_out)), o => o.name == "spirit");
 		Assert.Equal(1, savedRooms(_before, "spirit")["0_0"]);
 		Assert.DoesNotContain("0_0", savedRooms(_after, "spirit").Keys);
@@ -298,20 +263,16 @@ public class ForestTests {
 		Assert.DoesNotContain("Exception:", _out);
 	}
 
-	// the cheat menu's custom room of the doctor, away from the start room
-	static readonly string[] DOCTOR_HUT = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 5", "click Skip tutorial / Back to town", "wait 120",
-		"C", "wait 5", "click Load custom room >>", "wait 5", "click doctor_hut", "wait 300" }).ToArray();
-
 	[Fact]
 	public void aNeedyKidBesideTheHeroWhenHeLeavesFollowsHimIntoTheNextRoom() {
-		string[] _setup = DOCTOR_HUT.Concat(addObject("needy_kid")).ToArray();
+		string[] _setup = TO_DOCTOR_HUT.Concat(addObject("needy_kid")).ToArray();
 		string _room = lastScreen(new GameRun().run(_setup.Concat(new[] { "screen", "quit" }).ToArray()));
 		var _kid = at(_room, "needy_kid");
 		var _taken = objects(_room).Where(o => o.name != "needy_kid").Select(o => o.cell).ToHashSet();
 		foreach (var _door in doors(_room)) {
 			(int x, int y) _way = _door.Item1 == 11 ? (1, 0) : _door.Item1 == 2 ? (-1, 0) : _door.Item2 == 9 ? (0, 1) : (0, -1);
 			var _beside = (x: _door.Item1 - _way.x, y: _door.Item2 - _way.y);
-			foreach (var _d in DIRS.Values) {
+			foreach (var _d in ARROWS.Values) {
 				// the kid, carried on the _d side, is thrown against a wall or an object and stays beside the door
 				var _stop = (_beside.x + _d.Item1, _beside.y + _d.Item2);
 				bool _blocked = _taken.Contains(_stop) || !doors(_room).Contains(_stop) && (_stop.Item1 < 3 || _stop.Item1 > 10 || _stop.Item2 < 3 || _stop.Item2 > 8);
@@ -321,7 +282,7 @@ public class ForestTests {
 					string[] _put = _setup.Concat(walk(_room, c => c == _grab)).Concat(keys("S"))
 						.Concat(walk(_room, c => c == (_beside.x - _d.Item1, _beside.y - _d.Item2), _d, _grab)).Concat(keys("S w30")).ToArray();
 					string _left = lastScreen(new GameRun().run(_put.Concat(new[] { "screen", "quit" }).ToArray()));
-					string _out = new GameRun().run(_put.Concat(walk(_left, c => c == _door)).Concat(new[] { key(_way), "wait 60", "screen", "quit" }).ToArray());
+					string _out = new GameRun().run(_put.Concat(walk(_left, c => c == _door)).Concat(new[] { arrow(_way), "wait 60", "screen", "quit" }).ToArray());
 					var _hero = at(lastScreen(_out), "hero");
 					Assert.Equal(_beside, at(_left, "needy_kid"));
 					Assert.Equal((_hero.x - _way.x, _hero.y - _way.y), at(lastScreen(_out), "needy_kid"));

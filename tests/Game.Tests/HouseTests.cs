@@ -1,44 +1,21 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
+using static Commands;
 
 public class HouseTests {
 
-	static string[] keys(string _key, int _times) {
-		List<string> _list = new List<string>();
-		for (int i = 0; i < _times; i++) {
-			_list.Add(_key);
-			_list.Add("wait 15");
-		}
-		return _list.ToArray();
-	}
-
-	static string[] cheat(params string[] _clicks) {
-		List<string> _list = new List<string> { "C", "wait 5" };
-		foreach (string _click in _clicks) {
-			_list.Add("click " + _click);
-			_list.Add("wait 5");
-		}
-		return _list.ToArray();
-	}
-
 	// a jump to a year plays the year passing and the mayor's talk (skipped with S)
 	static string[] jumpToYear(int _year) {
-		return cheat("Jump to year", "Year " + _year).Concat(new[] { "wait 100", "Space", "wait 30" }).Concat(Enumerable.Repeat(new[] { "S", "wait 40" }, 6).SelectMany(x => x)).ToArray();
+		return cat(cheat(5, "Jump to year", "Year " + _year), new[] { "wait 100", "Space", "wait 30" }, keys("S", 6, 40));
 	}
 
 	// skip the tutorial, jump to year 2: the mayor gives the house key in front of the house door
-	static readonly string[] TO_HOUSE_DOOR = StartTests.BOOT_TO_TUTORIAL.Concat(cheat("Skip tutorial / Back to town")).Concat(new[] { "wait 120" }).Concat(jumpToYear(2)).ToArray();
+	static readonly string[] TO_HOUSE_DOOR = StartTests.BOOT_TO_TUTORIAL.Concat(cheat(5, "Skip tutorial / Back to town")).Concat(new[] { "wait 120" }).Concat(jumpToYear(2)).ToArray();
 	static readonly string[] ENTER = { "UpArrow", "wait 150" };
-
-	static string[] screens(string _out) {
-		return _out.Split("screen:").Skip(1).ToArray();
-	}
 
 	[Fact]
 	public void equippedBoostsShowInTheHudUpToTheMaxAndInTheOptionsList() {
-		string _out = new GameRun().run(TO_HOUSE_DOOR.Concat(cheat("Get all boosts", "Close")).Concat(ENTER)
+		string _out = new GameRun().run(TO_HOUSE_DOOR.Concat(cheat(5, "Get all boosts", "Close")).Concat(ENTER)
 			.Concat(keys("LeftArrow", 2)).Concat(keys("UpArrow", 3)).Concat(new[] { "UpArrow", "wait 40", "screen", "click Equip", "wait 150", "screen" })
 			.Concat(keys("LeftArrow", 3)).Concat(new[] { "wait 45" }).Concat(keys("LeftArrow", 7)).Concat(new[] { "UpArrow", "wait 40", "click Equip", "wait 40" })
 			.Concat(keys("DownArrow", 2)).Concat(new[] { "wait 30", "screen", "S", "wait 30" })
@@ -61,7 +38,7 @@ public class HouseTests {
 	public void theHouseHasCharmsTheNewsletterDeskAndTheWayBackToTown() {
 		GameRun _game = new GameRun();
 		string _out = _game.run(TO_HOUSE_DOOR.Concat(ENTER).Concat(new[] { "quit" }).ToArray());
-		Assert.Contains("\"unseen_highlight\":true", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")).Replace("\\\"", "\"").Replace(" ", ""));
+		Assert.Contains("\"unseen_highlight\":true", prefs(_game.home).Replace("\\\"", "\"").Replace(" ", ""));
 		_out = new GameRun().run(TO_HOUSE_DOOR.Concat(ENTER).Concat(new[] { "screen" }).Concat(keys("UpArrow", 5)).Concat(keys("RightArrow", 3)).Concat(new[] { "wait 20", "screen", "click Close", "wait 10" })
 			.Concat(keys("DownArrow", 3)).Concat(keys("RightArrow", 4)).Concat(new[] { "wait 60", "screen" })
 			.Concat(keys("LeftArrow", 1)).Concat(new[] { "wait 60" }).Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(new[] { "wait 150", "screen", "quit" }).ToArray());
@@ -89,7 +66,7 @@ public class HouseTests {
 		Assert.Contains("[goat:lift_idle]", _screens[1]);
 		Assert.DoesNotContain("[goat:lift_idle]", _screens[2]);
 		Assert.Contains("[home_stairs_down:", _screens[3]);
-		Assert.Contains("\"banned_objects\":[\"goat\"]", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")).Replace("\\\"", "\"").Replace(" ", ""));
+		Assert.Contains("\"banned_objects\":[\"goat\"]", prefs(_game.home).Replace("\\\"", "\"").Replace(" ", ""));
 		Assert.DoesNotContain("Exception:", _out);
 	}
 
@@ -104,7 +81,7 @@ public class HouseTests {
 			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
 			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
 			.Concat(keys("RightArrow", 3)).Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 300", "S", "wait 60", "quit" }).ToArray());
-		System.Text.Json.JsonElement _save = System.Text.Json.JsonDocument.Parse(System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"))).RootElement.GetProperty("save").GetString()).RootElement;
+		System.Text.Json.JsonElement _save = save(_game.home);
 		Assert.Equal("goat", _save.GetProperty("trophies").GetProperty("banned_objects")[0].GetString());
 		Assert.Equal("normal", _save.GetProperty("game").GetProperty("game_mode").GetString());
 		string _rooms = _save.GetProperty("game").GetProperty("world").GetProperty("rooms").GetRawText().Replace(" ", "");

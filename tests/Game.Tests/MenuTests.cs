@@ -1,24 +1,21 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 public class MenuTests {
 
-	static readonly string[] TO_TOWN = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 5", "click Skip tutorial / Back to town", "wait 150" }).ToArray();
+	static readonly string[] TO_TOWN = cat(StartTests.BOOT_TO_TUTORIAL, skipTutorial(5, 150));
 
 	static readonly string[] TO_YEAR_3 = TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 3", "wait 200",
 		"Space", "wait 60", "Space", "wait 60", "Space", "wait 60", "Space", "wait 60" }).ToArray();
 
-	static string[] steps(string _key, int _n, int _wait = 15) {
-		return Enumerable.Repeat(new[] { _key, "wait " + _wait }, _n).SelectMany(_s => _s).ToArray();
-	}
-
 	[Fact]
 	public void aRunSavesOnRoomChangeQuitsWithEscapeAndTheNextRunContinues() {
 		GameRun _game = new GameRun();
-		string _out = _game.run(TO_TOWN.Concat(new[] { "C", "wait 5", "click get 50 resources of each", "wait 5", "click Close", "wait 5" })
-			.Concat(steps("UpArrow", 2)).Concat(steps("RightArrow", 8)).Concat(new[] { "wait 60", "screen", "Escape", "wait 5", "screen", "click Yes", "wait 5", "screen" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string _out = _game.run(TO_TOWN.Concat(cheat(5, "get 50 resources of each", "Close"))
+			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 8)).Concat(new[] { "wait 60", "screen", "Escape", "wait 5", "screen", "click Yes", "wait 5", "screen" }).ToArray());
+		string[] _screens = screens(_out);
 		Assert.Equal(2, _screens.Length);
 		Assert.Contains("[bandstand]", _screens[0]);
 		Assert.Contains("\"Exit the game?\"", _screens[1]);
@@ -31,10 +28,10 @@ public class MenuTests {
 
 	[Fact]
 	public void timedModeScoresPerSecondLeftAndPerKidThenReturnsToTownAndItsYear() {
-		string _out = new GameRun().run(TO_TOWN.Concat(steps("RightArrow", 5)).Concat(new[] { "UpArrow", "wait 30", "click Yes", "wait 150", "screen", "S", "wait 10",
+		string _out = new GameRun().run(TO_TOWN.Concat(keys("RightArrow", 5)).Concat(new[] { "UpArrow", "wait 30", "click Yes", "wait 150", "screen", "S", "wait 10",
 			"C", "wait 5", "click Save 10 kids", "wait 5", "click Force level done", "wait 5", "click Close", "wait 10", "RightArrow", "wait 200",
 			"Space", "wait 100", "Space", "wait 100", "Space", "wait 100", "screen", "S", "wait 100", "screen", "S", "wait 100", "screen", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string[] _screens = screens(_out);
 		Assert.Contains("\"0 / 7\"", _screens[0]);
 		Match _left = Regex.Match(_screens[1], "\"(\\d):(\\d\\d)\"");
 		Assert.True(_left.Success, _screens[1]);
@@ -48,10 +45,10 @@ public class MenuTests {
 
 	[Fact]
 	public void theBookListsAnObjectFoundByBumpingAndShowsItsInfo() {
-		string _out = new GameRun().run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(steps("S", 6, 30))
-			.Concat(new[] { "C", "wait 5", "click Add ingredients for a recipe", "wait 5", "click Close", "wait 10" }).Concat(steps("UpArrow", 2))
+		string _out = new GameRun().run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(keys("S", 6, 30))
+			.Concat(new[] { "C", "wait 5", "click Add ingredients for a recipe", "wait 5", "click Close", "wait 10" }).Concat(keys("UpArrow", 2))
 			.Concat(new[] { "wait 25", "B", "wait 30", "screen", "click rock", "wait 30", "screen", "Escape", "wait 20", "screen", "Escape", "wait 20", "screen", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string[] _screens = screens(_out);
 		Assert.Contains("\"Book of secrets\"", _screens[0]);
 		Assert.Contains("\"2/32\"", _screens[0]);
 		Assert.Contains("\"rock\"", _screens[0]);
@@ -65,11 +62,11 @@ public class MenuTests {
 	[Fact]
 	public void theBookPagesBySevenWithItsButtonsAndComesBackInTheNextRun() {
 		GameRun _game = new GameRun();
-		string _out = _game.run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(steps("S", 6, 30))
+		string _out = _game.run(TO_YEAR_3.Concat(new[] { "click No", "wait 20", "click No", "wait 20" }).Concat(keys("S", 6, 30))
 			.Concat(new[] { "C", "wait 5", "click Fill book of secrets", "wait 5", "click Close", "wait 10", "B", "wait 30", "screen", "click ui_book_button_next", "wait 30", "screen",
 				"click ui_book_button_next", "wait 30", "click ui_book_button_back", "wait 30", "screen", "B", "wait 30" })
-			.Concat(steps("UpArrow", 1)).Concat(steps("LeftArrow", 3)).Concat(new[] { "wait 60", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+			.Concat(keys("UpArrow", 1)).Concat(keys("LeftArrow", 3)).Concat(new[] { "wait 60", "quit" }).ToArray());
+		string[] _screens = screens(_out);
 		Assert.Contains("\"1/4\"", _screens[0]);
 		Assert.Contains("\"lost child\"", _screens[0]);
 		Assert.Contains("[ui_book_button_back_gray]", _screens[0]);
@@ -84,12 +81,12 @@ public class MenuTests {
 
 	[Fact]
 	public void aRecordAtYear5ShowsItsNoticeAndTheYearStillEndsWithTheServiceSignedOut() {
-		string _out = new GameRun().run(TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 5", "wait 100", "Space", "wait 30" }).Concat(steps("S", 6, 40))
-			.Concat(new[] { "O", "wait 10", "click Leaderboards", "wait 10" }).Concat(steps("RightArrow", 5)).Concat(steps("UpArrow", 4)).Concat(steps("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 200" })
-			.Concat(steps("S", 6)).Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(steps("S", 6))
-			.Concat(new[] { "C", "wait 10", "click Save 10 kids", "wait 10", "click Close", "wait 200", "Space", "wait 120" }).Concat(steps("LeftArrow", 6))
-			.Concat(new[] { "UpArrow", "wait 30", "screen" }).Concat(steps("S", 4, 60)).Concat(new[] { "screen", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string _out = new GameRun().run(TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 5", "wait 100", "Space", "wait 30" }).Concat(keys("S", 6, 40))
+			.Concat(new[] { "O", "wait 10", "click Leaderboards", "wait 10" }).Concat(keys("RightArrow", 5)).Concat(keys("UpArrow", 4)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 200" })
+			.Concat(TELEPORT_LESSON)
+			.Concat(new[] { "C", "wait 10", "click Save 10 kids", "wait 10", "click Close", "wait 200", "Space", "wait 120" }).Concat(keys("LeftArrow", 6))
+			.Concat(new[] { "UpArrow", "wait 30", "screen" }).Concat(keys("S", 4, 60)).Concat(new[] { "screen", "quit" }).ToArray());
+		string[] _screens = screens(_out);
 		Assert.Contains("\"New record!\"", _screens[0]);
 		Assert.Contains("Another year has passed.", _screens[1]);
 		Assert.Contains("Cannot show leaderboards: the games service is not signed in", _out);
@@ -99,7 +96,7 @@ public class MenuTests {
 	[Fact]
 	public void theYear3PromptOpensTheStoreOnFunAndTheMailOtherwise() {
 		string _out = new GameRun().run(TO_YEAR_3.Concat(new[] { "screen", "click Yes", "wait 20", "screen", "click Yes", "wait 20", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string[] _screens = screens(_out);
 		Assert.Contains("\"Are you having fun?\"", _screens[0]);
 		Assert.Contains("\"Will you rate the game?\"", _screens[1]);
 		Assert.Contains("OpenURL: market://details?id=com.veldenia.roadnottaken/", _out);
@@ -113,13 +110,13 @@ public class MenuTests {
 		GameRun _game = new GameRun();
 		string _out = _game.run(TO_TOWN.Concat(new[] { "O", "wait 10", "screen", "click Sound off", "wait 10", "O", "wait 10", "click Language", "wait 10",
 			"click Français", "wait 30", "O", "wait 10", "screen", "click Succès", "wait 10", "quit" }).ToArray());
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string[] _screens = screens(_out);
 		Assert.Contains("\"Close\"", _screens[0]);
 		Assert.Contains("\"Version ANDROID", _screens[0]);
 		Assert.Contains("\"Fermer\"", _screens[1]);
 		Assert.Contains("\"Son activé\"", _screens[1]);
 		Assert.Contains("Cannot show achievements: the games service is not signed in", _out);
-		string _prefs = System.IO.File.ReadAllText(System.IO.Path.Combine(_game.home, ".roadnottaken", "playerprefs.json"));
+		string _prefs = prefs(_game.home);
 		Assert.Contains("\\\"sounds_off\\\":true", _prefs);
 		Assert.Contains("\\\"language\\\":\\\"fr\\\"", _prefs);
 	}

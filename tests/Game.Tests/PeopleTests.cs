@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 public class PeopleTests {
 
-	static readonly string[] TO_TOWN = StartTests.BOOT_TO_TUTORIAL.Concat(new[] { "C", "wait 10", "click Skip tutorial / Back to town", "wait 120" }).ToArray();
 	static readonly string[] RESOURCES = { "C", "wait 10", "click get 50 resources of each", "wait 5", "click Close", "wait 10" };
 	// from the hero's town cell (or from the cell below Ivy) into Ivy
 	static readonly string[] TO_IVY = { "LeftArrow", "wait 20", "UpArrow", "wait 20", "UpArrow", "wait 90" };
@@ -20,48 +19,17 @@ public class PeopleTests {
 		return _list.ToArray();
 	}
 
-	static string[] repeat(int _times, params string[] _commands) {
-		return Enumerable.Repeat(_commands, _times).SelectMany(_c => _c).ToArray();
-	}
-
-	static string[] screens(string _out) {
-		return _out.Split("screen:").Skip(1).ToArray();
-	}
-
-	static readonly Dictionary<string, (int x, int y)> DIRS = new Dictionary<string, (int x, int y)> { { "RightArrow", (1, 0) }, { "LeftArrow", (-1, 0) }, { "DownArrow", (0, 1) }, { "UpArrow", (0, -1) } };
-
-	// the board's objects on a screen: name and cell (as ForestTests reads them)
-	static List<(string name, (int x, int y) cell)> objects(string _screen) {
-		string _board = _screen.Split("\n    board\n").Last().Split("\n    ghost_child")[0];
-		return Regex.Matches(_board, @"frame \[(\w+)(?::\w+)?\] at ([-\d.]+),([-\d.]+)").Cast<Match>()
-			.Where(m => !Regex.IsMatch(m.Groups[1].Value, "_shadow$|flame|hair|butterfly|kid_alert"))
-			.Select(m => (m.Groups[1].Value, ((int)Math.Round((num(m.Groups[2].Value) - 0.98) / 1.35), (int)Math.Round(1 - num(m.Groups[3].Value) / 1.35)))).ToList();
-	}
-
-	static float num(string _s) {
-		return float.Parse(_s, System.Globalization.CultureInfo.InvariantCulture);
+	// the board's objects on a screen: name and cell
+	static List<(string name, (int x, int y) cell, string label)> objects(string _screen) {
+		return objectsIn(_screen.Split("\n    board\n").Last().Split("\n    ghost_child")[0], "_shadow$|flame|hair|butterfly|kid_alert");
 	}
 
 	// the keys of a shortest walk over the room's free cells, ending with a step into _cell
 	static string[] walkInto(string _screen, (int x, int y) _cell) {
 		var _objs = objects(_screen);
-		var _hero = _objs.First(o => o.name == "hero").cell;
 		var _taken = _objs.Select(o => o.cell).ToHashSet();
-		var _prev = new Dictionary<(int x, int y), ((int x, int y) from, string key)> { { _hero, (_hero, null) } };
-		var _queue = new Queue<(int x, int y)>(new[] { _hero });
-		while (!_prev.ContainsKey(_cell)) {
-			var _c = _queue.Dequeue();
-			foreach (var _d in DIRS) {
-				var _n = (x: _c.x + _d.Value.x, y: _c.y + _d.Value.y);
-				if (!_prev.ContainsKey(_n) && (_n == _cell || _n.x is >= 3 and <= 10 && _n.y is >= 3 and <= 8 && !_taken.Contains(_n))) {
-					_prev[_n] = (_c, _d.Key);
-					_queue.Enqueue(_n);
-				}
-			}
-		}
-		List<string> _keys = new List<string>();
-		for (var _p = _cell; _prev[_p].key != null; _p = _prev[_p].from) _keys.InsertRange(0, new[] { _prev[_p].key, "wait 20" });
-		return _keys.ToArray();
+		var _keys = walkKeys(_objs.First(o => o.name == "hero").cell, c => c == _cell, (c, n) => n == _cell || n.x is >= 3 and <= 10 && n.y is >= 3 and <= 8 && !_taken.Contains(n));
+		return paced(_keys ?? throw new Exception("no way into " + _cell), 20);
 	}
 
 	[Fact]
@@ -97,7 +65,7 @@ public class PeopleTests {
 	[Fact]
 	public void gravesShowTheirText() {
 		// the grave lands at random: a first run reads where, the second walks into it
-		string[] _add = steps(TO_TOWN, "C", "wait 10", "click Add object to current board >>", "wait 10", "click NEXT PAGE ->", "wait 10", "click grave", "wait 30");
+		string[] _add = steps(TO_TOWN, cheat(10, "Add object to current board >>", "NEXT PAGE ->"), "click grave", "wait 30");
 		string _town = screens(new GameRun().run(steps(_add, "screen", "quit")))[0];
 		string _out = new GameRun().run(steps(_add, walkInto(_town, objects(_town).First(o => o.name == "grave").cell), "wait 90", "screen", "quit"));
 		Assert.Contains("\"Here lies a ranger.\"", screens(_out)[0]);

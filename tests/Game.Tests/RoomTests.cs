@@ -1,35 +1,27 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 public class RoomTests {
 
 	static readonly string[] LOAD_DOCTOR_HUT = { "C", "wait 5", "click Load custom room >>", "wait 5", "click doctor_hut", "wait 100" };
 	static readonly string[] LOAD_FOREST_HOME = LOAD_DOCTOR_HUT.Select(_c => _c.Replace("doctor_hut", "forest_home")).ToArray();
 	// the cheat menu's "Add object", clicking the web on whichever page shows it
-	static readonly string[] ADD_WEB = new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }.Concat(Enumerable.Repeat(new[] { "click web", "wait 10", "click NEXT PAGE ->", "wait 5" }, 8).SelectMany(_c => _c)).ToArray();
+	static readonly string[] ADD_WEB = addAnywhere("web");
 
 	static string[] addObject(string _type, int _page) {
-		return new[] { "C", "wait 5", "click Add object to current board >>", "wait 5" }
-			.Concat(Enumerable.Repeat(new[] { "click NEXT PAGE ->", "wait 5" }, _page - 1).SelectMany(_c => _c))
-			.Concat(new[] { "click " + _type, "wait 10" }).ToArray();
+		return cat(cheat(5, "Add object to current board >>"), repeat(_page - 1, "click NEXT PAGE ->", "wait 5"), new[] { "click " + _type, "wait 10" });
 	}
 
 	static string[] addAnywhere(string _type) {
-		return ADD_WEB.Select(_c => _c.Replace("click web", "click " + _type)).ToArray();
-	}
-
-	static string[] keys(string _key, int _times, int _wait = 12) {
-		return Enumerable.Repeat(new[] { _key, "wait " + _wait }, _times).SelectMany(_c => _c).ToArray();
+		return cat(cheat(5, "Add object to current board >>"), onEveryPage(_type, 8, 10, 5));
 	}
 
 	static string[] screens(GameRun _game, params string[][] _parts) {
-		string _out = _game.run(StartTests.BOOT_TO_TUTORIAL.Concat(LOAD_DOCTOR_HUT).Concat(_parts.SelectMany(_p => _p)).Concat(new[] { "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", _out);
-		return _out.Split("screen:").Skip(1).ToArray();
+		return runScreens(_game, new[] { StartTests.BOOT_TO_TUTORIAL, LOAD_DOCTOR_HUT }.Concat(_parts).ToArray());
 	}
 
 	static int energy(string _screen) {
@@ -38,7 +30,7 @@ public class RoomTests {
 
 	// from the doctor's hut up into the next room, along its top row
 	static string[] walkIntoTheRoomAbove() {
-		return keys("RightArrow", 10).Concat(keys("UpArrow", 8))
+		return keys("RightArrow", 10, 12).Concat(keys("UpArrow", 8, 12))
 			.Concat(Enumerable.Repeat(new[] { "LeftArrow", "wait 12", "UpArrow", "wait 40", "screen" }, 8).SelectMany(_c => _c)).ToArray();
 	}
 
@@ -51,14 +43,9 @@ public class RoomTests {
 		return string.Join(",", Regex.Matches(section(_screen, "layer_adjancencies"), "Text \"(\\d+)\"").Select(_m => _m.Groups[1].Value));
 	}
 
-	// the board's objects by cell (as ForestTests reads them)
-	static List<(string name, (int x, int y) cell)> objects(string _screen) {
-		return Regex.Matches(section(_screen, "board"), @"frame \[(\w+)(?::\w+)?\] at ([-\d.]+),([-\d.]+)").Where(_m => !Regex.IsMatch(_m.Groups[1].Value, "_shadow|flame|hair|kid_alert|^doorway"))
-			.Select(_m => (_m.Groups[1].Value, ((int)Math.Round((num(_m.Groups[2].Value) - 0.98) / 1.35), (int)Math.Round(1 - num(_m.Groups[3].Value) / 1.35)))).ToList();
-	}
-
-	static float num(string _s) {
-		return float.Parse(_s, System.Globalization.CultureInfo.InvariantCulture);
+	// the board's objects by cell
+	static List<(string name, (int x, int y) cell, string label)> objects(string _screen) {
+		return objectsIn(section(_screen, "board"), "_shadow|flame|hair|kid_alert|^doorway");
 	}
 
 	// the order in which a patch grows from its youngest cell
@@ -105,7 +92,7 @@ public class RoomTests {
 		var _hero = _look.First(_o => _o.name == "hero").cell;
 		int _d = Enumerable.Range(0, 4).First(_i => Enumerable.Range(1, 3).Select(_n => (_hero.x + SIDES[_i].x * _n, _hero.y + SIDES[_i].y * _n))
 			.All(_c => _c.Item1 >= 3 && _c.Item1 <= 10 && _c.Item2 >= 3 && _c.Item2 <= 8 && !_look.Any(_o => _o.cell == _c)));
-		string[] _s = screens(new GameRun(), keys(ARROWS[_d], 2), new[] { "screen" }, addObject("fire", 2),
+		string[] _s = screens(new GameRun(), keys(ARROWS[_d], 2, 12), new[] { "screen" }, addObject("fire", 2),
 			new[] { ARROWS[_d], "wait 12", ARROWS[_d ^ 1], "wait 12", ARROWS[_d], "wait 12", "screen" }, addObject("fire", 2), new[] { ARROWS[_d ^ 1], "wait 22", "screen" });
 		Assert.Equal(98, energy(_s[0]));
 		Assert.Equal(97, energy(_s[1]));
@@ -123,7 +110,7 @@ public class RoomTests {
 		Assert.Contains("[ghostchild:", _s[_in]);
 		Assert.Contains("Hello?", _s[_in + 1]);
 		Assert.DoesNotContain("[ghostchild:", _s[_in + 2]);
-		Assert.Contains("initial", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")));
+		Assert.Contains("initial", prefs(_game.home));
 	}
 
 	[Fact]
@@ -136,21 +123,13 @@ public class RoomTests {
 		int _walking = Array.FindIndex(_s, _x => _x.Contains("[ghostchild:doll_walk]"));
 		Assert.True(_walking > _in, "the ghost child never came for the doll");
 		Assert.Contains(_s.Skip(_walking), _x => _x.Contains("[ghostchild:doll_drop_idle]"));
-		Assert.Matches("ghost_child_was_shown[^}]*doll", File.ReadAllText(Path.Combine(_game.home, ".roadnottaken", "playerprefs.json")));
+		Assert.Matches("ghost_child_was_shown[^}]*doll", prefs(_game.home));
 	}
 
 	[Fact]
 	public void aTreeInTheMayorsClearingLivesOnIntoTheNextYearAndShowsItsAge() {
-		string[] _skip = { "C", "wait 10", "click Skip tutorial / Back to town", "wait 150" };
-		string[] _s6 = keys("S", 6, 15);
-		string[] _year_1 = keys("UpArrow", 2, 10).Concat(keys("RightArrow", 18, 10)).Concat(new[] { "wait 60" }).Concat(keys("RightArrow", 7, 10)).Concat(keys("UpArrow", 2, 10))
-			.Concat(new[] { "wait 20", "RightArrow", "wait 30", "click Yes", "wait 400" }).Concat(_s6).Concat(new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }).Concat(_s6).ToArray();
-		string[] _year_ends = new[] { "UpArrow", "wait 30", "click Yes", "wait 60" }.Concat(_s6).Concat(new[] { "wait 300", "Space", "wait 120" }).Concat(keys("S", 8, 30)).Concat(new[] { "wait 100" }).ToArray();
-		string[] _year_2 = keys("DownArrow", 2, 10).Concat(keys("RightArrow", 3, 10)).Concat(keys("UpArrow", 4, 10)).Concat(new[] { "RightArrow", "wait 30", "click Yes", "wait 60", "screen" }).ToArray();
-		GameRun _game = new GameRun();
-		string _out = _game.run(StartTests.BOOT_TO_TUTORIAL.Concat(_skip).Concat(_year_1).Concat(addAnywhere("tree_2")).Concat(new[] { "screen" }).Concat(_year_ends).Concat(_year_2).Concat(new[] { "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", _out);
-		string[] _s = _out.Split("screen:").Skip(1).ToArray();
+		string[] _s = runScreens(new GameRun(), StartTests.BOOT_TO_TUTORIAL, skipTutorial(10, 150), TO_FIRST_YEAR, TELEPORT_LESSON, addAnywhere("tree_2"), new[] { "screen" },
+			END_FIRST_YEAR, TO_SECOND_YEAR, new[] { "wait 60", "screen" });
 		Assert.Contains("[mayor:", _s[0]);
 		Assert.Contains("[tree_2]", _s[0]);
 		Assert.Contains("[mayor:", _s[1]);
@@ -160,7 +139,7 @@ public class RoomTests {
 
 	[Fact]
 	public void aCustomRoomShowsItsHintAndABumpShowsTheObjectsHint() {
-		string[] _s = screens(new GameRun(), new[] { "screen" }, keys("RightArrow", 10), new[] { "screen" });
+		string[] _s = screens(new GameRun(), new[] { "screen" }, keys("RightArrow", 10, 12), new[] { "screen" });
 		Assert.Contains("A doctor lives in this clearing.", _s[0]);
 		Assert.Contains("It does not move.", _s[1]);
 	}

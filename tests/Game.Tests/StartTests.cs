@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Commands;
 
 public class StartTests {
 
@@ -9,7 +10,7 @@ public class StartTests {
 	public static float[] heroAt(string _screen) {
 		Match _m = Regex.Match(_screen, @"\[hero:\w+\] at ([-\d.]+),([-\d.]+)");
 		Assert.True(_m.Success, "no hero on screen:\n" + _screen);
-		return new float[] { float.Parse(_m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), float.Parse(_m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) };
+		return new float[] { num(_m.Groups[1].Value), num(_m.Groups[2].Value) };
 	}
 
 	[Fact]
@@ -17,7 +18,7 @@ public class StartTests {
 		GameRun _game = new GameRun();
 		string _out = _game.run(new[] { "wait 60", "screen" }.Concat(BOOT_TO_TUTORIAL).Concat(new[] { "screen", "RightArrow", "wait 20", "screen", "quit" }).ToArray());
 		Assert.Contains("Movie: test title.mp4", _out);
-		string[] _screens = _out.Split("screen:").Skip(1).ToArray();
+		string[] _screens = screens(_out);
 		Assert.Contains("Every year, children get lost in the forest.", _screens[0]);
 		Assert.DoesNotContain("[hero:", _screens[0]);
 		Assert.Contains("[parent:", _screens[1]);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static Commands;
 
 public class TownTests {
 
@@ -11,7 +12,6 @@ public class TownTests {
 
 	// "R3": three steps right; "S5": skip five times; "SP": Space (grab, throw, next scene part); "C"/"O": cheat/options menu; "click:A_B": click "A B"; "wN": wait N frames
 	static string[] play(string _steps) {
-		Dictionary<char, string> _arrows = new Dictionary<char, string> { { 'R', "RightArrow" }, { 'L', "LeftArrow" }, { 'U', "UpArrow" }, { 'D', "DownArrow" } };
 		List<string> _commands = new List<string>(StartTests.BOOT_TO_TUTORIAL);
 		foreach (string _step in _steps.Split(' ', System.StringSplitOptions.RemoveEmptyEntries)) {
 			if (_step == "screen") _commands.Add("screen");
@@ -21,14 +21,11 @@ public class TownTests {
 			else if (_step[0] == 'w') _commands.Add("wait " + _step.Substring(1));
 			else {
 				int _times = _step.Length > 1 ? int.Parse(_step.Substring(1)) : 1;
-				string[] _press = _step[0] == 'S' ? new[] { "S", "wait 8" } : new[] { _arrows[_step[0]], "wait 10" };
-				_commands.AddRange(Enumerable.Repeat(_press, _times).SelectMany(_c => _c));
+				_commands.AddRange(_step[0] == 'S' ? keys("S", _times, 8) : keys(ARROWS.Keys.First(_k => _k[0] == _step[0]), _times, 10));
 			}
 		}
 		_commands.Add("quit");
-		string _out = new GameRun().run(_commands.ToArray());
-		Assert.DoesNotContain("Exception:", _out);
-		return _out.Split("screen:").Skip(1).ToArray();
+		return checkedScreens(new GameRun().run(_commands.ToArray()));
 	}
 
 	[Fact]
