@@ -13,6 +13,12 @@ public class HouseTests {
 	static readonly string[] TO_HOUSE_DOOR = StartTests.BOOT_TO_TUTORIAL.Concat(cheat(5, "Skip tutorial / Back to town")).Concat(new[] { "wait 120" }).Concat(jumpToYear(2)).ToArray();
 	static readonly string[] ENTER = { "UpArrow", "wait 150" };
 
+	// out of the house, jump to year 5 (the basement opens), back in and down the stairs to the trophy room
+	static readonly string[] TO_THE_TROPHY_ROOM = TO_HOUSE_DOOR.Concat(ENTER).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 120" })
+			.Concat(jumpToYear(5)).Concat(keys("RightArrow", 2)).Concat(keys("UpArrow", 2)).Concat(ENTER)
+			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 40" })
+			.Concat(keys("RightArrow", 1)).Concat(keys("UpArrow", 1)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).ToArray();
+
 	[Fact]
 	public void equippedBoostsShowInTheHudUpToTheMaxAndInTheOptionsList() {
 		string _out = new GameRun().run(TO_HOUSE_DOOR.Concat(cheat(5, "Get all boosts", "Close")).Concat(ENTER)
@@ -54,10 +60,7 @@ public class HouseTests {
 	[Fact]
 	public void theBasementOpensAtYearFiveAndATrophyIsBannedAndUnbanned() {
 		GameRun _game = new GameRun();
-		string _out = _game.run(TO_HOUSE_DOOR.Concat(ENTER).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 120" })
-			.Concat(jumpToYear(5)).Concat(keys("RightArrow", 2)).Concat(keys("UpArrow", 2)).Concat(ENTER)
-			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 40" })
-			.Concat(keys("RightArrow", 1)).Concat(keys("UpArrow", 1)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90", "screen" })
+		string _out = _game.run(TO_THE_TROPHY_ROOM.Concat(new[] { "screen" })
 			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40", "screen", "DownArrow", "wait 40", "click Unban", "wait 60", "screen", "DownArrow", "wait 40", "click Ban", "wait 40" })
 			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 5)).Concat(new[] { "RightArrow", "wait 90", "screen", "quit" }).ToArray());
 		string[] _screens = screens(_out);
@@ -73,10 +76,7 @@ public class HouseTests {
 	[Fact]
 	public void aBannedTypeIsLeftOutOfTheNextForestYear() {
 		GameRun _game = new GameRun();
-		string _out = _game.run(TO_HOUSE_DOOR.Concat(ENTER).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 120" })
-			.Concat(jumpToYear(5)).Concat(keys("RightArrow", 2)).Concat(keys("UpArrow", 2)).Concat(ENTER)
-			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 40" })
-			.Concat(keys("RightArrow", 1)).Concat(keys("UpArrow", 1)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" })
+		string _out = _game.run(TO_THE_TROPHY_ROOM
 			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40" })
 			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
 			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
