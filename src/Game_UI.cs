@@ -1245,15 +1245,11 @@ public partial class Game_UI : GFXSprite
 		SimpleMenu _menu = null;
 		SimpleMenu.EscapeFunction _escape = delegate
 		{
-			if (_no_exit && _menu.numOptions() > 0)
-			{
-				return;
-			}
 			if (_on_escape != null)
 			{
 				_on_escape();
 			}
-			else
+			else if (!_no_exit || _menu.numOptions() == 0)
 			{
 				this.hideHelpBox(null, true);
 			}

@@ -27,8 +27,7 @@ public class KidAnimation : Behavior{
 		// start room
 		if( _gobject.game.isStartRoom() &&
 			!_gobject.hasBehaviorType( "RandomMove" ) ){
-			JSONObject valueObj = new JSONObject();
-			valueObj.Add( 0.2f );
+			JSONObject valueObj = new JSONObject( 0.2f );
 			_gobject.addBehavior("RandomMove", new RandomMove(
 				valueObj, // chance per turn
 				new JSONObject() // specific directions

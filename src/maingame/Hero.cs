@@ -2420,7 +2420,7 @@ public class Hero : DORLERIO_GameObject
 
     public void dropCarriedItemsWithoutThrowing()
     {
-        if (!CanDrop())
+        if (!CanDrop(true))
         {
             return;
         }

@@ -48,39 +48,6 @@ namespace UnityEngine {
 			quit();
 		}
 
-		public static void reset() {
-			foreach (Transform _root in roots.ToArray()) {
-				forget(_root);
-			}
-			roots.Clear();
-			cameras.Clear();
-			pending_start.Clear();
-			routines.Clear();
-			destroy_queue.Clear();
-			unawoken = 0;
-			in_end_of_frame = false;
-			quit_done = false;
-			Time.frame_count = 0;
-			Input.keys_down.Clear();
-			Application.quit_requested = false;
-			Application.targetFrameRate = -1;
-			QualitySettings.vSyncCount = 1;
-			Random.generator = new System.Random(0);
-			Resources.loaded.Clear();
-			Shader.found.Clear();
-			PlayerPrefs.reload();
-		}
-
-		private static void forget(Transform _t) {
-			foreach (Transform _child in _t.children) {
-				forget(_child);
-			}
-			foreach (Component _c in _t.go.components) {
-				_c.destroyed = true;
-			}
-			_t.go.destroyed = true;
-		}
-
 		private static void command(string _line) {
 			if (_line.Length == 0 || _line.StartsWith("#")) {
 				return;

@@ -116,7 +116,7 @@ public class CareerTests {
 		}
 		GameRun _game = new GameRun();
 		string[] _s = runScreens(_game, _to_shrine, _walk, new[] { _bump.key, "wait 30", "screen",
-			"click Offer 5 copper", "wait 150", _bump.key, "wait 30", "screen", "click OK", "wait 30",
+			"click Offer 5 copper", "wait 150", _bump.key, "wait 30", "Escape", "wait 10", "screen", "click OK", "wait 30",
 			"O", "wait 20", "click Restart life", "wait 20", "click Yes", "wait 400", "S", "wait 300", "screen" });
 		Assert.Contains("Make an offering to the shrine?", _s[0]);
 		Assert.Contains("The shrine was used this year.", _s[1]);

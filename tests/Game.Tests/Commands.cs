@@ -45,7 +45,7 @@ public static class Commands {
 	// from the town's fountain to the easy petitioner at the house, and yes
 	public static readonly string[] TO_FIRST_YEAR = cat(keys("UpArrow", 2, 10), keys("RightArrow", 18, 10), new[] { "wait 60" },
 		keys("RightArrow", 7, 10), keys("UpArrow", 2, 10), new[] { "wait 20", "RightArrow", "wait 30", "click Yes", "wait 400" });
-	public static readonly string[] TELEPORT_LESSON = cat(S6, new[] { "O", "wait 20", "click Teleport to the mayor", "wait 150" }, S6);
+	public static readonly string[] TELEPORT_LESSON = cat(S6, new[] { "O", "wait 20", "Escape", "wait 10", "click Teleport to the mayor", "wait 150" }, S6);
 	// the mayor stands above the hero: yes ends the year, its scenes skipped
 	public static readonly string[] END_FIRST_YEAR = cat(new[] { "UpArrow", "wait 30", "click Yes", "wait 60" }, S6, new[] { "wait 300", "Space", "wait 120" }, keys("S", 8, 30), new[] { "wait 100" });
 	// from the house's door to the petitioner of the second year, and yes

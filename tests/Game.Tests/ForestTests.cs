@@ -106,6 +106,7 @@ public class ForestTests {
 		int _thrown = (_landed.x - _hero.x) * _log.carried.x + (_landed.y - _hero.y) * _log.carried.y;
 		Assert.True(_thrown > 1, "the log fell at " + _landed + ", the hero is at " + _hero);
 		Assert.Equal(0, (_landed.x - _hero.x) * _log.carried.y - (_landed.y - _hero.y) * _log.carried.x);
+		Assert.Contains("\"I must throw it.\"", _out);
 		Assert.DoesNotContain("Exception:", _out);
 	}
 
@@ -166,6 +167,13 @@ public class ForestTests {
 			}
 		}
 		Assert.Fail("no side of the kid leads home:\n" + _room);
+	}
+
+	[Fact]
+	public void aKidLeftInTheStartRoomWandersAsTheTurnsGo() {
+		string _out = play(addObject("kid"), new[] { "screen" }, repeat(10, "LeftArrow", "wait 15", "RightArrow", "wait 15"));
+		Assert.NotEqual(at(screens(_out)[0], "kid"), at(lastScreen(_out), "kid"));
+		Assert.DoesNotContain("Exception:", _out);
 	}
 
 	// where an object thrown from _from in direction _d lands: before the first taken cell or the room's edge (null when it flies out)

@@ -58,35 +58,24 @@ public class HouseTests {
 	}
 
 	[Fact]
-	public void theBasementOpensAtYearFiveAndATrophyIsBannedAndUnbanned() {
+	public void theBasementOpensAtYearFiveAndATrophyBannedThereIsLeftOutOfTheNextForestYear() {
 		GameRun _game = new GameRun();
 		string _out = _game.run(TO_THE_TROPHY_ROOM.Concat(new[] { "screen" })
 			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40", "screen", "DownArrow", "wait 40", "click Unban", "wait 60", "screen", "DownArrow", "wait 40", "click Ban", "wait 40" })
-			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 5)).Concat(new[] { "RightArrow", "wait 90", "screen", "quit" }).ToArray());
-		string[] _screens = screens(_out);
+			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90", "screen" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
+			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
+			.Concat(keys("RightArrow", 3)).Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 300", "S", "wait 60", "quit" }).ToArray());
+		string[] _screens = checkedScreens(_out);
 		Assert.Contains("[home_stairs_up:", _screens[0]);
 		Assert.Contains("[goat:idle", _screens[0]);
 		Assert.Contains("[goat:lift_idle]", _screens[1]);
 		Assert.DoesNotContain("[goat:lift_idle]", _screens[2]);
 		Assert.Contains("[home_stairs_down:", _screens[3]);
-		Assert.Contains("\"banned_objects\":[\"goat\"]", prefs(_game.home).Replace("\\\"", "\"").Replace(" ", ""));
-		Assert.DoesNotContain("Exception:", _out);
-	}
-
-	[Fact]
-	public void aBannedTypeIsLeftOutOfTheNextForestYear() {
-		GameRun _game = new GameRun();
-		string _out = _game.run(TO_THE_TROPHY_ROOM
-			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40" })
-			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
-			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
-			.Concat(keys("RightArrow", 3)).Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 300", "S", "wait 60", "quit" }).ToArray());
 		System.Text.Json.JsonElement _save = save(_game.home);
 		Assert.Equal("goat", _save.GetProperty("trophies").GetProperty("banned_objects")[0].GetString());
 		Assert.Equal("normal", _save.GetProperty("game").GetProperty("game_mode").GetString());
 		string _rooms = _save.GetProperty("game").GetProperty("world").GetProperty("rooms").GetRawText().Replace(" ", "");
 		Assert.Contains("\"type\":\"parent\"", _rooms);
 		Assert.DoesNotContain("\"type\":\"goat\"", _rooms);
-		Assert.DoesNotContain("Exception:", _out);
 	}
 }

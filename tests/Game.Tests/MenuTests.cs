@@ -106,15 +106,16 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void theOptionsMenuSwitchesLanguageAndSavesSoundOff() {
+	public void theOptionsCheatAndLanguageMenusCloseOnEscapeAndTheOptionsSwitchLanguageAndSaveSoundOff() {
 		GameRun _game = new GameRun();
-		string _out = _game.run(TO_TOWN.Concat(new[] { "O", "wait 10", "screen", "click Sound off", "wait 10", "O", "wait 10", "click Language", "wait 10",
-			"click Français", "wait 30", "O", "wait 10", "screen", "click Succès", "wait 10", "quit" }).ToArray());
+		string _out = _game.run(TO_TOWN.Concat(new[] { "O", "wait 10", "screen", "Escape", "wait 10", "C", "wait 10", "Escape", "wait 10", "O", "wait 10", "click Language", "wait 10", "Escape", "wait 10", "screen",
+			"O", "wait 10", "click Sound off", "wait 10", "O", "wait 10", "click Language", "wait 10", "click Français", "wait 30", "O", "wait 10", "screen", "click Succès", "wait 10", "quit" }).ToArray());
 		string[] _screens = screens(_out);
 		Assert.Contains("\"Close\"", _screens[0]);
 		Assert.Contains("\"Version ANDROID", _screens[0]);
-		Assert.Contains("\"Fermer\"", _screens[1]);
-		Assert.Contains("\"Son activé\"", _screens[1]);
+		Assert.DoesNotContain("UI Help Box", _screens[1]);
+		Assert.Contains("\"Fermer\"", _screens[2]);
+		Assert.Contains("\"Son activé\"", _screens[2]);
 		Assert.Contains("Cannot show achievements: the games service is not signed in", _out);
 		string _prefs = prefs(_game.home);
 		Assert.Contains("\\\"sounds_off\\\":true", _prefs);

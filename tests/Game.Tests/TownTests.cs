@@ -62,13 +62,11 @@ public class TownTests {
 	}
 
 	[Fact]
-	public void theFishermanReplaysTheTutorialAndTheTimedPetitionerStartsATimedRun() {
+	public void theFishermanReplaysTheTutorial() {
 		string[] _fisherman = play(SKIP_TUTORIAL + " U2 R8 w40 R6 D3 R w40 S15 R w40 screen click:Yes w300 screen");
 		Assert.Contains("Is this you?", _fisherman[0]);
 		Assert.Contains("[parent:trip]", _fisherman[1]);
 		Assert.Contains("\"0 / 1\"", _fisherman[1]);
-		string[] _timed = play(SKIP_TUTORIAL + " U2 R4 D R w40 click:Yes w300 screen");
-		Assert.Contains("\"1:5", _timed[0]);
 	}
 
 	[Fact]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
-using System.Text.Json;
 
 public static class ScaleformAnimationCommon
 {
@@ -9,7 +8,7 @@ public static class ScaleformAnimationCommon
 
 	public static BinaryReader matrix_data;
 
-	private static Dictionary<string, JsonElement> animations_json;
+	private static JSONObject animations_json;
 	private static Dictionary<string, GenericAnimationData> data_cache = new Dictionary<string, GenericAnimationData>();
 	private static HashSet<string> reported_names = new HashSet<string>();
 
@@ -24,18 +23,14 @@ public static class ScaleformAnimationCommon
 	{
 		if (animations_json != null)
 			return;
-		animations_json = new Dictionary<string, JsonElement>();
+		animations_json = new JSONObject(JSONObject.Type.OBJECT);
 		TextAsset text_asset = Resources.Load<TextAsset>("animations");
 		if (text_asset == null)
 		{
 			Main.error("ScaleformAnimationCommon: missing animation data 'animations'");
 			return;
 		}
-		using (JsonDocument doc = JsonDocument.Parse(text_asset.text))
-		{
-			foreach (JsonProperty p in doc.RootElement.EnumerateObject())
-				animations_json[p.Name] = p.Value.Clone();
-		}
+		animations_json = new JSONObject(text_asset.text);
 	}
 
 	public static void ClearMatrixDataCache(bool _all = false)
@@ -62,15 +57,10 @@ public static class ScaleformAnimationCommon
 		if (data_cache.TryGetValue(_name, out data))
 			return data;
 		loadAnimationsJson();
-		JsonElement entry;
-		string resolved = _name;
-		bool known = animations_json.TryGetValue(resolved, out entry);
-		for (int i = 0; known && entry.ValueKind == JsonValueKind.String && i < 8; i++)
-		{
-			resolved = entry.GetString();
-			known = animations_json.TryGetValue(resolved, out entry);
-		}
-		if (!known || entry.ValueKind != JsonValueKind.Object)
+		JSONObject entry = animations_json[_name];
+		for (int i = 0; entry != null && entry.IsString && i < 8; i++)
+			entry = animations_json[entry.str];
+		if (entry == null || entry.type != JSONObject.Type.OBJECT)
 		{
 			if (reported_names.Add(_name))
 				Main.error("getGenericAnimationData(): cant find animation '" + _name + "'");
@@ -85,29 +75,32 @@ public static class ScaleformAnimationCommon
 		return data;
 	}
 
-	private static void readEntry(GenericAnimationData _data, JsonElement _entry)
+	private static void readEntry(GenericAnimationData _data, JSONObject _entry)
 	{
-		JsonElement v;
-		if (_entry.TryGetProperty("size", out v) && v.GetArrayLength() == 2)
+		JSONObject v = _entry["size"];
+		if (v != null && v.Count == 2)
 		{
-			_data.width = v[0].GetSingle();
-			_data.height = v[1].GetSingle();
+			_data.width = v[0].f;
+			_data.height = v[1].f;
 		}
-		if (_entry.TryGetProperty("labels", out v))
+		v = _entry["labels"];
+		if (v != null)
 		{
-			foreach (JsonProperty label in v.EnumerateObject())
-				_data.addLabel(label.Name, label.Value.GetInt32());
+			foreach (string label in v.keys)
+				_data.addLabel(label, Funcs.JSONToInt(v[label]));
 		}
-		if (_entry.TryGetProperty("frames", out v) && v.GetInt32() > _data.total_frames)
-			_data.total_frames = v.GetInt32();
-		if (_entry.TryGetProperty("parts", out v))
+		v = _entry["frames"];
+		if (v != null && Funcs.JSONToInt(v) > _data.total_frames)
+			_data.total_frames = Funcs.JSONToInt(v);
+		v = _entry["parts"];
+		if (v != null)
 		{
-			foreach (JsonProperty part in v.EnumerateObject())
+			foreach (string part in v.keys)
 			{
 				Vector2 pos = Vector2.zero;
-				if (part.Value.ValueKind == JsonValueKind.Array && part.Value.GetArrayLength() == 2)
-					pos = new Vector2(part.Value[0].GetSingle(), part.Value[1].GetSingle());
-				_data.parts[part.Name] = pos;
+				if (v[part].Count == 2)
+					pos = new Vector2(v[part][0].f, v[part][1].f);
+				_data.parts[part] = pos;
 			}
 		}
 		if (_data.total_frames < 1)

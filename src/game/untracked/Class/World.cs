@@ -97,7 +97,6 @@ public class World : GFXSprite
 				JSONObject def = custom_rooms[room_name];
 				if (def["mode"] != null || customRoomWasPlaced(room_name)) continue;
 				if (def["years"] != null && !listContainsInt(def["years"], Main.current_year)) continue;
-				if (def["chance"] != null && UnityEngine.Random.value >= def["chance"].f) continue;
 
 				List<RoomCount> candidates = new List<RoomCount>();
 				for (int x = 0; x < world_width; x++)
@@ -105,7 +104,7 @@ public class World : GFXSprite
 					for (int y = 0; y < world_height; y++)
 					{
 						int d = roomDist(x, y, -1, -1);
-						if (d == 0 || custom_at.ContainsKey(roomKey(x, y)) || !inRange(d, def["dist"], 1, max_dist)) continue;
+						if (d == 0 || custom_at.ContainsKey(roomKey(x, y))) continue;
 						candidates.Add(new RoomCount(x, y, d));
 					}
 				}
@@ -129,7 +128,8 @@ public class World : GFXSprite
 		{
 			JSONObject ot = object_types[type];
 			if (isBanned(type) || isRescueType(type)) continue;
-			if (ot["adjancencies_start_at"] != null && ot["adjancencies_start_at"].n != 0) key_types.Add(type);
+			int collapse_after = Funcs.JSONToInt(ot["collapse_after"]);
+			if (ot["adjancencies_start_at"] != null && ot["adjancencies_start_at"].n != 0 && (collapse_after == 0 || collapse_after >= Funcs.JSONToInt(ot["adjancencies_start_at"]))) key_types.Add(type);
 			if (ot["difficulty"] != null && ot["difficulty"].f > 0) fill_types.Add(new TypeDifficulty(type, Mathf.Max(1, Funcs.JSONToInt(ot["difficulty"]))));
 		}
 
@@ -190,6 +190,7 @@ public class World : GFXSprite
 					{
 						string key_type = Funcs.randomArrayElement(key_types);
 						int num = Mathf.Max(1, Funcs.JSONToInt(object_types[key_type]["adjancencies_start_at"])) + Funcs.randomNumber(0, Mathf.Min(2, near_dist - 1));
+						if (Funcs.JSONToInt(object_types[key_type]["collapse_after"]) > 0) num = Mathf.Min(num, Funcs.JSONToInt(object_types[key_type]["collapse_after"]));
 						JSONObject key = new JSONObject(JSONObject.Type.OBJECT);
 						key.AddField("type", key_type);
 						key.AddField("num", num);
@@ -209,27 +210,21 @@ public class World : GFXSprite
 		{
 			foreach (string entry_key in extra.keys)
 			{
-				JSONObject entry = extra[entry_key];
-				string type = entry.isContainer && entry["type"] != null ? entry["type"].str : entry_key;
-				int num = entry.isContainer ? Funcs.JSONToInt(entry["num"]) : Funcs.JSONToInt(entry);
-				planObjects(locations, type, num, entry.isContainer ? entry["dist"] : null, max_dist, custom_at);
+				planObjects(locations, entry_key, Funcs.JSONToInt(extra[entry_key]), max_dist, custom_at);
 			}
 		}
 		if (game != null)
 		{
-			planObjects(locations, "kid", (int)game.getSpecialVar("num_extra_kids"), null, max_dist, custom_at);
-			planObjects(locations, "parent", (int)game.getSpecialVar("num_parents_per_map"), null, max_dist, custom_at);
-			if (object_types.HasField("spirit")) planObjects(locations, "spirit", (int)game.getSpecialVar("num_spirits_per_map"), null, max_dist, custom_at);
+			planObjects(locations, "kid", (int)game.getSpecialVar("num_extra_kids"), max_dist, custom_at);
+			planObjects(locations, "parent", (int)game.getSpecialVar("num_parents_per_map"), max_dist, custom_at);
+			if (object_types.HasField("spirit")) planObjects(locations, "spirit", (int)game.getSpecialVar("num_spirits_per_map"), max_dist, custom_at);
 		}
 
 		List<string> terrains = new List<string>();
 		JSONObject terrain_types = Assets.getConfig("terrain_types");
 		if (terrain_types != null && terrain_types.keys != null)
 		{
-			foreach (string terrain in terrain_types.keys)
-			{
-				if (!terrainOfMode(terrain, "menu") && !terrainOfMode(terrain, "boost_room")) terrains.Add(terrain);
-			}
+			terrains.AddRange(terrain_types.keys);
 		}
 		string world_terrain = terrains.Count > 0 ? Funcs.randomArrayElement(terrains) : "forest";
 		List<string> weather_scale = Funcs.JSONToList<string>(Assets.getConfig("weather_scale"));
@@ -305,13 +300,12 @@ public class World : GFXSprite
 					}
 				}
 
-				string terrain = designed && def["terrain"] != null ? def["terrain"].str : world_terrain;
-				string weather = designed && def["weather"] != null ? def["weather"].str : "";
-				if (weather == "" && weather_scale.Count > 0)
+				string weather = "";
+				if (weather_scale.Count > 0)
 				{
 					weather = weather_scale[max_dist == 0 ? 0 : (int)Mathf.Round((float)d * (weather_scale.Count - 1) / max_dist)];
 				}
-				storeRoom(board, x, y, terrain, weather, designed && def["floor_text"] != null ? def["floor_text"].str : null);
+				storeRoom(board, x, y, world_terrain, weather, designed && def["floor_text"] != null ? def["floor_text"].str : null);
 
 				done++;
 				if (_progress != null && ModulesConfig.getState("loading_screen"))
@@ -743,13 +737,6 @@ public class World : GFXSprite
 		return false;
 	}
 
-	private static bool inRange(int _value, JSONObject _range, int _default_min, int _default_max)
-	{
-		int min = _range != null && _range.Count > 0 ? Funcs.JSONToInt(_range[0]) : _default_min;
-		int max = _range != null && _range.Count > 1 ? Funcs.JSONToInt(_range[1]) : _default_max;
-		return _value >= min && _value <= max;
-	}
-
 	private static bool customRoomWasPlaced(string _name)
 	{
 		foreach (List<string> placed in Main.placed_custom_rooms)
@@ -770,17 +757,6 @@ public class World : GFXSprite
 		else if (condition.StartsWith("has_boost_")) result = Main.boosts != null && Main.boosts.hasBoost(condition.Substring("has_boost_".Length));
 		else Main.error("World: unknown condition " + condition);
 		return negate ? !result : result;
-	}
-
-	private static bool terrainOfMode(string _terrain, string _mode)
-	{
-		JSONObject custom_rooms = getCustomRooms();
-		foreach (string room_name in custom_rooms.keys)
-		{
-			JSONObject def = custom_rooms[room_name];
-			if (def["mode"] != null && def["mode"].str == _mode && def["terrain"] != null && def["terrain"].str == _terrain) return true;
-		}
-		return false;
 	}
 
 	private JSONObject roomDef(int _x, int _y, Dictionary<string, string> _custom_at, JSONObject _home_def)
@@ -814,7 +790,7 @@ public class World : GFXSprite
 		_doors[_key].Add(door);
 	}
 
-	private void planObjects(List<ObjectLocation> _locations, string _type, int _num, JSONObject _dist, int _max_dist, Dictionary<string, string> _custom_at)
+	private void planObjects(List<ObjectLocation> _locations, string _type, int _num, int _max_dist, Dictionary<string, string> _custom_at)
 	{
 		if (_num <= 0) return;
 		if (!Assets.getConfig("object_types").HasField(_type))
@@ -824,25 +800,19 @@ public class World : GFXSprite
 		}
 		if (!isRescueType(_type) && isBanned(_type)) return;
 
-		int min = _dist != null && _dist.Count > 0 ? Funcs.JSONToInt(_dist[0]) : 1;
-		int max = _dist != null && _dist.Count > 1 ? Funcs.JSONToInt(_dist[1]) : _max_dist;
-		if (isRescueType(_type)) min = Mathf.Max(1, min);
 		List<RoomCount> candidates = new List<RoomCount>();
-		List<RoomCount> fallback = new List<RoomCount>();
 		for (int x = 0; x < world_width; x++)
 		{
 			for (int y = 0; y < world_height; y++)
 			{
 				int d = roomDist(x, y, -1, -1);
-				if (d < min || _custom_at.ContainsKey(roomKey(x, y))) continue;
-				if (d <= max) candidates.Add(new RoomCount(x, y, d));
-				else fallback.Add(new RoomCount(x, y, d));
+				if (d < 1 || _custom_at.ContainsKey(roomKey(x, y))) continue;
+				candidates.Add(new RoomCount(x, y, d));
 			}
 		}
-		if (candidates.Count == 0) candidates = fallback;
 		if (candidates.Count == 0) return;
 
-		int[] dist_range = new int[] { min, max };
+		int[] dist_range = new int[] { 1, _max_dist };
 		for (int i = 0; i < _num; i++)
 		{
 			RoomCount room = Funcs.randomArrayElement(candidates);
@@ -878,8 +848,7 @@ public class World : GFXSprite
 			int x = Funcs.JSONToInt(def["room"][0]);
 			int y = Funcs.JSONToInt(def["room"][1]);
 			buildRoom(board, def, x, y, null);
-			string weather = def["weather"] != null ? def["weather"].str : (weather_scale.Count > 0 ? weather_scale[0] : "");
-			storeRoom(board, x, y, def["terrain"] != null ? def["terrain"].str : "", weather, def["floor_text"] != null ? def["floor_text"].str : null);
+			storeRoom(board, x, y, "", weather_scale.Count > 0 ? weather_scale[0] : "", def["floor_text"] != null ? def["floor_text"].str : null);
 		}
 		board.destroy();
 		DORLERIO_GameObject.world_generation_stage = old_stage;
