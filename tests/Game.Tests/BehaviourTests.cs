@@ -120,7 +120,7 @@ public class BehaviourTests {
 	[Fact]
 	public void aThrownObjectActsOnWhatItLandsAgainst() {
 		// Pusher: the ram lands next to the medicine and shoves it one cell on
-		var _ram = twice(new[] { addObjects("ram"), addObjects("apple", "ram") }, _b => new Plan(_b).throwAt(_b["ram"][0], _b["medicine"][0], 1));
+		var _ram = twice(new[] { cat(new[] { "wait 30" }, addObjects("ram")), addObjects("ram"), addObjects("apple", "ram") }, _b => new Plan(_b).throwAt(_b["ram"][0], _b["medicine"][0], 1));
 		var _before = board(_ram.screens[0]);
 		var _after = board(_ram.screens.Last());
 		Assert.Equal(1, dist(_before["medicine"][0], _after["medicine"][0]));
@@ -128,7 +128,7 @@ public class BehaviourTests {
 		Assert.Equal(2, dist(_after["ram"][0], _after["medicine"][0]));
 
 		// MutateWhenPushed: the rock thrown 3 cells or more becomes a stone seed
-		var _rock = twice(new[] { addObjects("rock"), addObjects("apple", "rock") }, _b => new Plan(_b).throwAt(_b["rock"][0], _b["medicine"][0], 3));
+		var _rock = twice(new[] { cat(new[] { "wait 30" }, addObjects("rock")), addObjects("rock"), addObjects("apple", "rock") }, _b => new Plan(_b).throwAt(_b["rock"][0], _b["medicine"][0], 3));
 		Assert.False(board(_rock.screens.Last()).ContainsKey("rock"));
 		Assert.Single(board(_rock.screens.Last())["stone_seed"]);
 

@@ -46,6 +46,7 @@ public class CareerTests {
 		Assert.Contains("Energy kept: 50", _s[2]);
 		Assert.Contains("Year Text\n              Text \"2\"", _s[3].Replace("\r", ""));
 		Assert.Contains("[petitioner_1:", _s[3]);
+		Assert.Contains("[house_exterior_path_left]", _s[3]);
 		JsonElement _save = save(_game.home);
 		Assert.Equal(1, _save.GetProperty("current_year").GetInt32());
 		Assert.Equal(1, _save.GetProperty("number_of_disasters").GetInt32());

@@ -33,7 +33,7 @@ public class ForestTests {
 
 	// the board's objects on a screen: name, cell, animation label
 	static List<(string name, (int x, int y) cell, string label)> objects(string _screen) {
-		return objectsIn(_screen.Split("\n    board\n").Last().Split(new[] { "\n    ghost_child", "\n    the_ui" }, StringSplitOptions.None)[0], "_shadow$|flame|hair|butterfly|kid_alert|^doorway");
+		return objectsIn(Regex.Split(_screen.Split("\n    board\n").Last(), "\n    (?=\\S)")[0], "_shadow$|flame|hair|butterfly|kid_alert|^doorway|^border");
 	}
 
 	static (int x, int y) at(string _screen, string _name) {
@@ -132,6 +132,7 @@ public class ForestTests {
 		Assert.DoesNotContain(objects(_out.Split("screen:")[^2]), o => o.name == "mayor");
 		var _back = objects(lastScreen(_out)).Where(o => o.name != "hero").Select(o => (o.name, o.cell));
 		Assert.Equal(objects(lastScreen(play(_throw))).Where(o => o.name != "hero").Select(o => (o.name, o.cell)).OrderBy(o => o.name), _back.OrderBy(o => o.name));
+		Assert.Contains("[border_forest]", lastScreen(_out));
 		Assert.DoesNotContain("Exception:", _out);
 	}
 
@@ -180,10 +181,10 @@ public class ForestTests {
 		}
 	}
 
-	// a kid added in the next room, grabbed from one side, carried to where _aim holds and thrown
-	static string throwKidInNextRoom(Func<string, (int x, int y), (int x, int y), bool> _aim) {
+	// a kid added in the next room (after the objects _with), grabbed from one side, carried to where _aim holds and thrown
+	static string throwKidInNextRoom(Func<string, (int x, int y), (int x, int y), bool> _aim, params string[] _with) {
 		var _next = intoNextRoom();
-		string[] _setup = _next.keys.Concat(addObject("kid")).ToArray();
+		string[] _setup = _next.keys.Concat(_with.SelectMany(addObject)).Concat(addObject("kid")).ToArray();
 		string _room = lastScreen(play(_setup));
 		var _kid = at(_room, "kid");
 		foreach (var _d in ARROWS.Values) {
@@ -205,7 +206,7 @@ public class ForestTests {
 		var _back = (x: -_next.way.x, y: -_next.way.y);
 		string _home = throwKidInNextRoom((s, k, d) => d == _back && landing(s, k, d) == null);
 		Assert.Contains(texts(lastScreen(_home)), t => t.StartsWith("1 / "));
-		string _parent = throwKidInNextRoom((s, k, d) => landing(s, k, d) is (int x, int y) l && objects(s).Any(o => o.name == "parent" && Math.Abs(o.cell.x - l.x) + Math.Abs(o.cell.y - l.y) == 1));
+		string _parent = throwKidInNextRoom((s, k, d) => landing(s, k, d) is (int x, int y) l && objects(s).Any(o => o.name == "parent" && Math.Abs(o.cell.x - l.x) + Math.Abs(o.cell.y - l.y) == 1), "parent");
 		Assert.Contains(texts(lastScreen(_parent)), t => t.StartsWith("1 / "));
 		Assert.DoesNotContain("Exception:", _home + _parent);
 	}
@@ -265,7 +266,7 @@ public class ForestTests {
 
 	[Fact]
 	public void aNeedyKidBesideTheHeroWhenHeLeavesFollowsHimIntoTheNextRoom() {
-		string[] _setup = TO_DOCTOR_HUT.Concat(addObject("needy_kid")).ToArray();
+		string[] _setup = TO_DOCTOR_HUT.Append("wait 30").Concat(addObject("needy_kid")).ToArray();
 		string _room = lastScreen(new GameRun().run(_setup.Concat(new[] { "screen", "quit" }).ToArray()));
 		var _kid = at(_room, "needy_kid");
 		var _taken = objects(_room).Where(o => o.name != "needy_kid").Select(o => o.cell).ToHashSet();

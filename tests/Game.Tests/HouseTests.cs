@@ -79,7 +79,7 @@ public class HouseTests {
 		string _out = _game.run(TO_THE_TROPHY_ROOM
 			.Concat(keys("DownArrow", 2)).Concat(keys("LeftArrow", 5)).Concat(new[] { "DownArrow", "wait 40", "click Ban", "wait 40" })
 			.Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 6)).Concat(new[] { "wait 90" }).Concat(keys("LeftArrow", 6)).Concat(new[] { "wait 60" })
-			.Concat(keys("LeftArrow", 4)).Concat(keys("DownArrow", 4)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
+			.Concat(keys("LeftArrow", 2)).Concat(keys("DownArrow", 3)).Concat(keys("LeftArrow", 2)).Concat(keys("DownArrow", 1)).Concat(keys("LeftArrow", 1)).Concat(keys("DownArrow", 2)).Concat(new[] { "wait 150" })
 			.Concat(keys("RightArrow", 3)).Concat(keys("UpArrow", 2)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 300", "S", "wait 60", "quit" }).ToArray());
 		System.Text.Json.JsonElement _save = save(_game.home);
 		Assert.Equal("goat", _save.GetProperty("trophies").GetProperty("banned_objects")[0].GetString());

@@ -54,9 +54,11 @@ public class RoomTests {
 
 	[Fact]
 	public void groupsAreCountedPatchesTurnShyAndGrowAndKeyDoorsWait() {
-		string _above = screens(new GameRun(), walkIntoTheRoomAbove()).First(_x => !_x.Contains("[doctor:"));
+		string[] _walk = screens(new GameRun(), walkIntoTheRoomAbove(), cheat(5, "Force doors open"), new[] { "screen" });
+		string _above = _walk.First(_x => !_x.Contains("[doctor:"));
 		Assert.Matches(@"\[door_\w+:close\]", section(_above, "board"));
 		Assert.Contains("Door Keys Layer", _above);
+		Assert.Matches(@"\[door_\w+:opening\]", _walk.Last());
 		// a web added (at random) in the mayor's clearing while the hero steps to and fro: each try waits a little longer first, until one
 		// web has room to grow 3 cells touching nothing (counted, growing) and one touches the room's edge or an object (shy, not counted)
 		bool _counted = false, _shy = false;
@@ -95,6 +97,9 @@ public class RoomTests {
 		string[] _s = screens(new GameRun(), keys(ARROWS[_d], 2, 12), new[] { "screen" }, addObject("fire", 2),
 			new[] { ARROWS[_d], "wait 12", ARROWS[_d ^ 1], "wait 12", ARROWS[_d], "wait 12", "screen" }, addObject("fire", 2), new[] { ARROWS[_d ^ 1], "wait 22", "screen" });
 		Assert.Equal(98, energy(_s[0]));
+		Assert.Matches(@"\[fx_weather_snow_2:[\s\S]*\[fx_snowflake_", _s[0]);
+		Assert.Contains("[harm:", _s[0]);
+		Assert.Contains("[fx_vignette_snow]", _s[0]);
 		Assert.Equal(97, energy(_s[1]));
 		Assert.DoesNotContain("[butterfly:", _s[1]);
 		Assert.Contains("[butterfly:", _s[2]);

@@ -22,6 +22,7 @@ public class StartTests {
 		Assert.Contains("Every year, children get lost in the forest.", _screens[0]);
 		Assert.DoesNotContain("[hero:", _screens[0]);
 		Assert.Contains("[parent:", _screens[1]);
+		Assert.Contains("[tutorial_path_1b]", _screens[1]);
 		float[] _before = heroAt(_screens[1]);
 		float[] _after = heroAt(_screens[2]);
 		Assert.True(_after[0] > _before[0] + 1, "the hero did not step right: " + _before[0] + " -> " + _after[0]);
