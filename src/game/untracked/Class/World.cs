@@ -190,7 +190,8 @@ public class World : GFXSprite
 					{
 						string key_type = Funcs.randomArrayElement(key_types);
 						int num = Mathf.Max(1, Funcs.JSONToInt(object_types[key_type]["adjancencies_start_at"])) + Funcs.randomNumber(0, Mathf.Min(2, near_dist - 1));
-						if (Funcs.JSONToInt(object_types[key_type]["collapse_after"]) > 0) num = Mathf.Min(num, Funcs.JSONToInt(object_types[key_type]["collapse_after"]));
+						int collapse_after = Funcs.JSONToInt(object_types[key_type]["collapse_after"]);
+						if (collapse_after > 0) num = Mathf.Min(num, collapse_after);
 						JSONObject key = new JSONObject(JSONObject.Type.OBJECT);
 						key.AddField("type", key_type);
 						key.AddField("num", num);
