@@ -162,6 +162,10 @@ public class ForestTests {
 				string[] _aim = walk(_start, _landsInside, _side);
 				string _out = play(_carry, _aim, new[] { "Space", "wait 60", "screen", "wait 30" });
 				Assert.Contains(texts(_out.Split("screen:")[^2]), t => t.StartsWith("1 / "));
+				// the year already won, the kid thrown as the victory starts is one more home: the score cheers instead of winning again
+				string _won = lastScreen(play(_carry, _aim, cheat(5, "Save 10 kids")));
+				Assert.Contains("11 / 1", texts(_won));
+				Assert.Contains("[ui_score:happy]", _won);
 				Assert.DoesNotContain("Exception:", _out);
 				return;
 			} catch (Exception _e) when (_e.Message.StartsWith("no way")) {
@@ -201,7 +205,7 @@ public class ForestTests {
 			try {
 				string[] _reach = walk(_room, c => c == _hero);
 				string[] _carry = walk(_room, c => _aim(_room, (c.x + _side.x, c.y + _side.y), _side), _side, _hero);
-				return play(_setup, _reach, keys("S"), _carry, new[] { "Space", "wait 90" });
+				return play(_setup, _reach, keys("S"), _carry, new[] { "Space", "wait 10", "screen", "wait 10", "screen", "wait 70" });
 			} catch (Exception _e) when (_e.Message.StartsWith("no way")) {
 			}
 		}
@@ -214,8 +218,10 @@ public class ForestTests {
 		var _back = (x: -_next.way.x, y: -_next.way.y);
 		string _home = throwKidInNextRoom((s, k, d) => d == _back && landing(s, k, d) == null);
 		Assert.Contains(texts(lastScreen(_home)), t => t.StartsWith("1 / "));
+		Assert.Contains("[ui_score:win]", _home);
 		string _parent = throwKidInNextRoom((s, k, d) => landing(s, k, d) is (int x, int y) l && objects(s).Any(o => o.name == "parent" && Math.Abs(o.cell.x - l.x) + Math.Abs(o.cell.y - l.y) == 1), "parent");
 		Assert.Contains(texts(lastScreen(_parent)), t => t.StartsWith("1 / "));
+		Assert.Contains("[parent:hug]", _parent);
 		Assert.DoesNotContain("Exception:", _home + _parent);
 	}
 
