@@ -127,6 +127,20 @@ public class CareerTests {
 		Assert.Equal(-1, save(_game.home).GetProperty("shrine_year").GetInt32());
 	}
 
+	// the keys that grab _thrown from a cell touching none of _targets, carry it and aim it to land against them
+	static string[] throwAgainst(List<(string type, int x, int y)> _objects, (string type, int x, int y) _hero, (string type, int x, int y) _thrown, List<(string type, int x, int y)> _targets) {
+		foreach (var _step in STEPS) {
+			(int x, int y) _grab_at = (_thrown.x - _step.dx, _thrown.y - _step.dy);
+			if (_targets.Any(_a => System.Math.Abs(_a.x - _grab_at.x) + System.Math.Abs(_a.y - _grab_at.y) == 1)) continue;
+			try {
+				string[] _to = walk(_objects, (_hero.x, _hero.y), (0, 0), _c => _c == _grab_at);
+				string[] _carry = walk(_objects.Where(_o => _o != _thrown).ToList(), _grab_at, (_step.dx, _step.dy), _c => _targets.Any(_a => _a.x == _c.x + 2 * _step.dx && _a.y == _c.y + 2 * _step.dy), (_thrown.x, _thrown.y));
+				return cat(_to, new[] { "Space", "wait 15" }, _carry);
+			} catch (System.Exception) {}
+		}
+		return null;
+	}
+
 	[Fact]
 	public void threeApplesLandingTogetherMakeAPie() {
 		string[] _setup = cat(StartTests.BOOT_TO_TUTORIAL, SKIP_TUTORIAL, cheat(10, "Load custom room >>", "honey_trainer"), new[] { "wait 190" }, S6,
@@ -136,20 +150,7 @@ public class CareerTests {
 		var _apples = _objects.Where(_o => _o.type == "apple").ToList();
 		var _two = _apples.Where(_a => _apples.Count(_b => System.Math.Abs(_a.x - _b.x) + System.Math.Abs(_a.y - _b.y) == 1) == 1).ToList();
 		var _third = _apples.First(_a => !_two.Contains(_a));
-		// grab the third apple from a cell that touches no other apple, carry it and throw it against the two
-		string[] _keys = null;
-		foreach (var _step in STEPS) {
-			(int x, int y) _grab_at = (_third.x - _step.dx, _third.y - _step.dy);
-			if (_two.Any(_a => System.Math.Abs(_a.x - _grab_at.x) + System.Math.Abs(_a.y - _grab_at.y) == 1)) continue;
-			try {
-				string[] _to = walk(_objects, (_hero.x, _hero.y), (0, 0), _c => _c == _grab_at);
-				var _moved = _objects.Where(_o => _o != _third).ToList();
-				string[] _carry = walk(_moved, _grab_at, (_step.dx, _step.dy), _c => _two.Any(_a => _a.x == _c.x + 2 * _step.dx && _a.y == _c.y + 2 * _step.dy), (_third.x, _third.y));
-				_keys = cat(_to, new[] { "Space", "wait 15" }, _carry);
-				break;
-			} catch (System.Exception) {}
-		}
-		string[] _s = runScreens(new GameRun(), _setup, _keys, new[] { "screen", "Space", "wait 90", "screen" });
+		string[] _s = runScreens(new GameRun(), _setup, throwAgainst(_objects, _hero, _third, _two), new[] { "screen", "Space", "wait 90", "screen" });
 		Assert.Equal(3, board(_s[0]).Split("[apple:").Length - 1);
 		Assert.DoesNotContain("[apple:", board(_s[1]));
 		Assert.Contains("[big_food:idle1]", board(_s[1]));
@@ -163,19 +164,8 @@ public class CareerTests {
 		var _hero = _objects.First(_o => _o.type == "hero");
 		var _coin = _objects.First(_o => _o.type == "coin");
 		var _apples = _objects.Where(_o => _o.type == "apple").ToList();
-		string[] _keys = null;
-		foreach (var _step in STEPS) {
-			(int x, int y) _grab_at = (_coin.x - _step.dx, _coin.y - _step.dy);
-			if (_apples.Any(_a => System.Math.Abs(_a.x - _grab_at.x) + System.Math.Abs(_a.y - _grab_at.y) == 1)) continue;
-			try {
-				string[] _to = walk(_objects, (_hero.x, _hero.y), (0, 0), _c => _c == _grab_at);
-				string[] _carry = walk(_objects.Where(_o => _o != _coin).ToList(), _grab_at, (_step.dx, _step.dy), _c => _apples.Any(_a => _a.x == _c.x + 2 * _step.dx && _a.y == _c.y + 2 * _step.dy), (_coin.x, _coin.y));
-				_keys = cat(_to, new[] { "Space", "wait 15" }, _carry);
-				break;
-			} catch (System.Exception) {}
-		}
 		GameRun _game = new GameRun();
-		string[] _s = runScreens(_game, _setup, _keys, new[] { "Space", "wait 90", "screen" });
+		string[] _s = runScreens(_game, _setup, throwAgainst(_objects, _hero, _coin, _apples), new[] { "Space", "wait 90", "screen" });
 		Assert.DoesNotContain("[apple:", board(_s[0]));
 		Assert.DoesNotContain("[coin:", board(_s[0]));
 		Assert.Contains("[big_food:idle1]", board(_s[0]));
