@@ -408,6 +408,7 @@ public class Assets : MonoBehaviour
 		if (mode == Difficulty.HARD)
 			key = key + "2";
 		json_config_year = LoadJSON(key)["first_career"];
+		extra_objects_cache = null;
 		difficulty = mode;
 	}
 	
@@ -789,7 +790,7 @@ public class Assets : MonoBehaviour
 	
 	public static List<string> getPossibleCraftingTypes(string _type)
 	{
-		if(possible_crafting_objects.Count == 0 && possible_formulas_with_type.Count == 0)
+		if(possible_crafting_objects == null || possible_formulas_with_type == null || (possible_crafting_objects.Count == 0 && possible_formulas_with_type.Count == 0))
 			generatePossibleCraftingTypes();
 		
 		if(possible_crafting_objects.ContainsKey(_type))
