@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.Text.RegularExpressions;
 
 public class Funcs : MonoBehaviour
 {
@@ -474,7 +475,7 @@ public class Funcs : MonoBehaviour
 		_str = _str.Replace (", ", ",");
 		string[] array = _str.Split(new char[]{','});
 		int _x = Convert.ToInt32 (array [0].Split (new char[]{ '=' })[1]);
-		int _y = Convert.ToInt32(array[1].Split(new char[]{ '=' })[1].Substring(0, 1));
+		int _y = Convert.ToInt32(Regex.Match(array[1].Split(new char[]{ '=' })[1], @"-?\d+").Value);
 		return new Point (_x, _y);
 	}
 
