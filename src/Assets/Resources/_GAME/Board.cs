@@ -276,13 +276,13 @@ public class Board : GFXSprite
 		}
 		GFXSprite text_sprite = this.floor_message_layer.getChildByName("World Simple Text") as GFXSprite;
 		GFXTextField text_field = text_sprite.getChildByName("the_text") as GFXTextField;
-		this.temporarly_obj = new JSONObject();
 		if (this.playingTemporarlyFloorAnimation)
 		{
 			this.stopTemporarlyFloorAnimation();
 		}
 		else
 		{
+			this.temporarly_obj = new JSONObject();
 			this.temporarly_obj.SetField("old_text", text_field.text);
 			this.temporarly_obj.SetField("old_x", text_sprite.x);
 			this.temporarly_obj.SetField("old_y", text_sprite.y);
@@ -300,7 +300,7 @@ public class Board : GFXSprite
 		{
 			if (this.temporarly_obj.HasField("old_text"))
 			{
-				this.changeFloorText(this.temporarly_obj["old_text"].str, (float)Funcs.JSONToInt(this.temporarly_obj["old_x"]) / Main.getScaleX(), (float)Funcs.JSONToInt(this.temporarly_obj["old_y"]) / Main.getScaleY(), 0x31675E, null);
+				this.changeFloorText(this.temporarly_obj["old_text"].str, this.temporarly_obj["old_x"].f / Main.getScaleX(), this.temporarly_obj["old_y"].f / Main.getScaleY(), 0x31675E, null);
 			}
 			this.stopTemporarlyFloorAnimation();
 		}
