@@ -41,6 +41,13 @@ public class HouseTests {
 	}
 
 	[Fact]
+	public void aBoostGotInTheHouseLandsOnItsTableAndTheRoomStaysInPlay() {
+		string[] _screens = runScreens(new GameRun(), TO_HOUSE_DOOR, ENTER, new[] { "screen" }, cheat(5, "Get all boosts", "Close"), new[] { "LeftArrow", "wait 30", "screen" });
+		Assert.Contains("[boost_ring", _screens[1]);
+		Assert.NotEqual(StartTests.heroAt(_screens[0])[0], StartTests.heroAt(_screens[1])[0]);
+	}
+
+	[Fact]
 	public void theHouseHasCharmsTheNewsletterDeskAndTheWayBackToTown() {
 		GameRun _game = new GameRun();
 		string _out = _game.run(TO_HOUSE_DOOR.Concat(ENTER).Concat(new[] { "quit" }).ToArray());

@@ -70,6 +70,8 @@ public class Boosts
             }
             else
             {
+                if (Main.game != null && board == Main.game.board)
+                    board = Board.createEmptyBoard(game);
                 board.clear();
                 world.load(board, x, y);
             }
@@ -143,7 +145,8 @@ public class Boosts
                                 }
 
                                 all_boosts.Add(_type);
-                                board.destroy();
+                                if (Main.game == null || board != Main.game.board)
+                                    board.destroy();
                                 return;
                             }
                         }                  
