@@ -91,6 +91,9 @@ public class Game_Controls : MonoBehaviour
 	protected void checkKeys ()
 	{
 		if (ignore_input) {
+			if (wait_frames_before_accepting_input_again > 0 && (--wait_frames_before_accepting_input_again) <= 0) {
+				ignore_input = false;
+			}
 			resetKeyboardBuffer (false);
 			return;
 		}
