@@ -93,7 +93,10 @@ public class GFXBitmap : GFXObject
 	{
 		_color = c;
 		if ( renderer.sprite != null )
-		GameObject.Destroy ( renderer.sprite );
+		{
+			GameObject.Destroy ( renderer.sprite.texture );
+			GameObject.Destroy ( renderer.sprite );
+		}
 		Texture2D texture = new Texture2D ( 1, 1, TextureFormat.RGBA32, false );
 		texture.SetPixel ( 0, 0, c );
 		texture.Apply ();
