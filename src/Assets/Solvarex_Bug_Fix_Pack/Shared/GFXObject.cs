@@ -113,8 +113,9 @@ public class GFXObject
 
 		if ( children != null )
 		{
-			for ( int i = 0; i < children.Count; i ++ )
+			for ( int i = children.Count - 1; i >= 0; i -- )
 			{
+				if ( i < children.Count )
 				children[i].dispose();
 			}
 			children = null;
