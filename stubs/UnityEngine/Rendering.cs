@@ -83,20 +83,13 @@ namespace UnityEngine {
 	}
 
 	public class Material : Object {
-		internal Shader shader;
-		internal Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
 		public Material(Shader _shader) {
-			shader = _shader;
 			objectName = _shader == null ? "" : _shader.name;
 		}
+	}
 
-		internal Material copy() {
-			Material _m = new Material(shader);
-			_m.colors = new Dictionary<string, Color>(colors);
-			_m.objectName = name + " (Instance)";
-			return _m;
-		}
+	public sealed class MaterialPropertyBlock {
+		internal Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
 		public void SetColor(string _name, Color _color) {
 			colors[_name] = _color;
@@ -161,7 +154,7 @@ namespace UnityEngine {
 
 	public class Renderer : Component {
 		private Material _shared_material;
-		private bool _instanced;
+		private Dictionary<string, Color> _property_colors = new Dictionary<string, Color>();
 
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingOrder { get; set; }
@@ -175,19 +168,15 @@ namespace UnityEngine {
 			}
 			set {
 				_shared_material = value;
-				_instanced = false;
 			}
 		}
 
-		public Material material {
-			get {
-				if (!_instanced) {
-					_shared_material = sharedMaterial.copy();
-					_instanced = true;
-				}
-				return _shared_material;
-			}
-			set { sharedMaterial = value; }
+		public void GetPropertyBlock(MaterialPropertyBlock _block) {
+			_block.colors = new Dictionary<string, Color>(_property_colors);
+		}
+
+		public void SetPropertyBlock(MaterialPropertyBlock _block) {
+			_property_colors = new Dictionary<string, Color>(_block.colors);
 		}
 
 		public virtual Bounds bounds {

@@ -119,12 +119,19 @@ public class GFXSprite : GFXObject
 	protected Bounds GetBoundingBox ()
 	{
 		SpriteRenderer[] childrensRenderers = transform.GetComponentsInChildren<SpriteRenderer>(true);
-		Bounds bounds = childrensRenderers[0].bounds;
-		for ( int i = 1; i < childrensRenderers.Length; i ++ )
+		Bounds bounds = new Bounds ( transform.position, Vector3.zero );
+		bool found = false;
+		for ( int i = 0; i < childrensRenderers.Length; i ++ )
 		{
 			SpriteRenderer r = childrensRenderers [ i ];
 			if ( r.sprite == null || r.name.Contains ( "Glow" ) )
 			continue;
+			if ( !found )
+			{
+				bounds = r.bounds;
+				found = true;
+			}
+			else
 			bounds.Encapsulate(r.bounds);
 		}
 		return bounds;
@@ -279,7 +286,7 @@ public class GFXSprite : GFXObject
 		Color c = new Color ( _rm, _gm, _bm );
 		GetRenderer(true).color = c;
 		c = new Color ( _r / 255f, _g / 255f, _b / 255f, 0 );
-		GetRenderer(true).material.SetColor ( "_ColorOffset", c );
+		SetColorOffset ( c );
 		for ( int i = 0; i < children.Count; i ++ )
 		{
 			GFXObject child = children [ i ];
@@ -288,9 +295,24 @@ public class GFXSprite : GFXObject
 		}
 	}
 
+	private void SetColorOffset ( Color c )
+	{
+		MaterialPropertyBlock block = new MaterialPropertyBlock ();
+		GetRenderer(true).GetPropertyBlock ( block );
+		block.SetColor ( "_ColorOffset", c );
+		GetRenderer(true).SetPropertyBlock ( block );
+	}
+
 	public void removeColorTransform ()
 	{
 		GetRenderer(true).color = base_color;
+		SetColorOffset ( new Color ( 0, 0, 0, 0 ) );
+		for ( int i = 0; i < children.Count; i ++ )
+		{
+			GFXObject child = children [ i ];
+			if ( child is GFXSprite )
+				((GFXSprite)child).removeColorTransform ();
+		}
 	}
 
 	public Rect getBounds ( GFXObject obj  )
@@ -395,7 +417,10 @@ public class GFXSprite : GFXObject
 		{
 			objects_to_process.AddRange ( objects_to_process [ i ].GetChildren() );
 
-			List<SpriteRenderer> gs = ( objects_to_process [ i ] as GFXSprite ).CreateGlow ( GlowManager.GetColorFromNumber ( _color ), _alpha, _blur,_sorting_name, i_offset  );
+			GFXSprite glow_sprite = objects_to_process [ i ] as GFXSprite;
+			if ( glow_sprite == null )
+			continue;
+			List<SpriteRenderer> gs = glow_sprite.CreateGlow ( GlowManager.GetColorFromNumber ( _color ), _alpha, _blur,_sorting_name, i_offset  );
 			if ( gs != null )
 			glow_objects.AddRange ( gs );
 		}
@@ -435,7 +460,7 @@ public class GFXSprite : GFXObject
 
 		if ( children != null )
 		{
-			for ( int i = 0; i < children.Count; i ++ )
+			for ( int i = children.Count - 1; i >= 0; i -- )
 			{
 				children[i].dispose();
 			}
