@@ -117,6 +117,7 @@ public class Charge : Behavior
 								}
 								_parent_object.moveTo(_dest_x,_dest_y,_speed,delegate(){
 									if(_parent_object==null || _parent_object.tile==null){//It was dying (shield extinguished by itself)
+										_game.waiting_important_animation--;
 										return;
 									}
 									
@@ -143,10 +144,10 @@ public class Charge : Behavior
 											if(_game.hero.energy<=0){//Hero died while bumping
 												return;
 											}
-											int _cur_dist_from_start = 0;
+											int _cur_dist_from_start = _game.world.roomDist(_game.room_x,_game.room_y,-1,-1);
 											
 											ProceduralAnimation.ProceduralAnimationDoneDelegate _teleportfunc = delegate(){
-												TeleportRandomResult _tp_room_result = new TeleportRandomResult();
+												TeleportRandomResult _tp_room_result = null;
 												//Teleport object
 												if(teleport){
 													while(_targetObj.the_parent!=null){
@@ -159,6 +160,7 @@ public class Charge : Behavior
 													if(_targetObj.getDetail("cant_be_teleported")==null || !_targetObj.getDetail("cant_be_teleported").b){
 														if(teleport_to_same_room){
 														    Point _resp_same_room = _targetObj.teleportToFixedRoom(_game.room_x,_game.room_y);
+															_tp_room_result = new TeleportRandomResult();
 															_tp_room_result.room_x = _game.room_x;
 															_tp_room_result.room_y = _game.room_y;
 															_tp_room_result.cell = _resp_same_room;
