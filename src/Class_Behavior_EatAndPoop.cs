@@ -144,6 +144,7 @@ public class EatAndPoop : Behavior
 					state = "process_food";
 					if(poop_type==null){
 						state=initial_state;
+						food_eaten = 0;
 					}
 					
 					processing_food = digestion_time;
