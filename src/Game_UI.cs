@@ -1074,6 +1074,7 @@ public partial class Game_UI : GFXSprite
 			this.boosts_text = GFXSprite.GetGFXSprite("UI Boost Text");
 			this.layer_ui.addChild(this.boosts_text, true);
 		}
+		this.boosts_text.visible = true;
 		this.boost_message_text = Assets.getGenericGfx("ui_tip_light_wide");
 		this.boost_message_text.x = 0f;
 		this.boosts_text.addChild(this.boost_message_text, true);
