@@ -59,7 +59,7 @@ public class Scenes {
 	}
 
 	public static void playNewTitleScene(bool _record_assets_only=false) {
-		SoundObject water_sound = Sounds.play("Ambient_water_boat", true, 0, 1, true, null);
+		SoundObject water_sound = _record_assets_only ? null : Sounds.play("Ambient_water_boat", true, 0, 1, true, null);
 
 		BoolCallbackDelegate loadMainGame = delegate (bool skipped) {
 			Funcs.fadeOutSound(water_sound, 4f);
@@ -365,7 +365,7 @@ public class Scenes {
 		Main.getMain().save(true);
 		NPC.interacting = true;
 		if(_record_assets_only) {
-			creditsScene ();
+			creditsScene (true);
 		}
 		else {
 			Main.fadeToColor (Convert.ToUInt32 (0xFFFFFF), 0.08f, creditsSceneAllFalse);
@@ -897,7 +897,7 @@ public class Scenes {
 	}
 
 	public static void playDeathScene(bool _record_assets_only=false) {
-		SoundObject _music = Sounds.play("Ambient_theme", false);
+		SoundObject _music = _record_assets_only ? null : Sounds.play("Ambient_theme", false);
 
 		CallbackDelegate deathSceneDone = delegate {
 			Funcs.fadeOutSound(_music, 0.5f);
@@ -1091,7 +1091,7 @@ public class Scenes {
 		Resources.UnloadUnusedAssets();
 		GFXSprite _the_layer = Main.main_instance.layer_scenes;
 
-		SoundObject _wind_sound = Sounds.play("Wind_Animation", true);
+		SoundObject _wind_sound = _record_assets_only ? null : Sounds.play("Wind_Animation", true);
 
 		CallbacksList.CallbackDelegate onEnterFrame = null;
 
@@ -1117,6 +1117,7 @@ public class Scenes {
 		};
 
 		if(!ModulesConfig.getState("modular_scenes")) {
+			Main.game.waiting_important_animation++;
 			yearPassingDone();
 			return;
 		}
