@@ -3009,6 +3009,7 @@ public class Main : MonoBehaviour {
 		yield return data;
 		MemoryStream stream = new MemoryStream ();
 		stream.Write (data.bytes, 0, data.bytes.Length);
+		stream.Position = 0;
 		ScaleformAnimationCommon.matrix_data = new BinaryReader (stream);
 		ScaleformAnimationCommon.endLoad ();
 	}
