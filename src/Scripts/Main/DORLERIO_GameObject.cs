@@ -206,7 +206,7 @@ public class DORLERIO_GameObject : GFXSprite {
 		DORLERIO_GameObject new_gobj = board.gameObjectFactory(_type);
 		new_gobj.auto_animations = false;
 		new_gobj.x = _offset_x * board.cell_width / 100f;
-		new_gobj.y = _offset_y;
+		new_gobj.y = -_offset_y * board.cell_height / 100f;
 
 		if (_extra_details != null) new_gobj.extra_details = _extra_details;
 		
@@ -326,7 +326,7 @@ public class DORLERIO_GameObject : GFXSprite {
 										if (available_clothes.Count > 0)
 											random_part = Funcs.randomArrayElement(available_clothes);
 									} else {
-										if (available_clothes.Count > 0) random_part = Funcs.randomArrayElement(gfx_part_list);
+										if (random_part == null) random_part = Funcs.randomArrayElement(gfx_part_list);
 									}
 								}
 							}
@@ -829,7 +829,7 @@ public class DORLERIO_GameObject : GFXSprite {
 				new_gobj.setDetail("can_carry_between_rooms", new JSONObject(false));
 				new_gobj.setDetail("can_walk_over", new JSONObject(false));
 				new_gobj.incObjectRescued(false);
-				new_gobj.game.homeRoomRescueAnimation(this);
+				new_gobj.game.homeRoomRescueAnimation(new_gobj);
 			}
 			board.removeObject(this);
 			return new_gobj;
@@ -2175,7 +2175,7 @@ public class DORLERIO_GameObject : GFXSprite {
 			}
 		
 		float final_y1 = y + min_y*board.cell_height/100f;
-		float final_y2 = y + board.cell_height + max_y*board.cell_height/100f;
+		float final_y2 = y + board.cell_height/100f + max_y*board.cell_height/100f;
 		
 		return (final_y1 + final_y2)/2f;
 	}
