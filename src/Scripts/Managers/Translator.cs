@@ -32,6 +32,7 @@ public class Translator
 		if (!elementExists(_text))
 		{
 			error("translate: '" + _text + "' doesn't exist");
+			return replaceParameters(_text, _parameters);
 		}
 		string _translation = current_language[_text].str;
 		return replaceParameters(_translation, _parameters);
