@@ -18,7 +18,6 @@ public partial class Game_UI : GFXSprite
         _overlay.alpha = 0.0f;
 
         string _gobj_type = _gobject_lt.type;
-        string _get_behaviors_of_type = (_gobject_lt.getBehaviourOfType("NPC") as NPC).name;
 
         DOTween.To(() =>
         {//Open
@@ -93,7 +92,7 @@ public partial class Game_UI : GFXSprite
                     {
                         _npc.alpha = 0.0f;
                     }
-                    if (NPC.getAliveFriends().IndexOf(_get_behaviors_of_type) == -1)
+                    if (NPC.getAliveFriends().IndexOf((_npc.getBehaviourOfType("NPC") as NPC).name) == -1)
                     {
                         _npc.alpha = 0.0f;
                     }
