@@ -54,7 +54,7 @@ public class GrabOne : Behavior{
 	}
 
 	void tryToDrop( DORLERIO_GameObject _gobject ){
-		if( _gobject.items.Count != 0 ){ return; }
+		if( _gobject.items.Count == 0 ){ return; }
 		if( dont_grab_or_drop_two_turns_in_a_row && _gobject.game.current_turn - last_turn_grabbed_or_dropped <= 1 ){ return; }
 		foreach( string drop_type in drop_near ){
 			if( drop_if_this_is_near && _gobject.isAdjacentToType( drop_type ) ){
@@ -64,6 +64,7 @@ public class GrabOne : Behavior{
 				foreach( DORLERIO_GameObject obj in _gobject.items ){
 					if( obj.isAdjacentToType( drop_type ) ){
 						dropAll( _gobject );
+						return;
 					}
 				}
 			}
@@ -100,7 +101,7 @@ public class GrabOne : Behavior{
 	}
 
 	void dropAll( DORLERIO_GameObject _gobject ){
-		foreach( DORLERIO_GameObject obj in _gobject.items ){
+		foreach( DORLERIO_GameObject obj in new List<DORLERIO_GameObject>( _gobject.items ) ){
 			dropTarget( _gobject, obj );
 		}
 	}
