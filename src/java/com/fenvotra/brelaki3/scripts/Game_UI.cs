@@ -128,7 +128,7 @@ public partial class Game_UI : GFXSprite
 			if (_strings.Count > _j + 1)
 			{
 				string _sp = " ";
-				if (_rs[_rs.Length - 1] == '\n')
+				if ((_rs.Length == 0) || (_rs[_rs.Length - 1] == '\n'))
 				{
 					_sp = String.Empty;
 				}
