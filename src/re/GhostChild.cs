@@ -202,12 +202,12 @@ public class GhostChild : GFXSprite
 		
 		if (walk_direction == "right")
 		{
-			dest_x = (sprite.x + board.cell_width / 2) / 100;
+			dest_x = sprite.x + (board.cell_width / 2) / 100f;
 			sprite.scaleX = -1;
 		}
 		else
 		{
-			dest_x = (sprite.x - board.cell_width / 2) / 100;
+			dest_x = sprite.x - (board.cell_width / 2) / 100f;
 			speed_x = -speed_x;
 		}
 		
