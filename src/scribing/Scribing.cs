@@ -650,6 +650,12 @@ public class Scribing {
           completed_achievements[key] = _state["completed_achievements"][key].b;
         }
       }
+      if (_state.HasField("maximizing_leaderboards") && _state["maximizing_leaderboards"] != null &&
+          _state["maximizing_leaderboards"].keys != null) {
+        foreach (string key in _state["maximizing_leaderboards"].keys) {
+          maximizing_leaderboards[key] = Funcs.JSONToInt(_state["maximizing_leaderboards"][key]);
+        }
+      }
       if (_state.HasField("walk_over_counts_this_career") &&
           _state["walk_over_counts_this_career"] != null &&
           _state["walk_over_counts_this_career"].keys != null) {

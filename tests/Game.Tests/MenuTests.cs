@@ -81,16 +81,19 @@ public class MenuTests {
 
 	[Fact]
 	public void aRecordAtYear5ShowsItsNoticeAndTheYearStillEndsWithTheServiceSignedOut() {
-		string _out = new GameRun().run(TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 5", "wait 100", "Space", "wait 30" }).Concat(keys("S", 6, 40))
+		GameRun _game = new GameRun();
+		string _out = _game.run(TO_TOWN.Concat(new[] { "C", "wait 5", "click Jump to year", "wait 5", "click Year 5", "wait 100", "Space", "wait 30" }).Concat(keys("S", 6, 40))
 			.Concat(new[] { "O", "wait 10", "click Leaderboards", "wait 10" }).Concat(keys("RightArrow", 5)).Concat(keys("UpArrow", 4)).Concat(keys("RightArrow", 1)).Concat(new[] { "wait 30", "click Yes", "wait 200" })
 			.Concat(TELEPORT_LESSON)
 			.Concat(new[] { "C", "wait 10", "click Save 10 kids", "wait 10", "click Close", "wait 200", "Space", "wait 120" }).Concat(keys("LeftArrow", 6))
-			.Concat(new[] { "UpArrow", "wait 30", "screen" }).Concat(keys("S", 4, 60)).Concat(new[] { "screen", "quit" }).ToArray());
+			.Concat(new[] { "UpArrow", "wait 30", "screen" }).Concat(keys("S", 4, 60)).Concat(new[] { "screen", "wait 300", "Space", "wait 120" }).Concat(keys("S", 8, 30)).Concat(new[] { "wait 100", "quit" }).ToArray());
 		string[] _screens = screens(_out);
 		Assert.Contains("\"New record!\"", _screens[0]);
 		Assert.Contains("Another year has passed.", _screens[1]);
 		Assert.Contains("Cannot show leaderboards: the games service is not signed in", _out);
 		Assert.DoesNotContain("Exception:", _out);
+		_game.run("wait 120", "quit");
+		Assert.Contains("remaining_energy_year_5", save(_game.home).GetProperty("scribing").GetProperty("maximizing_leaderboards").GetRawText());
 	}
 
 	[Fact]
