@@ -4,6 +4,7 @@ using System.Collections.Generic;
 public class ParticleEmiter : GFXSprite
 {
 	protected static List<Particle> particle_pool = new List<Particle>();
+	private static Dictionary<Particle, string> particle_names = new Dictionary<Particle, string>();
 	protected static ParticleEmiter emiter = null;
 	
 	public delegate void ParticleCreationDelegate(ParticleEmiter _e);
@@ -127,6 +128,7 @@ public class ParticleEmiter : GFXSprite
     private static Particle CreateParticle(ParticleEmiter e, string name)
     {
     	Particle _particle = new Particle(e);
+    	particle_names[_particle] = name;
     	
 		GenericAnimationSprite _gfx = Assets.getGenericGfx(name);
 
@@ -141,10 +143,14 @@ public class ParticleEmiter : GFXSprite
     {
     	Particle _spr = null;
 
-    	while (_spr == null && particle_pool.Count > 0)
+    	for (int i = 0; i < particle_pool.Count && _spr == null; i++)
     	{
-    		_spr = particle_pool[0];
-    		particle_pool.RemoveAt(0);
+    		string _name;
+    		if (particle_pool[i] != null && particle_names.TryGetValue(particle_pool[i], out _name) && _name == name)
+    		{
+    			_spr = particle_pool[i];
+    			particle_pool.RemoveAt(i);
+    		}
     	}
 
     	if (_spr != null)
