@@ -38,8 +38,8 @@ public class Phantasm : MonoBehaviour
 
 	#region Static properties
 	static uint intervalHandle = 0;
-	static Regex base64Plus = new Regex("/+/g");
-	static Regex base64Slash = new Regex("/\\//g");
+	static Regex base64Plus = new Regex("\\+");
+	static Regex base64Slash = new Regex("/");
 	#endregion
 
 	#region Public Methods
@@ -94,7 +94,7 @@ public class Phantasm : MonoBehaviour
     	int secs = (int)t.TotalSeconds;
     	_params.SetField("utc_client", secs.ToString());
     	
-		if (!properties.HasField("user_key") || string.IsNullOrEmpty(properties["user_id"].str))
+		if (!properties.HasField("user_id") || string.IsNullOrEmpty(properties["user_id"].str))
     	{
     		incompleteQueue.Add(_params);
     	}
