@@ -75,15 +75,15 @@ public class ProceduralAnimationMoveJumping : ProceduralAnimation
 
 		on_enter_frame = delegate(float _s) {
 			float _jump = _jump_height * Mathf.Abs(Mathf.Sin(_jump_pos));
-			_jump_pos += _jump_speed * _speed;
+			_jump_pos += _jump_speed * _s;
 			
-			_floor_x += _speed_x * _speed;
-			_floor_y += _speed_y * _speed;
+			_floor_x += _speed_x * _s;
+			_floor_y += _speed_y * _s;
 
 			sprite.x = _floor_x;
 			sprite.y = _floor_y - _jump;
 			
-			_steps -= _speed;
+			_steps -= _s;
 			
 			if(_steps <= 0)
 			{
