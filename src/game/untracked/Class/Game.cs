@@ -2328,7 +2328,7 @@ public class Game : GFXSprite
         bool was_dropped = hero.dropCarriedItemsInCurrentRoom();
         Funcs.assert(was_dropped, "");
         hero.setIdleAnimation(-1);
-        Main.keepObjectsRescued();  // must keep these obj rescued / permanent throughout parents  (issue #97)
+        Main.keepObjectsRescued();  // must keep these obj rescued / permanent throughout parents
         int _wait = 90;  // pause frames on fog removed - dialog screen
         string _state = STATE_START;
         DORLERIO_GameObject _overlay_hero = null;
