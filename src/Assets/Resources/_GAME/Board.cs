@@ -869,7 +869,7 @@ public class Board : GFXSprite
 		{
 			int _cell_x = Funcs.randomNumber(min_x, max_x);
 			int _cell_y = Funcs.randomNumber(min_y, max_y);
-			if (_forbiddenCells.IndexOf(new Point((float)_cell_x, (float)_cell_y).ToString()) == -1)
+			if (_forbiddenCells.IndexOf(new Point(_cell_x, _cell_y).ToString()) == -1)
 			{
 				bool qualifier = this.getTileAt(_cell_x, _cell_y).getFirstObject() == null;
 				if (!qualifier && _canUseExclusionZone)
@@ -880,17 +880,16 @@ public class Board : GFXSprite
 				{
 					if (_maximizeDistanceFromCell != null)
 					{
-						int dist = System.Convert.ToInt32(UnityEngine.Mathf.Abs((float)_cell_x - _maximizeDistanceFromCell.x) + UnityEngine.Mathf.Abs((float)_cell_y - _maximizeDistanceFromCell.y));
+						int dist = System.Convert.ToInt32(UnityEngine.Mathf.Abs(_cell_x - _maximizeDistanceFromCell.x) + UnityEngine.Mathf.Abs(_cell_y - _maximizeDistanceFromCell.y));
 						if (dist > best_dist)
 						{
 							best_dist = dist;
-							best_point = new Point((float)_cell_x, (float)_cell_y);
+							best_point = new Point(_cell_x, _cell_y);
 						}
 					}
 					else
 					{
-						Point result = new Point((float)_cell_x, (float)_cell_y);
-						return result;
+						return new Point(_cell_x, _cell_y);
 					}
 				}
 			}
@@ -903,10 +902,9 @@ public class Board : GFXSprite
 		{
 			for (int j = min_y; j <= max_y; j++)
 			{
-				if (_forbiddenCells.IndexOf(new Point((float)i, (float)j).ToString()) == -1 && this.getTileAt(i, j).getFirstObject() == null && this.dontBlockDoor(i, j, _dont_block_door) && this.doesItFit(i, j, _type, _forbiddenCells, _dont_block_door))
+				if (_forbiddenCells.IndexOf(new Point(i, j).ToString()) == -1 && this.getTileAt(i, j).getFirstObject() == null && this.dontBlockDoor(i, j, _dont_block_door) && this.doesItFit(i, j, _type, _forbiddenCells, _dont_block_door))
 				{
-					Point result = new Point((float)i, (float)j);
-					return result;
+					return new Point(i, j);
 				}
 			}
 		}
@@ -1166,7 +1164,7 @@ public class Board : GFXSprite
 				GenericAnimationSprite genericGfx = Assets.getGenericGfx(text);
 				current.setBackGfx(genericGfx);
 				current.updateAnimations();
-				current.x = ((max_x - min_x) / 2 + min_x) * this.cell_width / 100f + (float)this.cell_width / 100f / 2f + 0.3f;
+				current.x = ((max_x - min_x) / 2 + min_x) * this.cell_width / 100f + this.cell_width / 100f / 2f + 0.3f;
 				current.y = ((max_y - min_y) / 2 + min_y) * this.cell_height / -100f + this.cell_height / 2 / 100f - this.y + 0.5f;
 			}
 		}
@@ -1223,7 +1221,7 @@ public class Board : GFXSprite
 					case "right":
 						shadow_sprite = Assets.getGenericGfx("doorway_shadow_r");
 						shadow_sprite.x = 10.04f;
-						shadow_sprite.y = door.tile.getPosY() + (float)this.cell_height / 100f;
+						shadow_sprite.y = door.tile.getPosY() + this.cell_height / 100f;
 						shadow_sprite.rotation = 90f;
 						scale.x = shadow_sprite.gameObject.transform.GetChild(1).localScale.y;
 						shadow_sprite.gameObject.transform.GetChild(1).localScale = scale;
@@ -1231,7 +1229,7 @@ public class Board : GFXSprite
 					case "left":
 						shadow_sprite = Assets.getGenericGfx("doorway_shadow_l");
 						shadow_sprite.x = 0.52f;
-						shadow_sprite.y = door.tile.getPosY() + (float)this.cell_height / 100f / 2f;
+						shadow_sprite.y = door.tile.getPosY() + this.cell_height / 100f / 2f;
 						shadow_sprite.rotation = -90f;
 						scale.x = shadow_sprite.gameObject.transform.GetChild(1).localScale.y;
 						shadow_sprite.gameObject.transform.GetChild(1).localScale = scale;
@@ -1246,7 +1244,7 @@ public class Board : GFXSprite
 					case "down":
 						shadow_sprite = Assets.getGenericGfx("doorway_shadow_b");
 						shadow_sprite.x = door.tile.getPosX();
-						shadow_sprite.y = door.tile.getPosY() - (float)this.cell_height / 100f - (float)this.cell_height / 100f / 4f;
+						shadow_sprite.y = door.tile.getPosY() - this.cell_height / 100f - this.cell_height / 100f / 4f;
 						shadow_sprite.gameObject.transform.GetChild(1).localScale = scale;
 						break;
 					}
@@ -1264,7 +1262,7 @@ public class Board : GFXSprite
 
 	public System.Collections.Generic.List<float> getEmptySpaceAndDifficulty()
 	{
-		float empty_space = (float)(this.board_width - 4 - 2) * (float)(this.board_height - 4 - 2);
+		float empty_space = (this.board_width - 4 - 2) * (this.board_height - 4 - 2);
 		float difficulty = 0f;
 		float num_types = 0f;
 		JSONObject type_counts = new JSONObject();
@@ -1380,12 +1378,12 @@ public class Board : GFXSprite
 
 	public static Board createEmptyBoard(Game _game)
 	{
-		return new Board(_game, Funcs.JSONToInt(Assets.getConfig("board_width")) + 4, Funcs.JSONToInt(Assets.getConfig("board_height")) + 4, System.Convert.ToInt32((float)Funcs.JSONToInt(Assets.getConfig("board_cell_width")) * Main.getScaleX()), System.Convert.ToInt32((float)Funcs.JSONToInt(Assets.getConfig("board_cell_height")) * Main.getScaleY()));
+		return new Board(_game, Funcs.JSONToInt(Assets.getConfig("board_width")) + 4, Funcs.JSONToInt(Assets.getConfig("board_height")) + 4, System.Convert.ToInt32(Funcs.JSONToInt(Assets.getConfig("board_cell_width")) * Main.getScaleX()), System.Convert.ToInt32(Funcs.JSONToInt(Assets.getConfig("board_cell_height")) * Main.getScaleY()));
 	}
 
 	public float getPixelsInTileSpan(int numTiles)
 	{
-		return (float)(this.cell_width * numTiles);
+		return this.cell_width * numTiles;
 	}
 
 	public static System.Collections.Generic.List<string> getCellsBetween(int _start_x, int _start_y, int _end_x, int _end_y)
@@ -1395,7 +1393,7 @@ public class Board : GFXSprite
 		{
 			for (int j = UnityEngine.Mathf.Min(_start_y, _end_y); j <= UnityEngine.Mathf.Max(_start_y, _end_y); j++)
 			{
-				list.Add(new Point((float)i, (float)j).ToString());
+				list.Add(new Point(i, j).ToString());
 			}
 		}
 		return list;
