@@ -219,8 +219,7 @@ public class Assets : MonoBehaviour
 				break;
 		}
 		
-		GFXAux n = new GFXAux(getObjParameter(i, "name", _name).str, final_type, getObjParameter(i, "auto_scale", _name, true).b, getObjParameter(i, "extra_scale", _name, 1).f, Funcs.JSONToInt(getObjParameter(i, "first_frame", _name, -1)), Funcs.JSONToInt(getObjParameter(i, "last_frame", _name, -1)));
-		return n;
+		return new GFXAux(getObjParameter(i, "name", _name).str, final_type, getObjParameter(i, "auto_scale", _name, true).b, getObjParameter(i, "extra_scale", _name, 1).f, Funcs.JSONToInt(getObjParameter(i, "first_frame", _name, -1)), Funcs.JSONToInt(getObjParameter(i, "last_frame", _name, -1)));
 	}
 	public static JSONObject getObjParameter(JSONObject _o, string _p, string _from, object _default = null)
 	{

@@ -66,8 +66,7 @@ public class Funcs : MonoBehaviour
 
 	public static string getCallStack (int _depth = 1, string _separator = "\n")
 	{
-		string ret = string.Empty;
-		return ret;
+		return string.Empty;
 	}
 
 	public static void safeRemoveChild(GFXObject _parent, GFXObject _child)

@@ -16,8 +16,7 @@ public partial class Twitch : MonoBehaviour {
 	private void releaseAllKeys() {
 		foreach(uint code in keysDownNow.Keys) {
 			if(keysDownNow[code] == true) {
-				uint __code = code;
-				dispatchKey(KEY_UP, __code);
+				dispatchKey(KEY_UP, code);
 			}
 		}
 	}

@@ -317,24 +317,24 @@ public class Rescue : Behavior {
 
                 JSONObject _obj = game.world.getObjectAt(_rx, _ry, _tx, _ty);
 
-                string __type = _obj.GetField("type").str;
+                string _type = _obj.GetField("type").str;
 
-                if (string.Equals(__type, "kid") ||
-                    string.Equals(__type, "parent_dummy") ||
-                    string.Equals(__type, "mayor") ||
-                    string.Equals(__type, "door") ||
-                    string.Equals(__type, "wall") ||
-                    string.Equals(__type, "exclusion_zone") ||
-                    string.Equals(__type, "berrybarrow") ||
-                    string.Equals(__type, "lamppost_1") ||
-                    string.Equals(__type, "lamppost_2"))
+                if (string.Equals(_type, "kid") ||
+                    string.Equals(_type, "parent_dummy") ||
+                    string.Equals(_type, "mayor") ||
+                    string.Equals(_type, "door") ||
+                    string.Equals(_type, "wall") ||
+                    string.Equals(_type, "exclusion_zone") ||
+                    string.Equals(_type, "berrybarrow") ||
+                    string.Equals(_type, "lamppost_1") ||
+                    string.Equals(_type, "lamppost_2"))
                 {
                     _trys --;
 
                     continue;
                 }
 
-                JSONObject _o = _object_types[__type];
+                JSONObject _o = _object_types[_type];
 
                 if (_o != null && _o.HasField("parts"))
                 {
@@ -350,7 +350,7 @@ public class Rescue : Behavior {
 
                 game.world.removeObject(_rx, _ry, _obj);
 
-                DORLERIO_GameObject _temp_obj = _board.createObjectAt(_testobj.tile.cell_x, _testobj.tile.cell_y, __type);
+                DORLERIO_GameObject _temp_obj = _board.createObjectAt(_testobj.tile.cell_x, _testobj.tile.cell_y, _type);
                 _temp_obj.getLoadData(_obj["data"]);
 
                 game.world.setObjectAt(_testobj, _rx, _ry, _tx, _ty);
