@@ -2925,7 +2925,7 @@ public class Main : MonoBehaviour {
 		
 		if(!boost_room_data){
 			log("clear boost room "+Funcs.getCallStack(5,"\n"));
-			World _world=new World(_game,4,2);
+			World _world=new World(_game,Boosts.BOOST_WORLD_WIDTH,Boosts.BOOST_WORLD_HEIGHT);
 			_world.boostRoom(delegate{});
 			updateBoostRoomData(_world);
 		}

@@ -91,7 +91,7 @@ public class Trophies {
 		Game ctx = Main.game;
 		Main.initBoostRoom();
 
-		World temp_world = new World(ctx, 4, 2);
+		World temp_world = new World(ctx, Boosts.BOOST_WORLD_WIDTH, Boosts.BOOST_WORLD_HEIGHT);
 		temp_world.loadState(Main.boost_room_data);
 		Board temp_board = Board.createEmptyBoard(ctx);
 

@@ -2057,7 +2057,7 @@ public class Game : GFXSprite
             Main.num_levels_where_not_all_kids_where_rescued += 1;
         }
 
-        if (Main.current_year == 15)
+        if (Main.current_year == Main.CAREER_YEAR_END)
         {
             if (Main.num_levels_where_not_all_kids_where_rescued == 0)
             {
