@@ -111,15 +111,8 @@ public class GFXObject
 		if ( DG.Tweening.DOTween.IsTweening ( this ) )
 		DG.Tweening.DOTween.Kill ( this );
 
-		if ( children != null )
-		{
-			for ( int i = children.Count - 1; i >= 0; i -- )
-			{
-				if ( i < children.Count )
-				children[i].dispose();
-			}
-			children = null;
-		}
+		RemoveAllChildren ();
+		children = null;
 
 		if ( obj != null )
 		{

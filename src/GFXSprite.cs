@@ -458,14 +458,7 @@ public class GFXSprite : GFXObject
 	{
 		removeFilters ();
 
-		if ( children != null )
-		{
-			for ( int i = children.Count - 1; i >= 0; i -- )
-			{
-				children[i].dispose();
-			}
-			children = new List<GFXObject>();
-		}
+		RemoveAllChildren ();
 
 
 		if ( sprite_container == null )
