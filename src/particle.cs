@@ -7,6 +7,7 @@ public class Particle : GFXSprite
 	public float speed_x;
 	public float speed_y;
 	public int life;
+	public string gfx_name;
 
     public Particle(ParticleEmiter _emiter)
         : base("Particle")

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 public class ParticleEmiter : GFXSprite
 {
 	protected static List<Particle> particle_pool = new List<Particle>();
-	private static Dictionary<Particle, string> particle_names = new Dictionary<Particle, string>();
 	protected static ParticleEmiter emiter = null;
 	
 	public delegate void ParticleCreationDelegate(ParticleEmiter _e);
@@ -128,7 +127,7 @@ public class ParticleEmiter : GFXSprite
     private static Particle CreateParticle(ParticleEmiter e, string name)
     {
     	Particle _particle = new Particle(e);
-    	particle_names[_particle] = name;
+    	_particle.gfx_name = name;
     	
 		GenericAnimationSprite _gfx = Assets.getGenericGfx(name);
 
@@ -145,8 +144,7 @@ public class ParticleEmiter : GFXSprite
 
     	for (int i = 0; i < particle_pool.Count && _spr == null; i++)
     	{
-    		string _name;
-    		if (particle_pool[i] != null && particle_names.TryGetValue(particle_pool[i], out _name) && _name == name)
+    		if (particle_pool[i] != null && particle_pool[i].gfx_name == name)
     		{
     			_spr = particle_pool[i];
     			particle_pool.RemoveAt(i);
