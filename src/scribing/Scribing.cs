@@ -296,7 +296,7 @@ public class Scribing {
   // Called when app is first started.
   public void initInstall() {
     System.DateTime epochStart = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-    int timestamp = (int) (System.DateTime.UtcNow - epochStart).TotalSeconds * 1000;
+    int timestamp = (int) (System.DateTime.UtcNow - epochStart).TotalSeconds;
 
     saved_vars.install_time = timestamp;
     saved_vars.install_app_version = Convert.ToInt32(Assets.getConfig("steam_build_version").i);

@@ -19,11 +19,13 @@ public class MenuTests {
 		Assert.Equal(2, _screens.Length);
 		Assert.Contains("[bandstand]", _screens[0]);
 		Assert.Contains("\"Exit the game?\"", _screens[1]);
+		long _started = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		string _next = _game.run("wait 120", "screen", "quit");
 		Assert.DoesNotContain("Movie:", _next);
 		Assert.Contains("[bandstand]", _next);
 		Assert.Equal(StartTests.heroAt(_screens[0]), StartTests.heroAt(_next));
 		Assert.Contains("\"x50\"", _next);
+		Assert.InRange(save(_game.home).GetProperty("scribing").GetProperty("saved_vars").GetProperty("install_time").GetInt64(), _started, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 	}
 
 	[Fact]
