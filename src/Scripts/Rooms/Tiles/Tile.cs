@@ -15,12 +15,12 @@ public class Tile
 	}
 	public void destroy()
 	{
-		removeAllObjects();
 		for (int i = 0; i < objects.Count; i++)
 		{
 			objects[i].tile = null;
 			objects[i].destroy();
 		}
+		removeAllObjects();
 		objects = new List<DORLERIO_GameObject>();
 	}
 	public void addObject(DORLERIO_GameObject _gobject)
